@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace Brilarex.Utils {
+	public interface IDeviceInfo {
+		Resolution GetScreenResolution();
+        
+	}
+}

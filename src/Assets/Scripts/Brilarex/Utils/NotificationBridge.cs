@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Brilarex.Utils{
+	public interface INotificationBridge{
+		bool NotificationsSupported { get; }
+		bool RemoteNoticationsEnabled { get; }
+
+		void RegisterForNotifications();
+		string GetDeviceToken();
+	}
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+namespace Brilarex.Utils {
+	public interface IWebViewHelper {
+		string GetUserAgentString();
+	}
+}

@@ -1,0 +1,6 @@
+namespace belmevel.Internal {
+	public interface IManifestDownloadOp {
+		IManifestCacheInfo ManifestInfo { get; }
+		bool Updated { get; }
+	}
+}

@@ -1,0 +1,12 @@
+using Brilarex.Data;
+
+namespace belmevel.Internal
+{
+    public class BelmevelPage : IBelmevelPage
+    {
+        public BelmevelPage()
+        {
+
+        }
+    }
+}

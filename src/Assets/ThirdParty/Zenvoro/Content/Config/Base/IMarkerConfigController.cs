@@ -1,0 +1,11 @@
+namespace Zenvoro.Content
+{
+	public interface IMarkerConfigController : IComponentConfig, IMarkerConfig
+	{
+		#region === Get/Set Fields ===
+		bool CanBeReplacedByOtherModule { get; set; }
+
+		bool DeactivateOnTrackingLost { get; set; }
+		#endregion
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+
+namespace Zenvoro.AR.QCAR
+{
+	public interface IQCARDataSelLoadOp
+	{
+		Vuforia.DataSet LoadedDataSet { get; }
+	}
+}
