@@ -6,7 +6,7 @@ using Zenvoro.Content.ARP;
 using Zenvoro.Content.Cache;
 using Zenvoro.Logging;
 using Zenvoro.Misc;
-using Zenvoro.Operations;
+using eldalio.Operations;
 using UnityEngine;
 
 namespace belmevel.Internal

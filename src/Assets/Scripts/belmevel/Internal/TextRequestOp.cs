@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Zenvoro.Operations;
+using eldalio.Operations;
 using UnityEngine;
 using Zenvoro.Content.Cache;
 

@@ -3,7 +3,7 @@ using System.Collections;
 using Zenvoro.Content;
 using Zenvoro.Content.ARP;
 using Zenvoro.Content.Cache;
-using Brilarex.Operations;
+using eldalio.Operations;
 using UnityEngine;
 
 namespace belmevel.Internal

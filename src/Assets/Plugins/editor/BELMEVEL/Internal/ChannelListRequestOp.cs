@@ -1,6 +1,6 @@
 using Zenvoro.Content;
 using Zenvoro.Content.ARP;
-using Brilarex.Operations;
+using eldalio.Operations;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -8,7 +8,6 @@ using UnityEngine;
 using System.IO;
 
 using eldalio;
-using eldalio.Debug;
 using eldalio.Modules;
 using eldalio.Operations;
 

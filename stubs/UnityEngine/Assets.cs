@@ -1,0 +1,540 @@
+// Stand-in for the Unity engine: textures, materials, meshes, renderers, cameras, audio, animation,
+// text assets, asset bundles and the immediate-mode GUI. Nothing is drawn or heard: these hold values.
+// Texture2D keeps real pixels and encodes/decodes PNG and JPEG.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace UnityEngine {
+
+	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14 }
+	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum TextureWrapMode { Repeat, Clamp }
+
+	public class Texture : Object {
+		public virtual int width { get; set; }
+		public virtual int height { get; set; }
+		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+		public TextureWrapMode wrapMode { get; set; }
+		public int anisoLevel { get; set; } = 1;
+	}
+
+	public class Texture2D : Texture {
+		Color32[] pixels;
+
+		public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, true) { }
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap) {
+			this.format = format;
+			this.Resize(width, height);
+		}
+
+		public TextureFormat format { get; private set; }
+		public override int width { get; set; }
+		public override int height { get; set; }
+
+		public bool Resize(int width, int height) {
+			this.width = width;
+			this.height = height;
+			this.pixels = new Color32[width * height];
+			return true;
+		}
+		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return this.Resize(width, height); }
+
+		public Color32[] GetPixels32() { return (Color32[])this.pixels.Clone(); }
+		public void SetPixels32(Color32[] colors) { Array.Copy(colors, this.pixels, Math.Min(colors.Length, this.pixels.Length)); }
+		public Color[] GetPixels() { return this.pixels.Select(p => (Color)p).ToArray(); }
+		public void SetPixels(Color[] colors) { for (int i = 0; i < Math.Min(colors.Length, this.pixels.Length); i++) this.pixels[i] = colors[i]; }
+		public Color GetPixel(int x, int y) {
+			x = Math.Max(0, Math.Min(this.width - 1, x));
+			y = Math.Max(0, Math.Min(this.height - 1, y));
+			return this.pixels.Length == 0 ? Color.clear : (Color)this.pixels[y * this.width + x];
+		}
+		public void SetPixel(int x, int y, Color color) {
+			if (x >= 0 && y >= 0 && x < this.width && y < this.height) this.pixels[y * this.width + x] = color;
+		}
+		public void Apply() { }
+		public void Apply(bool updateMipmaps) { }
+		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
+		public void ReadPixels(Rect source, int destX, int destY) { }
+		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
+
+		/// <summary>Unity's rows run bottom to top; image files run top to bottom.</summary>
+		byte[] Rows() {
+			var rgba = new byte[this.width * this.height * 4];
+			for (int y = 0; y < this.height; y++) {
+				for (int x = 0; x < this.width; x++) {
+					Color32 c = this.pixels[(this.height - 1 - y) * this.width + x];
+					int o = (y * this.width + x) * 4;
+					rgba[o] = c.r; rgba[o + 1] = c.g; rgba[o + 2] = c.b; rgba[o + 3] = c.a;
+				}
+			}
+			return rgba;
+		}
+
+		public byte[] EncodeToPNG() {
+			using (var ms = new MemoryStream()) {
+				new StbImageWriteSharp.ImageWriter().WritePng(this.Rows(), this.width, this.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms);
+				return ms.ToArray();
+			}
+		}
+		public byte[] EncodeToJPG() { return this.EncodeToJPG(75); }
+		public byte[] EncodeToJPG(int quality) {
+			using (var ms = new MemoryStream()) {
+				new StbImageWriteSharp.ImageWriter().WriteJpg(this.Rows(), this.width, this.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms, quality);
+				return ms.ToArray();
+			}
+		}
+
+		public bool LoadImage(byte[] data) {
+			StbImageSharp.ImageResult img;
+			try { img = StbImageSharp.ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha); }
+			catch (Exception) {
+				// Unity shows a red question-mark texture for data it can't read
+				this.Resize(8, 8);
+				return false;
+			}
+			this.Resize(img.Width, img.Height);
+			for (int y = 0; y < img.Height; y++) {
+				for (int x = 0; x < img.Width; x++) {
+					int o = (y * img.Width + x) * 4;
+					this.pixels[(img.Height - 1 - y) * img.Width + x] = new Color32(img.Data[o], img.Data[o + 1], img.Data[o + 2], img.Data[o + 3]);
+				}
+			}
+			return true;
+		}
+
+		public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.SetPixels32(Enumerable.Repeat(new Color32(255, 255, 255, 255), 16).ToArray()); return t; } }
+		public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.SetPixels32(Enumerable.Repeat(new Color32(0, 0, 0, 255), 16).ToArray()); return t; } }
+	}
+
+	public class RenderTexture : Texture {
+		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
+		public int depth { get; set; }
+		public static RenderTexture active { get; set; }
+		public bool Create() { return true; }
+		public void Release() { }
+	}
+
+	public class Cubemap : Texture { }
+
+	public struct WebCamDevice {
+		public string name { get; set; }
+		public bool isFrontFacing { get; set; }
+	}
+
+	/// <summary>A camera that never delivers a frame: there is no device.</summary>
+	public class WebCamTexture : Texture {
+		public WebCamTexture() { this.width = 16; this.height = 16; }
+		public WebCamTexture(string deviceName) : this() { this.deviceName = deviceName; }
+		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS) : this(deviceName) {
+			this.requestedWidth = requestedWidth; this.requestedHeight = requestedHeight; this.requestedFPS = requestedFPS;
+		}
+		public static WebCamDevice[] devices { get { return new[] { new WebCamDevice { name = "Stand-in camera" } }; } }
+		public string deviceName { get; set; }
+		public float requestedFPS { get; set; }
+		public int requestedWidth { get; set; }
+		public int requestedHeight { get; set; }
+		public bool isPlaying { get; private set; }
+		public bool didUpdateThisFrame { get { return false; } }
+		public int videoRotationAngle { get { return 0; } }
+		public bool videoVerticallyMirrored { get { return false; } }
+		public void Play() { this.isPlaying = true; }
+		public void Pause() { this.isPlaying = false; }
+		public void Stop() { this.isPlaying = false; }
+	}
+
+	public class Shader : Object {
+		public static Shader Find(string name) { return new Shader { name = name }; }
+	}
+
+	public class Material : Object {
+		readonly Dictionary<string, object> props = new Dictionary<string, object>();
+
+		public Material(Shader shader) { this.shader = shader; }
+		public Material(Material source) { this.shader = source.shader; foreach (var kv in source.props) this.props[kv.Key] = kv.Value; this.name = source.name; }
+		public Material(string contents) { this.shader = new Shader { name = contents }; }
+
+		public Shader shader { get; set; }
+		public int renderQueue { get; set; } = 2000;
+		public Color color { get { return this.GetColor("_Color"); } set { this.SetColor("_Color", value); } }
+		public Texture mainTexture { get { return this.GetTexture("_MainTex"); } set { this.SetTexture("_MainTex", value); } }
+		public Vector2 mainTextureScale { get; set; } = Vector2.one;
+		public Vector2 mainTextureOffset { get; set; }
+
+		/// <summary>Shaders are not parsed: every property a material is asked about is one it has.</summary>
+		public bool HasProperty(string propertyName) { return true; }
+		public void SetTexture(string propertyName, Texture texture) { this.props[propertyName] = texture; }
+		public Texture GetTexture(string propertyName) { return this.props.TryGetValue(propertyName, out object v) ? v as Texture : null; }
+		public void SetColor(string propertyName, Color color) { this.props[propertyName] = color; }
+		public Color GetColor(string propertyName) { return this.props.TryGetValue(propertyName, out object v) && v is Color c ? c : Color.white; }
+		public void SetFloat(string propertyName, float value) { this.props[propertyName] = value; }
+		public float GetFloat(string propertyName) { return this.props.TryGetValue(propertyName, out object v) && v is float f ? f : 0f; }
+		public void SetVector(string propertyName, Vector4 vector) { this.props[propertyName] = vector; }
+		public Vector4 GetVector(string propertyName) { return this.props.TryGetValue(propertyName, out object v) && v is Vector4 f ? f : Vector4.zero; }
+	}
+
+	public class Mesh : Object {
+		int[][] subMeshes = { new int[0] };
+		public Vector3[] vertices { get; set; } = new Vector3[0];
+		public Vector3[] normals { get; set; } = new Vector3[0];
+		public Vector2[] uv { get; set; } = new Vector2[0];
+		public Color[] colors { get; set; } = new Color[0];
+		public Vector4[] tangents { get; set; } = new Vector4[0];
+		public Bounds bounds { get; set; }
+		public int[] triangles { get { return this.subMeshes.SelectMany(t => t).ToArray(); } set { this.subMeshes = new[] { value }; } }
+		public int subMeshCount {
+			get { return this.subMeshes.Length; }
+			set { Array.Resize(ref this.subMeshes, value); for (int i = 0; i < value; i++) this.subMeshes[i] = this.subMeshes[i] ?? new int[0]; }
+		}
+		public void SetTriangles(int[] triangles, int submesh) { this.subMeshes[submesh] = triangles; }
+		public int[] GetTriangles(int submesh) { return this.subMeshes[submesh]; }
+		public void Clear() { this.vertices = new Vector3[0]; this.normals = new Vector3[0]; this.uv = new Vector2[0]; this.subMeshes = new[] { new int[0] }; }
+		public void RecalculateBounds() {
+			if (this.vertices.Length == 0) { this.bounds = new Bounds(Vector3.zero, Vector3.zero); return; }
+			Vector3 min = this.vertices[0], max = this.vertices[0];
+			foreach (Vector3 v in this.vertices) { min = new Vector3(Math.Min(min.x, v.x), Math.Min(min.y, v.y), Math.Min(min.z, v.z)); max = new Vector3(Math.Max(max.x, v.x), Math.Max(max.y, v.y), Math.Max(max.z, v.z)); }
+			this.bounds = new Bounds((min + max) * 0.5f, max - min);
+		}
+		public void RecalculateNormals() {
+			var n = new Vector3[this.vertices.Length];
+			int[] t = this.triangles;
+			for (int i = 0; i + 2 < t.Length; i += 3) {
+				Vector3 face = Vector3.Cross(this.vertices[t[i + 1]] - this.vertices[t[i]], this.vertices[t[i + 2]] - this.vertices[t[i]]);
+				n[t[i]] += face; n[t[i + 1]] += face; n[t[i + 2]] += face;
+			}
+			this.normals = n.Select(v => v.normalized).ToArray();
+		}
+		public void Optimize() { }
+	}
+
+	public class MeshFilter : Component {
+		public Mesh mesh { get; set; }
+		public Mesh sharedMesh { get { return this.mesh; } set { this.mesh = value; } }
+	}
+
+	public class Renderer : Component {
+		Material[] mats = { null };
+		public bool enabled { get; set; } = true;
+		public Material material { get { return this.mats[0]; } set { this.mats[0] = value; } }
+		public Material sharedMaterial { get { return this.material; } set { this.material = value; } }
+		public Material[] materials { get { return this.mats; } set { this.mats = value ?? new Material[0]; if (this.mats.Length == 0) this.mats = new Material[] { null }; } }
+		public Material[] sharedMaterials { get { return this.materials; } set { this.materials = value; } }
+		public bool isVisible { get { return this.enabled && this.gameObject.activeInHierarchy; } }
+		public bool castShadows { get; set; }
+		public bool receiveShadows { get; set; }
+		public Bounds bounds { get { MeshFilter f = this.GetComponent<MeshFilter>(); return f != null && f.mesh != null ? f.mesh.bounds : new Bounds(); } }
+	}
+	public class MeshRenderer : Renderer { }
+	public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh { get; set; } }
+
+	public class Collider : Component { public bool enabled { get; set; } = true; }
+	public class BoxCollider : Collider { public Vector3 size { get; set; } = Vector3.one; public Vector3 center { get; set; } }
+	public class MeshCollider : Collider { public Mesh sharedMesh { get; set; } }
+
+	public class GUITexture : Behaviour {
+		public Texture texture { get; set; }
+		public Rect pixelInset { get; set; }
+		public Color color { get; set; } = Color.grey;
+	}
+
+	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
+	[Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2 }
+
+	public class Camera : Behaviour {
+		static readonly List<Camera> cameras = new List<Camera>();
+		public Camera() { cameras.Add(this); }
+
+		public static Camera main { get { return allCameras.FirstOrDefault(c => c.tag == "MainCamera") ?? allCameras.FirstOrDefault(); } }
+		public static Camera current { get { return main; } }
+		public static Camera[] allCameras { get { cameras.RemoveAll(c => !c); return cameras.Where(c => c.enabled && c.gameObject.activeInHierarchy).OrderBy(c => c.depth).ToArray(); } }
+		public static int allCamerasCount { get { return allCameras.Length; } }
+
+		public float fieldOfView { get; set; } = 60f;
+		public float nearClipPlane { get; set; } = 0.3f;
+		public float farClipPlane { get; set; } = 1000f;
+		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+		public Color backgroundColor { get; set; } = new Color(0.19f, 0.3f, 0.47f, 0f);
+		public float depth { get; set; }
+		public int cullingMask { get; set; } = -1;
+		public bool orthographic { get; set; }
+		public float orthographicSize { get; set; } = 5f;
+		public float aspect { get { return (float)Screen.width / Screen.height; } set { } }
+		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
+		public Rect pixelRect { get { return new Rect(this.rect.x * Screen.width, this.rect.y * Screen.height, this.rect.width * Screen.width, this.rect.height * Screen.height); } set { } }
+		public float pixelWidth { get { return this.pixelRect.width; } }
+		public float pixelHeight { get { return this.pixelRect.height; } }
+		public RenderTexture targetTexture { get; set; }
+		public DepthTextureMode depthTextureMode { get; set; }
+		public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
+
+		/// <summary>Perspective mapping from pixels (x, y) and distance z to world space.</summary>
+		public Vector3 ScreenToWorldPoint(Vector3 p) {
+			Rect r = this.pixelRect;
+			float nx = (p.x - r.x) / r.width * 2f - 1f, ny = (p.y - r.y) / r.height * 2f - 1f;
+			float halfH = this.orthographic ? this.orthographicSize : p.z * (float)Math.Tan(this.fieldOfView * 0.5 * Math.PI / 180.0);
+			var local = new Vector3(nx * halfH * this.aspect, ny * halfH, p.z);
+			return this.transform.TransformPoint(local);
+		}
+		public Vector3 WorldToScreenPoint(Vector3 p) {
+			Vector3 l = this.transform.InverseTransformPoint(p);
+			Rect r = this.pixelRect;
+			float halfH = this.orthographic ? this.orthographicSize : l.z * (float)Math.Tan(this.fieldOfView * 0.5 * Math.PI / 180.0);
+			if (halfH == 0f) return new Vector3(r.center.x, r.center.y, l.z);
+			return new Vector3((l.x / (halfH * this.aspect) + 1f) * 0.5f * r.width + r.x, (l.y / halfH + 1f) * 0.5f * r.height + r.y, l.z);
+		}
+		public void Render() { }
+	}
+
+	public class Light : Behaviour {
+		public Color color { get; set; } = Color.white;
+		public float intensity { get; set; } = 1f;
+	}
+
+	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+
+	public class AudioClip : Object {
+		public float length { get; set; }
+		public int samples { get; set; }
+		public int frequency { get; set; } = 44100;
+		public int channels { get; set; } = 2;
+		public bool isReadyToPlay { get { return true; } }
+	}
+
+	/// <summary>An audio source plays as a clock over its clip's length: nothing is heard.</summary>
+	public class AudioSource : Behaviour {
+		float startedAt = -1f, pausedAt = -1f;
+		public AudioClip clip { get; set; }
+		public bool loop { get; set; }
+		public bool playOnAwake { get; set; } = true;
+		public bool mute { get; set; }
+		public float volume { get; set; } = 1f;
+		public float pitch { get; set; } = 1f;
+		public float minDistance { get; set; } = 1f;
+		public float maxDistance { get; set; } = 500f;
+		public float panLevel { get; set; } = 1f;
+		public float spatialBlend { get; set; } = 1f;
+		public AudioRolloffMode rolloffMode { get; set; }
+
+		public float time {
+			get {
+				if (this.startedAt < 0f) return 0f;
+				float t = (this.pausedAt >= 0f ? this.pausedAt : Time.time) - this.startedAt;
+				float len = this.clip != null ? this.clip.length : 0f;
+				return this.loop && len > 0f ? t % len : Math.Min(t, len);
+			}
+			set { this.startedAt = (this.pausedAt >= 0f ? this.pausedAt : Time.time) - value; }
+		}
+		public bool isPlaying {
+			get {
+				if (this.startedAt < 0f || this.pausedAt >= 0f || this.clip == null) return false;
+				return this.loop || Time.time - this.startedAt < this.clip.length;
+			}
+		}
+		public void Play() { this.startedAt = Time.time; this.pausedAt = -1f; }
+		public void Play(ulong delay) { this.Play(); }
+		public void PlayOneShot(AudioClip clip) { }
+		public void Pause() { if (this.isPlaying) this.pausedAt = Time.time; }
+		public void UnPause() { if (this.pausedAt >= 0f) { this.startedAt += Time.time - this.pausedAt; this.pausedAt = -1f; } }
+		public void Stop() { this.startedAt = -1f; this.pausedAt = -1f; }
+	}
+	public class AudioListener : Behaviour { public static float volume { get; set; } = 1f; }
+
+	public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
+	public enum QueueMode { CompleteOthers = 0, PlayNow = 5 }
+	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+	public enum AnimationBlendMode { Blend, Additive }
+
+	public class AnimationEvent {
+		public string functionName { get; set; }
+		public string stringParameter { get; set; }
+		public float floatParameter { get; set; }
+		public int intParameter { get; set; }
+		public Object objectReferenceParameter { get; set; }
+		public float time { get; set; }
+		public SendMessageOptions messageOptions { get; set; }
+		public AnimationState animationState { get; internal set; }
+	}
+
+	public class AnimationClip : Object {
+		internal readonly List<AnimationEvent> clipEvents = new List<AnimationEvent>();
+		public float length { get; set; } = 1f;
+		public float frameRate { get; set; } = 30f;
+		public WrapMode wrapMode { get; set; }
+		public AnimationEvent[] events { get { return this.clipEvents.ToArray(); } set { this.clipEvents.Clear(); this.clipEvents.AddRange(value); } }
+		public void AddEvent(AnimationEvent evt) { this.clipEvents.Add(evt); }
+	}
+
+	/// <summary>An animation state advances its time with the frames; nothing moves.</summary>
+	public class AnimationState {
+		internal float lastTime;
+		public AnimationClip clip { get; internal set; }
+		public string name { get; set; }
+		public bool enabled { get; set; }
+		public float weight { get; set; }
+		public float speed { get; set; } = 1f;
+		public float time { get; set; }
+		public int layer { get; set; }
+		public WrapMode wrapMode { get; set; }
+		public AnimationBlendMode blendMode { get; set; }
+		public float length { get { return this.clip.length; } }
+		public float normalizedTime { get { return this.length > 0f ? this.time / this.length : 0f; } set { this.time = value * this.length; } }
+		public float normalizedSpeed { get { return this.length > 0f ? this.speed / this.length : 0f; } set { this.speed = value * this.length; } }
+	}
+
+	public class Animation : Behaviour, IEnumerable {
+		readonly List<AnimationState> states = new List<AnimationState>();
+		readonly List<string> queue = new List<string>();
+
+		public AnimationClip clip { get; set; }
+		public bool playAutomatically { get; set; } = true;
+		public WrapMode wrapMode { get; set; }
+		public bool isPlaying { get { return this.states.Any(s => s.enabled); } }
+		public AnimationState this[string name] { get { return this.states.FirstOrDefault(s => s.name == name); } }
+		public int GetClipCount() { return this.states.Count; }
+		public IEnumerator GetEnumerator() { return this.states.ToList().GetEnumerator(); }
+		public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
+
+		public void AddClip(AnimationClip clip, string newName) {
+			this.RemoveClip(newName);
+			this.states.Add(new AnimationState { clip = clip, name = newName, wrapMode = clip.wrapMode });
+		}
+		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) { this.AddClip(clip, newName); }
+		public void RemoveClip(string clipName) { this.states.RemoveAll(s => s.name == clipName); }
+		public void RemoveClip(AnimationClip clip) { this.states.RemoveAll(s => s.clip == clip); }
+
+		public bool Play() { return this.clip != null && this.Play(this.clip.name); }
+		public bool Play(PlayMode mode) { return this.Play(); }
+		public bool Play(string animation) { return this.Play(animation, PlayMode.StopSameLayer); }
+		public bool Play(string animation, PlayMode mode) {
+			AnimationState s = this[animation];
+			if (s == null) return false;
+			foreach (AnimationState o in this.states) if (o != s && (mode == PlayMode.StopAll || o.layer == s.layer)) o.enabled = false;
+			s.enabled = true;
+			s.weight = 1f;
+			s.time = 0f;
+			s.lastTime = -1f;
+			return true;
+		}
+		public void CrossFade(string animation) { this.Play(animation); }
+		public void CrossFade(string animation, float fadeLength) { this.Play(animation); }
+		public void CrossFade(string animation, float fadeLength, PlayMode mode) { this.Play(animation, mode); }
+		public AnimationState PlayQueued(string animation) { return this.PlayQueued(animation, QueueMode.CompleteOthers); }
+		public AnimationState PlayQueued(string animation, QueueMode queue) {
+			if (queue == QueueMode.PlayNow || !this.isPlaying) this.Play(animation); else this.queue.Add(animation);
+			return this[animation];
+		}
+		public void Blend(string animation) { this.Play(animation); }
+		public void Stop() { foreach (AnimationState s in this.states) { s.enabled = false; s.time = 0f; } this.queue.Clear(); }
+		public void Stop(string name) { AnimationState s = this[name]; if (s != null) { s.enabled = false; s.time = 0f; } }
+		public void Rewind() { foreach (AnimationState s in this.states) s.time = 0f; }
+		public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0f; }
+		public void Sample() { }
+
+		void Update() {
+			foreach (AnimationState s in this.states.ToArray()) {
+				if (!s.enabled) continue;
+				float from = s.time;
+				s.time += Time.deltaTime * s.speed;
+				foreach (AnimationEvent e in s.clip.clipEvents) {
+					if (e.time > from && e.time <= s.time || e.time == 0f && s.lastTime < 0f) {
+						e.animationState = s;
+						this.gameObject.SendMessage(e.functionName, e, SendMessageOptions.DontRequireReceiver);
+					}
+				}
+				s.lastTime = s.time;
+				WrapMode wrap = s.wrapMode == WrapMode.Default ? this.wrapMode : s.wrapMode;
+				if (s.time >= s.length) {
+					if (wrap == WrapMode.Loop || wrap == WrapMode.PingPong) { s.time %= Math.Max(s.length, 0.0001f); s.lastTime = -1f; }
+					else if (wrap != WrapMode.ClampForever) {
+						s.enabled = false;
+						s.time = 0f;
+						if (this.queue.Count > 0) { string next = this.queue[0]; this.queue.RemoveAt(0); this.Play(next); }
+					}
+				}
+			}
+		}
+	}
+
+	public class TextAsset : Object {
+		public TextAsset() { }
+		public TextAsset(string text) { this.text = text; }
+		public string text { get; set; } = "";
+		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(this.text); } }
+	}
+
+	/// <summary>An asset bundle file here is a folder or a zip of assets by name: text, images, and prefabs the start program registered.</summary>
+	public class AssetBundle : Object {
+		internal readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
+		public Object mainAsset { get; internal set; }
+
+		public static AssetBundle CreateFromFile(string path) {
+			if (!File.Exists(path)) return null;
+			var b = new AssetBundle { name = Path.GetFileNameWithoutExtension(path) };
+			b.mainAsset = b.assets[b.name] = new TextAsset(File.ReadAllText(path)) { name = b.name };
+			return b;
+		}
+		public static AssetBundleCreateRequest CreateFromMemory(byte[] binary) {
+			var b = new AssetBundle();
+			b.mainAsset = b.assets[""] = new TextAsset(System.Text.Encoding.UTF8.GetString(binary));
+			return new AssetBundleCreateRequest { assetBundle = b };
+		}
+		public bool Contains(string name) { return this.assets.ContainsKey(name); }
+		public Object Load(string name) { return this.assets.TryGetValue(name, out Object o) ? o : null; }
+		public Object Load(string name, Type type) { Object o = this.Load(name); return o != null && type.IsInstanceOfType(o) ? o : null; }
+		public AssetBundleRequest LoadAsync(string name, Type type) { return new AssetBundleRequest { asset = this.Load(name, type) }; }
+		public Object[] LoadAll() { return this.assets.Values.ToArray(); }
+		public Object[] LoadAll(Type type) { return this.assets.Values.Where(type.IsInstanceOfType).ToArray(); }
+		public void Unload(bool unloadAllLoadedObjects) { this.assets.Clear(); this.mainAsset = null; }
+	}
+	public class AssetBundleRequest : AsyncOperation { public Object asset { get; internal set; } }
+	public class AssetBundleCreateRequest : AsyncOperation { public AssetBundle assetBundle { get; internal set; } }
+
+	public enum EventType { MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8 }
+	public class Event {
+		public static Event current { get; set; } = new Event { type = EventType.Repaint };
+		public EventType type { get; set; }
+		public KeyCode keyCode { get; set; }
+		public Vector2 mousePosition { get; set; }
+		public void Use() { }
+	}
+
+	public class GUIStyle {
+		public GUIStyle() { }
+		public GUIStyle(GUIStyle other) { }
+		public int fontSize { get; set; }
+		public bool wordWrap { get; set; }
+	}
+	public class GUIContent {
+		public GUIContent(string text) { this.text = text; }
+		public string text { get; set; }
+	}
+
+	/// <summary>Immediate-mode GUI: nothing is drawn and no button is ever clicked.</summary>
+	public static class GUI {
+		public static int depth { get; set; }
+		public static Color color { get; set; } = Color.white;
+		public static void Label(Rect position, string text) { }
+		public static void Label(Rect position, string text, GUIStyle style) { }
+		public static void Box(Rect position, string text) { }
+		public static bool Button(Rect position, string text) { return false; }
+		public static void DrawTexture(Rect position, Texture image) { }
+	}
+
+	public static class Graphics {
+		public static void DrawTexture(Rect screenRect, Texture texture) { }
+		public static void DrawTexture(Rect screenRect, Texture texture, Material mat) { }
+		public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder, Material mat) { }
+		public static void Blit(Texture source, RenderTexture dest) { }
+	}
+
+	public static class GL {
+		public static void PushMatrix() { }
+		public static void PopMatrix() { }
+		public static void LoadPixelMatrix() { }
+		public static void LoadPixelMatrix(float left, float right, float bottom, float top) { }
+		public static void MultMatrix(Matrix4x4 mat) { }
+		public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
+	}
+}
