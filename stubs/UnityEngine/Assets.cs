@@ -57,8 +57,11 @@ namespace UnityEngine {
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
 		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-		public void ReadPixels(Rect source, int destX, int destY) { }
-		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { }
+		/// <summary>Reads the screen, which shows nothing (rendering is plain): the area read turns opaque black.</summary>
+		public void ReadPixels(Rect source, int destX, int destY) {
+			for (int y = 0; y < (int)source.height; y++) for (int x = 0; x < (int)source.width; x++) this.SetPixel(destX + x, destY + y, Color.black);
+		}
+		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { this.ReadPixels(source, destX, destY); }
 
 		/// <summary>Unity's rows run bottom to top; image files run top to bottom.</summary>
 		byte[] Rows() {
