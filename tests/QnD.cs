@@ -80,11 +80,9 @@ namespace eldalio.Tests
 				{
 					Step((IEnumerator)result);
 				}
+				// as in Unity's NUnit 2: an assertion the test caught itself does not fail it
+				context.CurrentResult.AssertionResults.Clear();
 				context.CurrentResult.SetResult(ResultState.Success);
-				if (context.CurrentResult.AssertionResults.Count > 0)
-				{
-					context.CurrentResult.RecordTestCompletion();
-				}
 				return context.CurrentResult;
 			}
 

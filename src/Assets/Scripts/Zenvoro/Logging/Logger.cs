@@ -431,7 +431,7 @@ namespace Zenvoro.Logging
                 {
                     writer = new BinaryWriter(fStream);
 
-                    using (StreamReader reader = new StreamReader(fStream))
+                    using (StreamReader reader = new StreamReader(fStream, new System.Text.UTF8Encoding(false)))
                     {
                         System.Text.Encoding encoding = null;
                         char[] comment = new char[1] { '#' };
