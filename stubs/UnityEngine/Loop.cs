@@ -17,7 +17,7 @@ namespace UnityEngine {
 		public static string TemporaryCachePath = Setting("ZENVORO_CACHE_PATH", Path.Combine(Path.GetTempPath(), "zenvoro", "cache"));
 		public static string StreamingAssetsPath = Setting("ZENVORO_STREAMING_PATH", null);
 		public static RuntimePlatform Platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), Setting("ZENVORO_PLATFORM", "OSXEditor"));
-		/// <summary>Lines typed on the console that no stand-in claimed are handed here, one at a time.</summary>
+		/// <summary>The stand-ins that read console lines (ConsoleInput): each returns true when it took the line.</summary>
 		public static readonly List<Func<string, bool>> ConsoleReaders = new List<Func<string, bool>>();
 		public static bool QuitRequested;
 
@@ -49,6 +49,7 @@ namespace UnityEngine {
 			pendingLevelLoads.Clear();
 			levels.Clear();
 			ConsoleReaders.Clear();
+			ConsoleInput.Clear();
 			loadedLevel = -1;
 			loadedLevelName = "";
 		}
@@ -59,6 +60,7 @@ namespace UnityEngine {
 			frame++;
 			lastFrameTime = frameTime;
 			frameTime = (float)clock.Elapsed.TotalSeconds;
+			ConsoleInput.Dispatch();
 			foreach (MonoBehaviour mb in Behaviours()) {
 				if (!mb.started) { mb.started = true; Call(mb, "Start"); }
 			}

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.IO;
-using Coherent.UI.Binding;
 using Zenvoro.Content.Cache;
 
 namespace Zenvoro.Content.ARP

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Coherent.UI.Mobile;
-using Coherent.UI.Mobile.Binding;
 
 namespace Zenvoro.Coherent
 {	

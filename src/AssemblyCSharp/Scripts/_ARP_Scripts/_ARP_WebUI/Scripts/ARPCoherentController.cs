@@ -48,8 +48,8 @@ namespace Zenvoro.Content.ARP
 		
 		public GetUnlockCodeDelegate cachedCallback_GetUnlockCode;
 		private GetGalleryItemsJSONDelegate cachedCallback_GetGalleryItems;
-		public GetUnlockCodeDelegate Callback_GetUnlockCode { get { return this.cachedCallback_GetUnlockCode; } }
-		public GetGalleryItemsJSONDelegate Callback_GetGalleryItems { get { return this.cachedCallback_GetGalleryItems; } }
+		public GetUnlockCodeDelegate Callback_GetUnlockCode { get { return this.cachedCallback_GetUnlockCode; } set { this.cachedCallback_GetUnlockCode = value; } }
+		public GetGalleryItemsJSONDelegate Callback_GetGalleryItems { get { return this.cachedCallback_GetGalleryItems; } set { this.cachedCallback_GetGalleryItems = value; } }
 		
 		private ICoherentBridge coherent;
 		private ARPCoherentBridge webBridge;

@@ -6,8 +6,6 @@ using Brilarex.Utils;
 
 namespace Zenvoro.Content.ARP
 {
-	public delegate void ShareContentRequestDelegate(string msg, string url, string imgPath);
-
 	public partial class ScreenShotBridge : MonoBehaviour 
 	{
 		public ScreenShotBehaviour ScreenShotCaptureBhvr;
