@@ -1,5 +1,6 @@
 using UnityEngine;
 using eldalio.Misc;
+using eldalio.Misc.Extensions;
 
 namespace Zenvoro.Content.ARP
 {

@@ -17,6 +17,11 @@ namespace eldalio.Misc.Extensions
 			return MonoHelper.GetComponents<T>(fromTransform);
 		}
 
+		public static string GetFullHierachyName(this Transform forObject)
+		{
+			return MonoHelper.GetFullHierachyName(forObject);
+		}
+
 		#endregion
 
 		#region GetComponents off Components
