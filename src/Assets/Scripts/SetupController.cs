@@ -46,7 +46,7 @@ namespace Zenvoro.Content.ARP
 
 		IEnumerator SetupLogic() {
 
-			belmevel.Internal.BelmevelResources eRes = belmevel.Internal.BelmevelResources.SharedInstance;
+			belmevel.Internal.BelmevelResources eRes = (belmevel.Internal.BelmevelResources)belmevel.Internal.BelmevelResources.SharedInstance;
 
 			string splashTexPath = null;
 			this.splashGO = new GameObject("Splash");

@@ -12,8 +12,6 @@ using Zenvoro.Coherent;
 
 namespace Zenvoro.Content
 {
-    public delegate void CoherentInstallCompleteDelegate(string installDir, bool skipped, string error);
-
     public class CoherentInstaller : MonoBehaviour
     {
         public string CustomInstallDir;
@@ -201,7 +199,7 @@ namespace Zenvoro.Content
         
         void OnInstallComplete(bool skipped, string err)
         {
-            RaiseCoherentInstallCompleteEvent(String.Empty, skipped, err);
+            RaiseCoherentInstallCompleteEvent(InstallDir, skipped, err);
         }
 
         void RaiseCoherentInstallCompleteEvent(string installDir, bool skipped, string error)

@@ -152,7 +152,8 @@ namespace Zenvoro.Content.ARP
 
         public void NotifyGameState(GameState gameState)
         {
-            this.bridge.TriggerEvent("OnGameStateUpdated", new object[] { gameState });
+            if (this.bridge != null)
+                this.bridge.TriggerEvent("OnGameStateUpdated", new object[] { gameState });
         }
 
         public void NotifySyncState(SyncState syncState)
