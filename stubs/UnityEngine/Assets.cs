@@ -239,6 +239,8 @@ namespace UnityEngine {
 		public Color color { get; set; } = Color.grey;
 	}
 
+	public class GUILayer : Behaviour { }
+
 	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 	[Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2 }
 
