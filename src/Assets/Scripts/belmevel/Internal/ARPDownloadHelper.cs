@@ -69,14 +69,14 @@ namespace Zenvoro.Content.ARP
 			url = MergeStandardParams(url);
 		}
 
-		/// <summary>A text request; when prepared, sent through the remote web bridge after DownloadPreparationLogic.</summary>
+		/// <summary>A text request; when prepared, sent after DownloadPreparationLogic through the bridge the download cache uses for the url.</summary>
 		public static TextRequestOp CreateTextRequestOp(string url, bool prepareRequest)
 		{
 			if (!prepareRequest)
 				return new TextRequestOp(url);
 			return new TextRequestOp(url, (string forUrl) =>
 			{
-				IDownloadCacheWebBridge bridge = forUrl.Contains("://") && !forUrl.StartsWith("file://") ? (IDownloadCacheWebBridge)new UniWebBridge() : new WWWBridge();
+				IDownloadCacheWebBridge bridge = DownloadCacheEntry.URLIsLocal(forUrl) ? (IDownloadCacheWebBridge)new WWWBridge() : new UniWebBridge();
 				byte[] postData = null;
 				Dictionary<string, string> headers = null;
 				DownloadPreparationLogic(ref forUrl, ref postData, ref headers);
