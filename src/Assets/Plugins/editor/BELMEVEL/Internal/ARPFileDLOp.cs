@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace belmevel.Internal
 {
-	public class ARPFileDLOp : SimpleOperation<IARPFileDLOp>, IBelmevelPageDLOp
+	public class ARPFileDLOp : SimpleOperation<IARPFileDLOp>, IARPFileDLOp
 	{
 		private const string FILENAME_VIRTUALENTRY = "VirtualEntryPath";
 
@@ -124,7 +124,8 @@ namespace belmevel.Internal
 			entry.ID = FileID;
 			entry.Path = atFilepath;
 			entry.ItemType = ARPFileDBEntryType.Zip;
-			if(forEntry.CacheTime != null) { entry.LastModified = forEntry.CacheTime.Value; }
+			if(CacheInfo.LastModifiedTime != null) { entry.LastModified = CacheInfo.LastModifiedTime; }
+			else if(forEntry.CacheTime != null) { entry.LastModified = forEntry.CacheTime.Value; }
 			else { entry.LastModified = null; }
 				
 			if(!FileBridge.Save(entry, true, false)) { throw new Exception("Failed to migrate unpacked files for: " + FileID); }

@@ -39,7 +39,9 @@ namespace belmevel.Internal
 			while(tOp.MoveNext()) { curProgress = tOp.Progress; yield return false; }
 			if(!string.IsNullOrEmpty(tOp.Error)) { ErrorCode = ChannelListRequestErrorType.Request; throw new Exception("Failed to request channel list: " + tOp.Error); }
 			if(string.IsNullOrEmpty(tOp.ResponseText)) { ErrorCode = ChannelListRequestErrorType.NoData; throw new Exception("Failed to request channel list: no data appears to have been returned by the server."); }
-			ChannelCacheInfo[] parsedChannels = ParseServerResponse(tOp.ResponseText);
+			ChannelCacheInfo[] parsedChannels;
+			try { parsedChannels = ParseServerResponse(tOp.ResponseText); }
+			catch(Exception e) { ErrorCode = ChannelListRequestErrorType.ParseFail; throw new Exception("Failed to parse provided data: " + e.Message, e); }
 			if(parsedChannels == null || parsedChannels.Length == 0) { ErrorCode = ChannelListRequestErrorType.NoData; throw new Exception("Failed to parse provided data: " + tOp.ResponseText); }
 
 			ErrorCode = ChannelListRequestErrorType.None;
