@@ -16,7 +16,7 @@ namespace eldalio.Tests
 		{
 			this.platform = Engine.Platform;
 			Engine.Platform = RuntimePlatform.Android;
-			JavaSide.Calls.Clear();
+			AndroidJava.Calls.Clear();
 		}
 
 		[QnDTearDown]
@@ -34,7 +34,7 @@ namespace eldalio.Tests
 			bridge.RegisterForNotifications();
 			Assert.True(bridge.RemoteNoticationsEnabled);
 			StringAssert.StartsWith("APA91b", bridge.GetDeviceToken());
-			Assert.Contains("zenvoro.com.unitypush.UnityGCMRegistrar.init('YOUR_GCM_SENDER_ID', True)", JavaSide.Calls);
+			Assert.Contains("zenvoro.com.unitypush.UnityGCMRegistrar.init('YOUR_GCM_SENDER_ID', True)", AndroidJava.Calls);
 		}
 
 		[QnDTest]
