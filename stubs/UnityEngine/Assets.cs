@@ -19,6 +19,7 @@ namespace UnityEngine {
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode { get; set; }
 		public int anisoLevel { get; set; } = 1;
+		public int GetNativeTextureID() { return this.GetInstanceID(); }
 	}
 
 	public class Texture2D : Texture {

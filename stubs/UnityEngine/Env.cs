@@ -130,7 +130,7 @@ namespace UnityEngine {
 		public static bool autorotateToLandscapeRight { get; set; } = true;
 	}
 
-	public enum KeyCode { None = 0, Escape = 27, Space = 32, A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z }
+	public enum KeyCode { None = 0, Escape = 27, Space = 32, A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, RightShift = 303, LeftShift = 304 }
 
 	public class Gyroscope {
 		public bool enabled { get; set; }

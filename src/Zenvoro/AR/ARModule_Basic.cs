@@ -56,6 +56,11 @@ namespace Zenvoro.AR
 		/// A <see cref="System.Boolean"/>
 		/// </value>
 		public bool ModuleShouldDeactivateOnTrackingLost = true;
+		
+		/// <summary>
+		/// Specifies whether this module should activate itself when tracking is found again.
+		/// </summary>
+		public bool ModuleShouldActivateOnTrackingFound = true;
 			
 		
 		/// <summary>
@@ -143,10 +148,10 @@ namespace Zenvoro.AR
 		///
 		/// <inheritdoc cref="MonoARModule::ShouldActivateOnTrackingFound"/>
 		///
-		/// <seealso cref="ModuleShouldDeactivateOnTrackingLost"/>
+		/// <seealso cref="ModuleShouldActivateOnTrackingFound"/>
 		protected override bool ShouldActivateOnTrackingFound
 		{
-			get{ return ModuleShouldDeactivateOnTrackingLost; }
+			get{ return ModuleShouldActivateOnTrackingFound; }
 		}
 		
 		/// <summary>

@@ -77,7 +77,7 @@ namespace Zenvoro.AR.QCAR {
 		}
 		
 		public bool DestroyAllInactiveDataSets(bool destroyTrackables) {
-			var activeDataSets = GetActiveDataSets();
+			var activeDataSets = GetInactiveDataSets();
 			
 			bool allOk = true;
 			foreach (var dataSet in activeDataSets) {

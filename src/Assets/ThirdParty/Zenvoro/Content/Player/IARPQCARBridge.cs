@@ -1,5 +1,13 @@
 namespace Zenvoro.Content
 {
+	#region === Delegates ===
+
+	public delegate void TrackingDelegate(ITarget target, AR.IARTrackable trackable);
+	public delegate void TargetChangedDelegate(ITarget newTarget, ITarget prevTarget);
+	public delegate void TargetStateDelegate(ITarget target);
+	public delegate void TrackingModeChangedDelegate(ITarget target);
+	#endregion
+
 	public interface IARPQCARBridge
 	{
 		#region === Events ===

@@ -73,6 +73,11 @@ namespace Zenvoro.Content
 			
 			QCARHelper.AttemptToInitialise();
 			
+			while(QCARHelper.Initialized == false && initError == null)
+			{
+				yield return false;
+			}
+			
 			if(initError != null)
 			{
 				string msg;
@@ -111,11 +116,6 @@ namespace Zenvoro.Content
 				throw new ViewerException(msg, errorCode);
 			}
 			
-			while(QCARHelper.Initialized == false)
-			{
-				yield return false;
-			}
-
 			if(QCARHelper.ARCam != null)
 			{
 				Camera renderCamera = QCARHelper.ARCam;
@@ -249,6 +249,9 @@ namespace Zenvoro.Content
 			ARPQCARBridge.SharedInstance.TrackingModeChangedEvent 		+= new TrackingModeChangedDelegate(OnTrackingModeChangedEvent);
 			
 			QCARHelper.InitializationError += OnQCARInitializationError;
+			
+			ARModuleTrackableEventHandler.Trackable_Found 				+= new ARModuleTrackableEventHandler.TrackingEvent(OnTrackable_Found);
+			ARModuleTrackableEventHandler.Trackable_Lost 				+= new ARModuleTrackableEventHandler.TrackingEvent(OnTrackable_Lost);
 		}
 		
 		private void UnregisterListeners()
@@ -261,6 +264,19 @@ namespace Zenvoro.Content
 			ARPQCARBridge.SharedInstance.TrackingModeChangedEvent 		-= new TrackingModeChangedDelegate(OnTrackingModeChangedEvent);
 			
 			QCARHelper.InitializationError -= OnQCARInitializationError;
+			
+			ARModuleTrackableEventHandler.Trackable_Found 				-= new ARModuleTrackableEventHandler.TrackingEvent(OnTrackable_Found);
+			ARModuleTrackableEventHandler.Trackable_Lost 				-= new ARModuleTrackableEventHandler.TrackingEvent(OnTrackable_Lost);
+		}
+		
+		private void OnTrackable_Found(Vuforia.TrackableBehaviour trackable)
+		{
+			ARPQCARBridge.SharedController.NotifyTrackingFound(new QCARTrackableBehaviourWrapper(trackable));
+		}
+		
+		private void OnTrackable_Lost(Vuforia.TrackableBehaviour trackable)
+		{
+			ARPQCARBridge.SharedController.NotifyTrackingLost(new QCARTrackableBehaviourWrapper(trackable));
 		}
 				
 		private void OnTrackingFoundEvent(ITarget target, IARTrackable trackable)

@@ -1,0 +1,6 @@
+namespace Zenvoro.Content
+{
+	public interface ICameraController
+	{
+	}
+}

@@ -1,0 +1,14 @@
+namespace Zenvoro.Content
+{
+	public interface IWebCamController : ICameraController
+	{
+		#region === Get/Set Fields ===
+
+		bool Enabled
+		{
+			get;
+			set;
+		}
+		#endregion
+	}
+}
