@@ -5,6 +5,11 @@ using eldalio.Modules;
 
 namespace Zenvoro.Content
 {
+	#region === Delegates ===
+
+	public delegate void SceneViewer_TrackingSceneStateDelegate(ISceneViewer viewer, bool isTrackingScene);
+	#endregion
+
 	public interface ISceneViewer : IBasicModule, ILoaderModule
 	{
 		#region === Events ===
