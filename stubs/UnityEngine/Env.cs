@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine: application, log, preferences, screen, input, sensors and system info.
-// Folders and platform come from Engine's settings; sensors only hold the values that a console line sets.
+// Folders and platform come from Engine's settings; sensors only hold the values that a console line sets
+// (Input.ReadSensorLines).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -133,7 +134,8 @@ namespace UnityEngine {
 	public enum KeyCode { None = 0, Escape = 27, Space = 32, A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, RightShift = 303, LeftShift = 304 }
 
 	public class Gyroscope {
-		public bool enabled { get; set; }
+		bool on;
+		public bool enabled { get { return this.on; } set { this.on = value; if (value) Input.ReadSensorLines(); } }
 		public Quaternion attitude { get; set; } = Quaternion.identity;
 		public Vector3 rotationRate { get; set; }
 		public Vector3 rotationRateUnbiased { get; set; }
@@ -143,7 +145,8 @@ namespace UnityEngine {
 	}
 
 	public class Compass {
-		public bool enabled { get; set; }
+		bool on;
+		public bool enabled { get { return this.on; } set { this.on = value; if (value) Input.ReadSensorLines(); } }
 		public float magneticHeading { get; set; }
 		public float trueHeading { get; set; }
 		public float headingAccuracy { get; set; }
@@ -179,6 +182,27 @@ namespace UnityEngine {
 		public static bool GetKeyUp(KeyCode key) { return false; }
 		public static bool GetMouseButton(int button) { return false; }
 		public static bool GetMouseButtonDown(int button) { return false; }
+
+		/// <summary>While a sensor is on, console lines set it: "gyro X Y Z" (attitude, Euler degrees), "compass DEGREES [TRUE_DEGREES]".</summary>
+		internal static void ReadSensorLines() {
+			if (!Engine.ConsoleReaders.Contains(ReadSensorLine)) Engine.ConsoleReaders.Add(ReadSensorLine);
+		}
+
+		static bool ReadSensorLine(string line) {
+			string[] w = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			var v = new float[w.Length - 1];
+			for (int i = 1; i < w.Length; i++) {
+				if (!float.TryParse(w[i], NumberStyles.Float, CultureInfo.InvariantCulture, out v[i - 1])) return false;
+			}
+			if (w[0] == "gyro" && v.Length == 3) gyro.attitude = Quaternion.Euler(v[0], v[1], v[2]);
+			else if (w[0] == "compass" && (v.Length == 1 || v.Length == 2)) {
+				compass.magneticHeading = v[0];
+				compass.trueHeading = v[v.Length - 1];
+				compass.timestamp = Time.realtimeSinceStartup;
+			}
+			else return false;
+			return true;
+		}
 	}
 
 	public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }

@@ -50,7 +50,13 @@ namespace Vuforia {
 		public Transform ARCameraTransform { get; private set; }
 
 		internal void Init(Transform arCamera) { this.ARCameraTransform = arCamera; this.Initialized = true; }
-		internal void Deinit() { this.ARCameraTransform = null; this.Initialized = false; }
+		/// <summary>Deinitialising Vuforia drops the tracker's datasets.</summary>
+		internal void Deinit() {
+			this.ARCameraTransform = null;
+			this.Initialized = false;
+			ObjectTracker tracker = TrackerManager.Instance.GetTracker<ObjectTracker>();
+			if (tracker != null) foreach (DataSet d in tracker.GetDataSets()) { tracker.DeactivateDataSet(d); tracker.DestroyDataSet(d, true); }
+		}
 	}
 
 	public interface IVideoBackgroundEventHandler { void OnVideoBackgroundConfigChanged(); }
