@@ -5,7 +5,7 @@ namespace Zenvoro.Content
 	/// <summary>
 	/// Content load op.
 	/// </summary>
-	public interface IContentLoadOp : ICompletionChecker
+	public interface IContentLoadOp : ISimpleOp
 	{
 		#region === Get/Set Fields ===
 

@@ -1,0 +1,12 @@
+namespace Zenvoro.Content
+{
+	public interface ISceneContentInteraction_Pano
+	{
+		#region === Methods ===
+
+		void ShowPano();
+		void HidePano();
+
+		#endregion
+	}
+}
