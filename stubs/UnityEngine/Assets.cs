@@ -421,8 +421,9 @@ namespace UnityEngine {
 		public void CrossFade(string animation, float fadeLength) { this.Play(animation); }
 		public void CrossFade(string animation, float fadeLength, PlayMode mode) { this.Play(animation, mode); }
 		public AnimationState PlayQueued(string animation) { return this.PlayQueued(animation, QueueMode.CompleteOthers); }
-		public AnimationState PlayQueued(string animation, QueueMode queue) {
-			if (queue == QueueMode.PlayNow || !this.isPlaying) this.Play(animation); else this.queue.Add(animation);
+		public AnimationState PlayQueued(string animation, QueueMode queue) { return this.PlayQueued(animation, queue, PlayMode.StopSameLayer); }
+		public AnimationState PlayQueued(string animation, QueueMode queue, PlayMode mode) {
+			if (queue == QueueMode.PlayNow || !this.isPlaying) this.Play(animation, mode); else this.queue.Add(animation);
 			return this[animation];
 		}
 		public void Blend(string animation) { this.Play(animation); }

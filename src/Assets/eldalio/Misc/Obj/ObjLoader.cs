@@ -10,7 +10,7 @@ using eldalio.Operations;
 namespace eldalio.Misc.Obj
 {
 	/** Class for loading The wavefront Obj 3d object format */
-	public class ObjLoader : SimpleOperation<IObjLoader>
+	public class ObjLoader : SimpleOperation<IObjLoader>, IObjLoader
 	{
 		/* how much loading objs contributes to progress */
 		const float progressWorth_ObjFile = .75f;

@@ -40,10 +40,10 @@ namespace eldalio.Misc.Obj
         #endregion
 
         #region Colors
-        public Color AmbientColor { get { return GetNullableColor(Data.Ka, ObjMtlColor.White); } set { Data.Ka = value; } }
-        public Color DiffuseColor { get { return GetNullableColor(Data.Kd, ObjMtlColor.White); } set { Data.Kd = value; } }
-        public Color SpecColor { get { return GetNullableColor(Data.Ks, ObjMtlColor.White); } set { Data.Ks = value; } }
-        public Color TransmissionFilter { get { return GetNullableColor(Data.Tf, ObjMtlColor.White); } set { Data.Tf = value; } }
+        public Color AmbientColor { get { return GetNullableColor(Data.Ka, ObjMtlColor.White); } set { Data.Ka = (ObjMtlColor)value; } }
+        public Color DiffuseColor { get { return GetNullableColor(Data.Kd, ObjMtlColor.White); } set { Data.Kd = (ObjMtlColor)value; } }
+        public Color SpecColor { get { return GetNullableColor(Data.Ks, ObjMtlColor.White); } set { Data.Ks = (ObjMtlColor)value; } }
+        public Color TransmissionFilter { get { return GetNullableColor(Data.Tf, ObjMtlColor.White); } set { Data.Tf = (ObjMtlColor)value; } }
 
         public float Transparency { get { return Data.d ?? 1f; } set { Data.d = value; } }
         public float Dissolve { get { return Transparency; } set { Transparency = value; } }

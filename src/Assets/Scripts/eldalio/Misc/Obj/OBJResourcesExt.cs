@@ -167,5 +167,32 @@ namespace eldalio.Misc.Obj
 			}
 			return ret.ToArray();
 		}
+
+		/// <summary>
+		/// Sets the material's textures from the loaded textures named in it.
+		/// </summary>
+		/// <param name="mtl">Mtl.</param>
+		/// <param name="textures">Loaded textures, found by name.</param>
+		public static void AttachRelevantTextures<T>(this T mtl, Texture[] textures) where T : IObjMtl
+		{
+			if (mtl == null || textures == null)
+			{
+				return;
+			}
+			System.Func<string, Texture> find = (string texName) =>
+			{
+				return string.IsNullOrEmpty(texName) ? null : textures.FirstOrDefault(t => t != null && t.name == texName);
+			};
+
+			Texture tex;
+			if ((tex = find(mtl.AmbientTexName)) != null) { mtl.AmbientTex = tex; }
+			if ((tex = find(mtl.DiffuseTexName)) != null) { mtl.DiffuseTex = tex; }
+			if ((tex = find(mtl.SpecTexName)) != null) { mtl.SpecTex = tex; }
+			if ((tex = find(mtl.ShininessTexName)) != null) { mtl.ShininessTex = tex; }
+			if ((tex = find(mtl.TransparencyTexName)) != null) { mtl.TransparencyTex = tex; }
+			if ((tex = find(mtl.DisplacementTexName)) != null) { mtl.DisplacementTex = tex; }
+			if ((tex = find(mtl.DecalTexName)) != null) { mtl.DecalTex = tex; }
+			if ((tex = find(mtl.BumpTexName)) != null) { mtl.BumpTex = tex; }
+		}
   }
 }
