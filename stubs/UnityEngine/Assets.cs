@@ -160,8 +160,12 @@ namespace UnityEngine {
 		public int renderQueue { get; set; } = 2000;
 		public Color color { get { return this.GetColor("_Color"); } set { this.SetColor("_Color", value); } }
 		public Texture mainTexture { get { return this.GetTexture("_MainTex"); } set { this.SetTexture("_MainTex", value); } }
-		public Vector2 mainTextureScale { get; set; } = Vector2.one;
-		public Vector2 mainTextureOffset { get; set; }
+		public Vector2 mainTextureScale { get { return this.GetTextureScale("_MainTex"); } set { this.SetTextureScale("_MainTex", value); } }
+		public Vector2 mainTextureOffset { get { return this.GetTextureOffset("_MainTex"); } set { this.SetTextureOffset("_MainTex", value); } }
+		public void SetTextureOffset(string propertyName, Vector2 offset) { this.props[propertyName + "/offset"] = offset; }
+		public Vector2 GetTextureOffset(string propertyName) { return this.props.TryGetValue(propertyName + "/offset", out object v) && v is Vector2 o ? o : Vector2.zero; }
+		public void SetTextureScale(string propertyName, Vector2 scale) { this.props[propertyName + "/scale"] = scale; }
+		public Vector2 GetTextureScale(string propertyName) { return this.props.TryGetValue(propertyName + "/scale", out object v) && v is Vector2 o ? o : Vector2.one; }
 
 		/// <summary>Shaders are not parsed: every property a material is asked about is one it has.</summary>
 		public bool HasProperty(string propertyName) { return true; }
@@ -400,7 +404,15 @@ namespace UnityEngine {
 			this.RemoveClip(newName);
 			this.states.Add(new AnimationState { clip = clip, name = newName, wrapMode = clip.wrapMode });
 		}
-		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) { this.AddClip(clip, newName); }
+		/// <summary>Adds the frames firstFrame..lastFrame of the clip as a clip of its own, with the events that fall in them.</summary>
+		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) {
+			float from = firstFrame / clip.frameRate, to = lastFrame / clip.frameRate;
+			var part = new AnimationClip { name = newName, frameRate = clip.frameRate, wrapMode = clip.wrapMode, length = Math.Max(0f, to - from) };
+			foreach (AnimationEvent e in clip.clipEvents.Where(e => e.time >= from && e.time <= to)) {
+				part.AddEvent(new AnimationEvent { functionName = e.functionName, stringParameter = e.stringParameter, floatParameter = e.floatParameter, intParameter = e.intParameter, objectReferenceParameter = e.objectReferenceParameter, messageOptions = e.messageOptions, time = e.time - from });
+			}
+			this.AddClip(part, newName);
+		}
 		public void RemoveClip(string clipName) { this.states.RemoveAll(s => s.name == clipName); }
 		public void RemoveClip(AnimationClip clip) { this.states.RemoveAll(s => s.clip == clip); }
 

@@ -12,6 +12,8 @@ namespace UnityEngine {
 
 		public static float Abs(float f) { return Math.Abs(f); }
 		public static float Asin(float f) { return (float)Math.Asin(f); }
+		public static float Sin(float f) { return (float)Math.Sin(f); }
+		public static float Cos(float f) { return (float)Math.Cos(f); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
 		public static float Min(float a, float b) { return a < b ? a : b; }
 		public static int Min(int a, int b) { return a < b ? a : b; }

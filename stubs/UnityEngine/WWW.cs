@@ -40,6 +40,22 @@ namespace UnityEngine {
 				return t;
 			}
 		}
+		/// <summary>A clip of the downloaded sound: its length is read from a WAV header, other formats give no length.</summary>
+		public AudioClip GetAudioClip(bool threeD) {
+			byte[] b = this.bytes;
+			var clip = new AudioClip { name = Path.GetFileNameWithoutExtension(this.url) };
+			if (b.Length < 44 || System.Text.Encoding.ASCII.GetString(b, 0, 4) != "RIFF" || System.Text.Encoding.ASCII.GetString(b, 8, 4) != "WAVE") return clip;
+			clip.channels = BitConverter.ToInt16(b, 22);
+			clip.frequency = BitConverter.ToInt32(b, 24);
+			int frameBytes = Math.Max(1, clip.channels * BitConverter.ToInt16(b, 34) / 8);
+			for (int i = 12; i + 8 <= b.Length && i >= 12; i += 8 + BitConverter.ToInt32(b, i + 4)) {
+				if (System.Text.Encoding.ASCII.GetString(b, i, 4) != "data") continue;
+				clip.samples = BitConverter.ToInt32(b, i + 4) / frameBytes;
+				clip.length = (float)clip.samples / Math.Max(1, clip.frequency);
+				break;
+			}
+			return clip;
+		}
 		public AssetBundle assetBundle { get { return this.isDone ? AssetBundle.CreateFromMemory(this.bytes).assetBundle : null; } }
 		public void Dispose() { }
 
