@@ -66,6 +66,7 @@ namespace Zenvoro.Content.ARP
 		{
 			GameObject go = new GameObject(sceneName);
 			ARPScenePlayer player = go.AddComponent<ARPScenePlayer>();
+			player.SceneName = sceneName;
 			return player;
 		}
 
@@ -849,7 +850,7 @@ namespace Zenvoro.Content.ARP
 					loadingMaps.RemoveAt(op--);
 
 					//Error from LoadOp
-					if (loadOp != null && loadOp.Exception != null)
+					if (loadOp != null && loadOp.Error != null)
 					{
 						error = loadOp.Error;
 					}
