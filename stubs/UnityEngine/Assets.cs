@@ -464,6 +464,10 @@ namespace UnityEngine {
 		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(this.text); } }
 	}
 
+	public class ScriptableObject : Object {
+		public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T(); }
+	}
+
 	/// <summary>An asset bundle file here is a folder or a zip of assets by name: text, images, and prefabs the start program registered.</summary>
 	public class AssetBundle : Object {
 		internal readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
