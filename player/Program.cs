@@ -61,6 +61,7 @@ namespace Zenvoro.Player {
 			GameObject viewers = Inactive("SceneViewerManager");
 			Component viewerManager = Add(viewers, "Zenvoro.Content.ARP.SceneViewerManager");
 			Set(Add(viewers, "Zenvoro.Content.ARP.ARPSceneViewerEventHandlerBehaviour"), "ViewerManager", viewerManager);
+			Set(channelSequence, "ViewerManager", viewerManager);
 
 			GameObject app = Inactive("AppSequence");
 			Component appSequence = Add(app, "Zenvoro.Content.ARP.AppSequenceBehaviour");

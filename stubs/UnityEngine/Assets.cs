@@ -447,7 +447,7 @@ namespace UnityEngine {
 		public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0f; }
 		public void Sample() { }
 
-		void Update() {
+		internal void Advance() {
 			foreach (AnimationState s in this.states.ToArray()) {
 				if (!s.enabled) continue;
 				float from = s.time;

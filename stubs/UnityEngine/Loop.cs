@@ -65,6 +65,10 @@ namespace UnityEngine {
 				if (!mb.started) { mb.started = true; Call(mb, "Start"); }
 			}
 			foreach (MonoBehaviour mb in Behaviours()) Call(mb, "Update");
+			foreach (GameObject go in scene.ToArray()) {
+				if (!go.activeInHierarchy) continue;
+				foreach (Animation anim in go.components.OfType<Animation>().ToArray()) if (anim && anim.enabled) anim.Advance();
+			}
 			foreach (MonoBehaviour mb in Behaviours()) {
 				foreach (Invocation inv in mb.invocations.ToArray()) {
 					if (inv.Due > Time.time || !mb) continue;

@@ -22,7 +22,7 @@ namespace Zenvoro.Content.ARP
 			IContentConfig_Obj config = (IContentConfig_Obj)this.Config;
 			string path = config.FullFilePath;
 
-			ObjLoader loader = ObjLoader.LoaderForFilepath(path);
+			ObjLoader loader = ObjLoader.LoaderForFilepath(path, new Material(Shader.Find("Diffuse")));
 			if (config.LinesPerFrame != null)
 			{
 				loader.LinesPerFrame = config.LinesPerFrame.Value;
@@ -36,13 +36,10 @@ namespace Zenvoro.Content.ARP
 			{
 				loader.LHS = config.LHS.Value;
 			}
-			if (config.ForceIllum != null || config.FallbackIllum != null)
-			{
-				MaterialHelper helper = new MaterialHelper();
-				IlluminationModel? forced = (IlluminationModel?)config.ForceIllum;
-				IlluminationModel? fallback = (IlluminationModel?)config.FallbackIllum;
-				loader.GenerateMtlFactoryCB = mtl => helper.GenerateMaterial(mtl, forced, fallback);
-			}
+			IMaterialHelper helper = new MaterialHelper();
+			IlluminationModel? forced = (IlluminationModel?)config.ForceIllum;
+			IlluminationModel? fallback = (IlluminationModel?)config.FallbackIllum;
+			loader.GenerateMtlFactoryCB = mtl => helper.GenerateMaterial(mtl, forced, fallback);
 
 			while (loader.MoveNext())
 			{
@@ -58,6 +55,15 @@ namespace Zenvoro.Content.ARP
 			foreach (iLoadedObjContainer obj in loader.LoadedObjs)
 			{
 				obj.GameObject.transform.parent = root.transform;
+			}
+			ITransformConfig transformConfig = config.TransformConfig;
+			if (transformConfig != null && transformConfig.Position != null)
+			{
+				root.transform.localPosition = transformConfig.Position.Value;
+			}
+			if (transformConfig != null && transformConfig.Rotation != null)
+			{
+				root.transform.localRotation = transformConfig.Rotation.Value;
 			}
 
 			SceneContent_GameObject content = new SceneContent_GameObject(root, true);
