@@ -161,8 +161,12 @@ namespace UnityEngine {
 		public int renderQueue { get; set; } = 2000;
 		public Color color { get { return this.GetColor("_Color"); } set { this.SetColor("_Color", value); } }
 		public Texture mainTexture { get { return this.GetTexture("_MainTex"); } set { this.SetTexture("_MainTex", value); } }
-		public Vector2 mainTextureScale { get; set; } = Vector2.one;
-		public Vector2 mainTextureOffset { get; set; }
+		public Vector2 mainTextureScale { get { return this.GetTextureScale("_MainTex"); } set { this.SetTextureScale("_MainTex", value); } }
+		public Vector2 mainTextureOffset { get { return this.GetTextureOffset("_MainTex"); } set { this.SetTextureOffset("_MainTex", value); } }
+		public void SetTextureOffset(string propertyName, Vector2 offset) { this.props[propertyName + "/offset"] = offset; }
+		public Vector2 GetTextureOffset(string propertyName) { return this.props.TryGetValue(propertyName + "/offset", out object v) && v is Vector2 o ? o : Vector2.zero; }
+		public void SetTextureScale(string propertyName, Vector2 scale) { this.props[propertyName + "/scale"] = scale; }
+		public Vector2 GetTextureScale(string propertyName) { return this.props.TryGetValue(propertyName + "/scale", out object v) && v is Vector2 o ? o : Vector2.one; }
 
 		/// <summary>Shaders are not parsed: every property a material is asked about is one it has.</summary>
 		public bool HasProperty(string propertyName) { return true; }
@@ -239,6 +243,8 @@ namespace UnityEngine {
 		public Rect pixelInset { get; set; }
 		public Color color { get; set; } = Color.grey;
 	}
+
+	public class GUILayer : Behaviour { }
 
 	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 	[Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2 }
@@ -401,7 +407,15 @@ namespace UnityEngine {
 			this.RemoveClip(newName);
 			this.states.Add(new AnimationState { clip = clip, name = newName, wrapMode = clip.wrapMode });
 		}
-		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) { this.AddClip(clip, newName); }
+		/// <summary>Adds the frames firstFrame..lastFrame of the clip as a clip of its own, with the events that fall in them.</summary>
+		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) {
+			float from = firstFrame / clip.frameRate, to = lastFrame / clip.frameRate;
+			var part = new AnimationClip { name = newName, frameRate = clip.frameRate, wrapMode = clip.wrapMode, length = Math.Max(0f, to - from) };
+			foreach (AnimationEvent e in clip.clipEvents.Where(e => e.time >= from && e.time <= to)) {
+				part.AddEvent(new AnimationEvent { functionName = e.functionName, stringParameter = e.stringParameter, floatParameter = e.floatParameter, intParameter = e.intParameter, objectReferenceParameter = e.objectReferenceParameter, messageOptions = e.messageOptions, time = e.time - from });
+			}
+			this.AddClip(part, newName);
+		}
 		public void RemoveClip(string clipName) { this.states.RemoveAll(s => s.name == clipName); }
 		public void RemoveClip(AnimationClip clip) { this.states.RemoveAll(s => s.clip == clip); }
 
@@ -422,8 +436,9 @@ namespace UnityEngine {
 		public void CrossFade(string animation, float fadeLength) { this.Play(animation); }
 		public void CrossFade(string animation, float fadeLength, PlayMode mode) { this.Play(animation, mode); }
 		public AnimationState PlayQueued(string animation) { return this.PlayQueued(animation, QueueMode.CompleteOthers); }
-		public AnimationState PlayQueued(string animation, QueueMode queue) {
-			if (queue == QueueMode.PlayNow || !this.isPlaying) this.Play(animation); else this.queue.Add(animation);
+		public AnimationState PlayQueued(string animation, QueueMode queue) { return this.PlayQueued(animation, queue, PlayMode.StopSameLayer); }
+		public AnimationState PlayQueued(string animation, QueueMode queue, PlayMode mode) {
+			if (queue == QueueMode.PlayNow || !this.isPlaying) this.Play(animation, mode); else this.queue.Add(animation);
 			return this[animation];
 		}
 		public void Blend(string animation) { this.Play(animation); }
@@ -433,7 +448,7 @@ namespace UnityEngine {
 		public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0f; }
 		public void Sample() { }
 
-		void Update() {
+		internal void Advance() {
 			foreach (AnimationState s in this.states.ToArray()) {
 				if (!s.enabled) continue;
 				float from = s.time;
@@ -463,6 +478,10 @@ namespace UnityEngine {
 		public TextAsset(string text) { this.text = text; }
 		public string text { get; set; } = "";
 		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(this.text); } }
+	}
+
+	public class ScriptableObject : Object {
+		public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T(); }
 	}
 
 	/// <summary>An asset bundle file here is a folder or a zip of assets by name: text, images, and prefabs the start program registered.</summary>

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.IO;
-using Coherent.UI.Binding;
 using Zenvoro.Content.Cache;
 
 namespace Zenvoro.Content.ARP
@@ -47,7 +46,7 @@ namespace Zenvoro.Content.ARP
 
 		IEnumerator SetupLogic() {
 
-			belmevel.Internal.BelmevelResources eRes = belmevel.Internal.BelmevelResources.SharedInstance;
+			belmevel.Internal.BelmevelResources eRes = (belmevel.Internal.BelmevelResources)belmevel.Internal.BelmevelResources.SharedInstance;
 
 			string splashTexPath = null;
 			this.splashGO = new GameObject("Splash");
