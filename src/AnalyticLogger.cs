@@ -390,7 +390,7 @@ namespace Zenvoro.Content.ARP
                 TimeStamp = null;
             }
             
-            Log log = new Log(Params);
+            Log log = Log.Create(Params: Params);
             log.ID = ID;
             log.EventName = EventName;
             

@@ -347,7 +347,7 @@ namespace Zenvoro.Analytics {
 				return new string[0];
 			}
 			if(fileNames.Length > 1) {
-				Array.Sort<string>(fileNames);		//here we do a little trick so that we can quickly find the log with the largest index (which is the most recent according to our indexing scheme).
+				Array.Sort<string>(fileNames, (a, b) => a.Length != b.Length ? a.Length - b.Length : string.CompareOrdinal(a, b));		//here we do a little trick so that we can quickly find the log with the largest index (which is the most recent according to our indexing scheme).
 			}
 
 			//ensure we stick to directory pattern

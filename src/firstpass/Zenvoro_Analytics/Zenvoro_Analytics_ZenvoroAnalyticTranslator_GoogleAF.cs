@@ -302,7 +302,7 @@ namespace Zenvoro.Analytics {
 					}
 				}
 
-				if(!string.IsNullOrEmpty(www.Error)) {
+				if(www != null && !string.IsNullOrEmpty(www.Error)) {
 					throw new Exception("Failed to upload: " + log.ID + ": " + www.Error);
 				}
 			}

@@ -394,12 +394,12 @@ namespace Zenvoro.Analytics {
 					}
 				}
 
-				if(!string.IsNullOrEmpty(www.Error)) {
+				if(www != null && !string.IsNullOrEmpty(www.Error)) {
 					throw new Exception("Failed to upload: " + log.ID + ": " + www.Error);
 				}
 
 				//Had to do it, mixpanel is completely odd about error responses.
-				if(www.Text != "1") {
+				if(www != null && www.Text != "1") {
 					//1 corresponds to all is well
 					throw new AnalyticUploadException("Failed to upload: " + log.ID + ": mixpanel server rejected", AnalyticUploadException.ErrType.InvalidData);
 				}
