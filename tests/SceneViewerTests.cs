@@ -1,6 +1,9 @@
 using System.Collections;
+using System.IO;
+using belmevel.Internal;
 using NUnit.Framework;
 using UnityEngine;
+using Zenvoro.Coherent;
 using Zenvoro.Content;
 using Zenvoro.Content.ARP;
 
@@ -26,6 +29,7 @@ namespace eldalio.Tests
 		[QnDTearDown]
 		public void TearDown()
 		{
+			ConsoleInput.Output = null;
 			Engine.Platform = platform;
 			manager.ResetViewers();
 			Engine.StepUntil(() => !manager.IsSwitchingViewer, 5f);
@@ -75,6 +79,40 @@ namespace eldalio.Tests
 			Assert.True(ARPQCARBridge.SharedInstance.TargetIsInTriggerMode(target));
 			Assert.True(ARPQCARBridge.SharedController.ResetTargetTrackingMode(target));
 			Assert.AreEqual(false, tracking);
+		}
+
+		[QnDTest]
+		public IEnumerator StandardCameraMovesOnRequestAndReportsItsBearing()
+		{
+			StringWriter page = new StringWriter();
+			ConsoleInput.Output = page;
+			PlayerPrefs.SetString("CoherentUIResources", "../uiresources");
+			CoherentUIView view = new GameObject("PlatformView", typeof(Camera), typeof(CoherentUIView)).GetComponent<CoherentUIView>();
+			view.Page = "coui://uiresources/platform.html";
+			ARPCoherentControllerManager.SetCoherentBridge(CoherentBridgeManager.BridgeFor(view));
+			while (!page.ToString().Contains("FinishLoad"))
+			{
+				yield return null;
+			}
+			ConsoleInput.Type("DocumentReady");
+			new GameObject("JSMessageBridge").AddComponent<JSMessageBridgeBehaviour>();
+
+			TransformConfig transform = new TransformConfig();
+			transform.Position = new Vector3(0f, 1.5f, 0f);
+			ViewConfig_StandardCamera config = new ViewConfig_StandardCamera();
+			config.Name = "Cam";
+			config.ShouldGenerateCamera = true;
+			config.ComponentConfigs = new IComponentConfig[] { transform, new CompassConfig() };
+			yield return SwitchTo(config);
+			Assert.IsInstanceOf<ISceneViewer_StandardCamera>(switched);
+
+			ConsoleInput.Type("compass 45");
+			ConsoleInput.Type("InteractionReqP2 Cam Viewer SetCameraPosition 3 4");
+			while (!page.ToString().Contains("\"Viewer_Bearing\":45"))
+			{
+				yield return null;
+			}
+			Assert.AreEqual(new Vector3(3f, 1.5f, 4f), GameObject.Find("SceneViewer_StandardCamera-Cam").transform.position);
 		}
 
 		[QnDTest]

@@ -266,6 +266,7 @@ namespace UnityEngine {
 		public float depth { get; set; }
 		public int cullingMask { get; set; } = -1;
 		public bool orthographic { get; set; }
+		public bool isOrthoGraphic { get { return this.orthographic; } set { this.orthographic = value; } }
 		public float orthographicSize { get; set; } = 5f;
 		public float aspect { get { return (float)Screen.width / Screen.height; } set { } }
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
