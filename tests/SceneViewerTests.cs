@@ -60,7 +60,9 @@ namespace eldalio.Tests
 		[QnDTest]
 		public IEnumerator VuforiaViewerTracksTheSceneOfItsTargets()
 		{
-			yield return SwitchTo(VuforiaConfig(ARTrackingTests.Markers));
+			ARPUnpackOp op = ARPUnpackOp.ParseOpForUnpackedARP(ARPAppInfo.SupportAll, Application.dataPath + "/Tests/Zenvoro/Data/I/ARP/marker");
+			while (op.MoveNext()) {}
+			yield return SwitchTo(op.UnpackedManifest.GetAllViewConfigs()[0]);
 			Assert.IsInstanceOf<ISceneViewer_Vuforia>(switched);
 			CollectionAssert.AreEqual(new[] { "stones" }, ARPQCARBridge.SharedInstance.TargetNames);
 			bool? tracking = null;
@@ -70,7 +72,7 @@ namespace eldalio.Tests
 			ARTrackingTests.Type("track stones");
 			Assert.AreEqual(true, tracking);
 			ITarget target = ARPQCARBridge.SharedInstance.CurrentModuleTarget;
-			Assert.AreEqual("Scene1", target.RelevantContentName);
+			Assert.AreEqual("marker", target.RelevantContentName);
 			ARTrackingTests.Type("lose stones");
 			Assert.AreEqual(false, tracking);
 
