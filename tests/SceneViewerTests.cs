@@ -1,3 +1,4 @@
+// Issue 8: the viewer a scene asks for, switched by SceneViewerManager; Vuforia targets tracked from console lines.
 using System.Collections;
 using System.IO;
 using belmevel.Internal;
@@ -16,6 +17,7 @@ namespace eldalio.Tests
 		private ISceneViewer switched;
 		private ViewerErrorCode? failed;
 		private RuntimePlatform platform;
+		private StringWriter page;
 
 		[QnDSetup]
 		public void Setup()
@@ -35,6 +37,28 @@ namespace eldalio.Tests
 			Engine.StepUntil(() => !manager.IsSwitchingViewer, 5f);
 		}
 
+		/// <summary>The page (played on the console) and the message bridge, as the app has them.</summary>
+		private IEnumerator OpenPage()
+		{
+			page = new StringWriter();
+			ConsoleInput.Output = page;
+			PlayerPrefs.SetString("CoherentUIResources", "../uiresources");
+			CoherentUIView view = new GameObject("PlatformView", typeof(Camera), typeof(CoherentUIView)).GetComponent<CoherentUIView>();
+			view.Page = "coui://uiresources/platform.html";
+			ARPCoherentControllerManager.SetCoherentBridge(CoherentBridgeManager.BridgeFor(view));
+			yield return Until("FinishLoad");
+			ConsoleInput.Type("DocumentReady");
+			new GameObject("JSMessageBridge").AddComponent<JSMessageBridgeBehaviour>();
+		}
+
+		private IEnumerator Until(string printed)
+		{
+			while (!page.ToString().Contains(printed))
+			{
+				yield return null;
+			}
+		}
+
 		private IEnumerator SwitchTo(IViewConfig config)
 		{
 			Assert.True(manager.SwitchAndLoadViewer(config));
@@ -46,58 +70,53 @@ namespace eldalio.Tests
 
 		private static ViewConfig_Vuforia VuforiaConfig(string xmlPath)
 		{
-			MarkerConfig stones = new MarkerConfig();
-			stones.MarkerName = "stones";
-			stones.RelevantARPName = "Scene1";
-			ContentConfig_QCARDataset dataSet = new ContentConfig_QCARDataset(new ContentConfig("Markers", xmlPath));
-			dataSet.MarkerConfigs = new IMarkerConfig[] { stones };
 			ViewConfig_Vuforia config = new ViewConfig_Vuforia();
 			config.Name = "AR";
-			config.AddConfig(dataSet);
+			config.AddConfig(new ContentConfig_QCARDataset(new ContentConfig("Markers", xmlPath)));
 			return config;
 		}
 
 		[QnDTest]
-		public IEnumerator VuforiaViewerTracksTheSceneOfItsTargets()
+		public IEnumerator VuforiaSceneShowsWhileItsTargetIsTracked()
 		{
-			ARPUnpackOp op = ARPUnpackOp.ParseOpForUnpackedARP(ARPAppInfo.SupportAll, Application.dataPath + "/Tests/Zenvoro/Data/I/ARP/marker");
-			while (op.MoveNext()) {}
-			yield return SwitchTo(op.UnpackedManifest.GetAllViewConfigs()[0]);
+			yield return OpenPage();
+			BelmevelResources.DestroySharedInstance();
+			ChannelSequenceBehaviour channels = new GameObject("Channels").AddComponent<ChannelSequenceBehaviour>();
+			channels.ViewerManager = manager;
+			manager.gameObject.AddComponent<ARPSceneViewerEventHandlerBehaviour>();
+			ISyncUtil sync = BelmevelResources.SharedInstance.SyncUtil;
+			sync.ARPFileBridge.Save(new ARPFileDBEntry { ID = "f1", ItemType = ARPFileDBEntryType.Zip, Path = Application.dataPath + "/Tests/Zenvoro/Data/I/ARP/marker" });
+			sync.ManifestBridge.Save(new ManifestDBEntry { ID = "m1", IsOverride = true, FileIDs = new[] { "f1" } });
+			sync.SceneBridge.Save(new SceneDBEntry { ID = "marker", Name = "Marker", ManifestID = "m1" });
+			ChannelDBEntry channel = new ChannelDBEntry { ID = "c1", Name = "Channel", SceneIDs = new[] { "marker" } };
+			sync.ChannelBridge.Save(channel);
+			channels.StartLoadingChannelRequest(channel);
+			channels.StartLoadingARPContentsRequest("marker");
+			yield return Until("SceneReady marker");
 			Assert.IsInstanceOf<ISceneViewer_Vuforia>(switched);
 			CollectionAssert.AreEqual(new[] { "stones" }, ARPQCARBridge.SharedInstance.TargetNames);
-			bool? tracking = null;
-			switched.TrackingSceneStateChangedEvent += (viewer, isTracking) => tracking = isTracking;
-			yield return null;
+			IARPScenePlayer player = channels.LoadedARPPlayer;
+			Assert.False(player.IsShown);
 
 			ARTrackingTests.Type("track stones");
-			Assert.AreEqual(true, tracking);
-			ITarget target = ARPQCARBridge.SharedInstance.CurrentModuleTarget;
-			Assert.AreEqual("marker", target.RelevantContentName);
+			Assert.True(player.IsShown);
+			Assert.AreEqual("marker", ARPQCARBridge.SharedInstance.CurrentModuleTarget.RelevantContentName);
 			ARTrackingTests.Type("lose stones");
-			Assert.AreEqual(false, tracking);
+			Assert.False(player.IsShown);
 
-			Assert.True(ARPQCARBridge.SharedController.ActivateTargetTriggerMode(target));
-			Assert.AreEqual(true, tracking);
-			Assert.True(ARPQCARBridge.SharedInstance.TargetIsInTriggerMode(target));
-			Assert.True(ARPQCARBridge.SharedController.ResetTargetTrackingMode(target));
-			Assert.AreEqual(false, tracking);
+			ConsoleInput.Type("AR_SetTriggerMode");
+			yield return null;
+			Assert.True(player.IsShown);
+			Assert.True(ARPQCARBridge.SharedInstance.TargetIsInTriggerMode(ARPQCARBridge.SharedInstance.TargetForName("stones")));
+			ConsoleInput.Type("AR_ResetTrackingMode");
+			yield return null;
+			Assert.False(player.IsShown);
 		}
 
 		[QnDTest]
 		public IEnumerator StandardCameraMovesOnRequestAndReportsItsBearing()
 		{
-			StringWriter page = new StringWriter();
-			ConsoleInput.Output = page;
-			PlayerPrefs.SetString("CoherentUIResources", "../uiresources");
-			CoherentUIView view = new GameObject("PlatformView", typeof(Camera), typeof(CoherentUIView)).GetComponent<CoherentUIView>();
-			view.Page = "coui://uiresources/platform.html";
-			ARPCoherentControllerManager.SetCoherentBridge(CoherentBridgeManager.BridgeFor(view));
-			while (!page.ToString().Contains("FinishLoad"))
-			{
-				yield return null;
-			}
-			ConsoleInput.Type("DocumentReady");
-			new GameObject("JSMessageBridge").AddComponent<JSMessageBridgeBehaviour>();
+			yield return OpenPage();
 
 			TransformConfig transform = new TransformConfig();
 			transform.Position = new Vector3(0f, 1.5f, 0f);
@@ -110,10 +129,7 @@ namespace eldalio.Tests
 
 			ConsoleInput.Type("compass 45");
 			ConsoleInput.Type("InteractionReqP2 Cam Viewer SetCameraPosition 3 4");
-			while (!page.ToString().Contains("\"Viewer_Bearing\":45"))
-			{
-				yield return null;
-			}
+			yield return Until("\"Viewer_Bearing\":45");
 			Assert.AreEqual(new Vector3(3f, 1.5f, 4f), GameObject.Find("SceneViewer_StandardCamera-Cam").transform.position);
 		}
 
