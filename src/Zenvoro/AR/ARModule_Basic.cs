@@ -56,10 +56,6 @@ namespace Zenvoro.AR
 		/// A <see cref="System.Boolean"/>
 		/// </value>
 		public bool ModuleShouldDeactivateOnTrackingLost = true;
-		
-		/// <summary>
-		/// Specifies whether this module should activate itself when tracking is found again.
-		/// </summary>
 		public bool ModuleShouldActivateOnTrackingFound = true;
 			
 		
@@ -148,7 +144,7 @@ namespace Zenvoro.AR
 		///
 		/// <inheritdoc cref="MonoARModule::ShouldActivateOnTrackingFound"/>
 		///
-		/// <seealso cref="ModuleShouldActivateOnTrackingFound"/>
+		/// <seealso cref="ModuleShouldDeactivateOnTrackingLost"/>
 		protected override bool ShouldActivateOnTrackingFound
 		{
 			get{ return ModuleShouldActivateOnTrackingFound; }
