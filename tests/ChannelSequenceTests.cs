@@ -1,0 +1,129 @@
+// Issue 7: a downloaded channel and its scene loaded through ChannelSequenceBehaviour into a scene player, and the
+// scene's contents driven from the page (the Coherent UI stand-in plays the page on the console).
+using System.Collections;
+using System.IO;
+using System.Linq;
+using belmevel.Internal;
+using eldalio.Tests;
+using NUnit.Framework;
+using UnityEngine;
+using Zenvoro.Coherent;
+using Zenvoro.Content.ARP;
+
+[QnDTestFixture]
+public class ChannelSequenceTests
+{
+	private StringWriter page;
+	private ChannelSequenceBehaviour channels;
+	private IChannelDBEntry channel;
+
+	private string[] Lines { get { return this.page.ToString().Split('\n').Select(l => l.TrimEnd('\r')).ToArray(); } }
+
+	[QnDSetup]
+	public void Setup()
+	{
+		this.page = new StringWriter();
+		ConsoleInput.Output = this.page;
+		PlayerPrefs.SetString("CoherentUIResources", "../uiresources");
+		BelmevelResources.DestroySharedInstance();
+	}
+
+	[QnDTearDown]
+	public void TearDown()
+	{
+		ConsoleInput.Output = null;
+	}
+
+	private IEnumerator Until(string line)
+	{
+		while (!this.Lines.Any(l => l.StartsWith(line)))
+		{
+			yield return null;
+		}
+	}
+
+	/// The page, the message bridge, the viewers and the channel sequence as the Main level holds them, and a
+	/// downloaded channel of one scene (the test scene folder) in the databases.
+	private IEnumerator Start()
+	{
+		CoherentUIView view = new GameObject("PlatformView", typeof(Camera), typeof(CoherentUIView)).GetComponent<CoherentUIView>();
+		view.Page = "coui://uiresources/platform.html";
+		ARPCoherentControllerManager.SetCoherentBridge(CoherentBridgeManager.BridgeFor(view));
+		yield return this.Until("FinishLoad");
+		ConsoleInput.Type("DocumentReady");
+		yield return this.Until("DocumentReadyReceived");
+		new GameObject("JSMessages", typeof(JSMessageBridgeBehaviour));
+		this.channels = new GameObject("Channels").AddComponent<ChannelSequenceBehaviour>();
+		GameObject viewers = new GameObject("Viewers");
+		this.channels.ViewerManager = viewers.AddComponent<SceneViewerManager>();
+		viewers.AddComponent<ARPSceneViewerEventHandlerBehaviour>();
+
+		ISyncUtil sync = BelmevelResources.SharedInstance.SyncUtil;
+		sync.ARPFileBridge.Save(new ARPFileDBEntry { ID = "f1", ItemType = ARPFileDBEntryType.Zip, Path = Application.dataPath + "/Tests/ARP/Data/I/Scene" });
+		sync.ManifestBridge.Save(new ManifestDBEntry { ID = "m1", IsOverride = true, FileIDs = new[] { "f1" } });
+		sync.SceneBridge.Save(new SceneDBEntry { ID = "s1", Name = "Scene", ManifestID = "m1" });
+		this.channel = new ChannelDBEntry { ID = "c1", Name = "Channel", SceneIDs = new[] { "s1" } };
+		sync.ChannelBridge.Save(this.channel);
+	}
+
+	[QnDTest]
+	public IEnumerator TestChannelLoadsAndUnloads()
+	{
+		yield return this.Start();
+		this.channels.StartLoadingChannelRequest(new ChannelDBEntry { ID = "c2", SceneIDs = new string[0] });
+		yield return this.Until("OnChannelLoadFailed c2");
+
+		this.channels.StartLoadingChannelRequest(this.channel);
+		yield return this.Until("OnChannelLoadCompleted c1");
+		Assert.That(this.channels.CurrentState, Is.EqualTo(ChannelState.Loaded));
+		Assert.That(this.channels.LoadedChannel.ManifestForARP("s1").GetAllContentConfigs().Length, Is.EqualTo(4));
+
+		this.channels.StartUnloadingChannelRequest();
+		yield return this.Until("OnChannelUnloadCompleted c1");
+		Assert.That(this.channels.CurrentState, Is.EqualTo(ChannelState.Unloaded));
+		Assert.That(this.Lines, Has.Member("OnChannelUnloadStarted c1"));
+	}
+
+	[QnDTest]
+	public IEnumerator TestSceneLoadsItsContentsAndUnloads()
+	{
+		yield return this.Start();
+		this.channels.StartLoadingChannelRequest(this.channel);
+		this.channels.StartLoadingARPContentsRequest("s9");
+		yield return this.Until("OnSceneLoadFailed s9");
+
+		this.channels.StartLoadingARPContentsRequest("s1");
+		yield return this.Until("SceneReady s1");
+		Assert.That(this.Lines, Has.Member("OnSceneLoadCompleted s1"));
+		Assert.That(this.Lines.Count(l => l.StartsWith("OnSceneContentLoadCompleted s1 ")), Is.EqualTo(3));
+		Assert.True(this.channels.LoadedARPPlayer.IsShown);
+
+		ConsoleInput.Type("InteractionReqP1 s1 SceneController LoadContent pano");
+		yield return this.Until("OnSceneContentLoadCompleted s1 pano");
+
+		this.channels.StartUnloadingARPContentsRequest();
+		yield return this.Until("OnSceneUnloadCompleted s1");
+		Assert.That(this.Lines.Count(l => l.StartsWith("OnSceneContentUnloadCompleted s1 ")), Is.EqualTo(4));
+		Assert.Null(this.channels.LoadedARPPlayer);
+	}
+
+	[QnDTest]
+	public IEnumerator TestPageDrivesTheSceneContents()
+	{
+		yield return this.Start();
+		this.channels.StartLoadingChannelRequest(this.channel);
+		this.channels.StartLoadingARPContentsRequest("s1");
+		yield return this.Until("SceneReady s1");
+
+		ConsoleInput.Type("InteractionReqP1 \"\" Anim Play spin");
+		yield return this.Until("OnAnimComplete spin");
+		Assert.That(this.Lines, Has.Member("OnAnimStart spin"));
+		ConsoleInput.Type("PlayVideo clip");
+		yield return this.Until("OnVideoStarted clip");
+		ConsoleInput.Type("StopVideo clip");
+		yield return this.Until("OnVideoStopped clip");
+		ConsoleInput.Type("PlaySound sound");
+		yield return null;
+		Assert.True(GameObject.Find("sound").GetComponent<AudioSource>().isPlaying);
+	}
+}
