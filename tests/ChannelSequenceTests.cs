@@ -76,7 +76,7 @@ public class ChannelSequenceTests
 		this.channels.StartLoadingChannelRequest(this.channel);
 		yield return this.Until("OnChannelLoadCompleted c1");
 		Assert.That(this.channels.CurrentState, Is.EqualTo(ChannelState.Loaded));
-		Assert.That(this.channels.LoadedChannel.ManifestForARP("s1").GetAllContentConfigs().Length, Is.EqualTo(4));
+		Assert.That(this.channels.LoadedChannel.ManifestForARP("s1").GetAllContentConfigs().Length, Is.EqualTo(6));
 
 		this.channels.StartUnloadingChannelRequest();
 		yield return this.Until("OnChannelUnloadCompleted c1");
@@ -95,7 +95,7 @@ public class ChannelSequenceTests
 		this.channels.StartLoadingARPContentsRequest("s1");
 		yield return this.Until("SceneReady s1");
 		Assert.That(this.Lines, Has.Member("OnSceneLoadCompleted s1"));
-		Assert.That(this.Lines.Count(l => l.StartsWith("OnSceneContentLoadCompleted s1 ")), Is.EqualTo(3));
+		Assert.That(this.Lines.Count(l => l.StartsWith("OnSceneContentLoadCompleted s1 ")), Is.EqualTo(5));
 		Assert.True(this.channels.LoadedARPPlayer.IsShown);
 
 		ConsoleInput.Type("InteractionReqP1 s1 SceneController LoadContent pano");
@@ -103,7 +103,7 @@ public class ChannelSequenceTests
 
 		this.channels.StartUnloadingARPContentsRequest();
 		yield return this.Until("OnSceneUnloadCompleted s1");
-		Assert.That(this.Lines.Count(l => l.StartsWith("OnSceneContentUnloadCompleted s1 ")), Is.EqualTo(4));
+		Assert.That(this.Lines.Count(l => l.StartsWith("OnSceneContentUnloadCompleted s1 ")), Is.EqualTo(6));
 		Assert.Null(this.channels.LoadedARPPlayer);
 	}
 
@@ -125,5 +125,11 @@ public class ChannelSequenceTests
 		ConsoleInput.Type("PlaySound sound");
 		yield return null;
 		Assert.True(GameObject.Find("sound").GetComponent<AudioSource>().isPlaying);
+		Assert.That(this.Lines.Single(l => l.StartsWith("LoadSceneUI ui ")), Does.EndWith("/Scene/ui/index.html true"));
+		ConsoleInput.Type("OpenWebPage site");
+		yield return this.Until("ShowOverlay http://127.0.0.1/site");
+		this.channels.StartUnloadingChannelRequest();
+		yield return this.Until("OnChannelUnloadCompleted c1");
+		Assert.That(this.Lines, Has.Member("HideOverlay").And.Member("UnloadSceneUI"));
 	}
 }
