@@ -15,7 +15,6 @@ public class ChannelSequenceTests
 {
 	private StringWriter page;
 	private ChannelSequenceBehaviour channels;
-	private IChannelDBEntry channel;
 
 	private string[] Lines { get { return this.page.ToString().Split('\n').Select(l => l.TrimEnd('\r')).ToArray(); } }
 
@@ -42,8 +41,8 @@ public class ChannelSequenceTests
 		}
 	}
 
-	/// The page, the message bridge, the viewers and the channel sequence as the Main level holds them, and a
-	/// downloaded channel of one scene (the test scene folder) in the databases.
+	/// The page, the message bridge and the Main level's channel, viewer and app sequences, and in the databases a
+	/// downloaded channel c1 of one scene (the test scene folder) and a channel c2 whose scene is not downloaded.
 	private IEnumerator Start()
 	{
 		CoherentUIView view = new GameObject("PlatformView", typeof(Camera), typeof(CoherentUIView)).GetComponent<CoherentUIView>();
@@ -53,46 +52,60 @@ public class ChannelSequenceTests
 		ConsoleInput.Type("DocumentReady");
 		yield return this.Until("DocumentReadyReceived");
 		new GameObject("JSMessages", typeof(JSMessageBridgeBehaviour));
-		this.channels = new GameObject("Channels").AddComponent<ChannelSequenceBehaviour>();
-		GameObject viewers = new GameObject("Viewers");
+		this.channels = new GameObject("ChannelSequence").AddComponent<ChannelSequenceBehaviour>();
+		GameObject viewers = new GameObject("SceneViewerManager");
 		this.channels.ViewerManager = viewers.AddComponent<SceneViewerManager>();
 		viewers.AddComponent<ARPSceneViewerEventHandlerBehaviour>();
+		GameObject app = new GameObject("AppSequence");
+		app.SetActive(false);
+		AppSequenceBehaviour appSequence = app.AddComponent<AppSequenceBehaviour>();
+		appSequence.ContentController = this.channels;
+		app.AddComponent<ChannelListBridgeBehaviour>();
+		app.AddComponent<SyncMessageHandlerBehaviour>().AppSequenceMgr = appSequence;
+		app.SetActive(true);
 
 		ISyncUtil sync = BelmevelResources.SharedInstance.SyncUtil;
 		sync.ARPFileBridge.Save(new ARPFileDBEntry { ID = "f1", ItemType = ARPFileDBEntryType.Zip, Path = Application.dataPath + "/Tests/ARP/Data/I/Scene" });
 		sync.ManifestBridge.Save(new ManifestDBEntry { ID = "m1", IsOverride = true, FileIDs = new[] { "f1" } });
 		sync.SceneBridge.Save(new SceneDBEntry { ID = "s1", Name = "Scene", ManifestID = "m1" });
-		this.channel = new ChannelDBEntry { ID = "c1", Name = "Channel", SceneIDs = new[] { "s1" } };
-		sync.ChannelBridge.Save(this.channel);
+		sync.ChannelBridge.Save(new ChannelDBEntry { ID = "c1", Name = "Channel", SceneIDs = new[] { "s1" } });
+		sync.ChannelBridge.Save(new ChannelDBEntry { ID = "c2", Name = "Partly downloaded", SceneIDs = new[] { "s1", "s2" } });
+	}
+
+	private IEnumerator LoadChannel(string id)
+	{
+		PlayerPrefs.SetString("AppSequenceBehaviour.LastLoadedID", id);
+		ConsoleInput.Type("LoadLastLoadedChannel");
+		yield return this.Until("OnChannelLoad");
 	}
 
 	[QnDTest]
-	public IEnumerator TestChannelLoadsAndUnloads()
+	public IEnumerator TestChannelLoadsAndUnloadsFromThePage()
 	{
 		yield return this.Start();
-		this.channels.StartLoadingChannelRequest(new ChannelDBEntry { ID = "c2", SceneIDs = new string[0] });
+		yield return this.LoadChannel("c2");
 		yield return this.Until("OnChannelLoadFailed c2");
 
-		this.channels.StartLoadingChannelRequest(this.channel);
+		yield return this.LoadChannel("c1");
 		yield return this.Until("OnChannelLoadCompleted c1");
 		Assert.That(this.channels.CurrentState, Is.EqualTo(ChannelState.Loaded));
 		Assert.That(this.channels.LoadedChannel.ManifestForARP("s1").GetAllContentConfigs().Length, Is.EqualTo(6));
 
-		this.channels.StartUnloadingChannelRequest();
+		ConsoleInput.Type("ShutdownChannel");
 		yield return this.Until("OnChannelUnloadCompleted c1");
 		Assert.That(this.channels.CurrentState, Is.EqualTo(ChannelState.Unloaded));
-		Assert.That(this.Lines, Has.Member("OnChannelUnloadStarted c1"));
+		Assert.That(this.Lines, Has.Member("OnChannelUnloadStarted c1").And.Member("OnReturnToLandingPage"));
 	}
 
 	[QnDTest]
-	public IEnumerator TestSceneLoadsItsContentsAndUnloads()
+	public IEnumerator TestSceneLoadsItsContentsAndUnloadsFromThePage()
 	{
 		yield return this.Start();
-		this.channels.StartLoadingChannelRequest(this.channel);
-		this.channels.StartLoadingARPContentsRequest("s9");
+		yield return this.LoadChannel("c1");
+		ConsoleInput.Type("RequestLoadScene s9");
 		yield return this.Until("OnSceneLoadFailed s9");
 
-		this.channels.StartLoadingARPContentsRequest("s1");
+		ConsoleInput.Type("RequestLoadScene s1");
 		yield return this.Until("SceneReady s1");
 		Assert.That(this.Lines, Has.Member("OnSceneLoadCompleted s1"));
 		Assert.That(this.Lines.Count(l => l.StartsWith("OnSceneContentLoadCompleted s1 ")), Is.EqualTo(5));
@@ -101,7 +114,7 @@ public class ChannelSequenceTests
 		ConsoleInput.Type("InteractionReqP1 s1 SceneController LoadContent pano");
 		yield return this.Until("OnSceneContentLoadCompleted s1 pano");
 
-		this.channels.StartUnloadingARPContentsRequest();
+		ConsoleInput.Type("ShutdownScene");
 		yield return this.Until("OnSceneUnloadCompleted s1");
 		Assert.That(this.Lines.Count(l => l.StartsWith("OnSceneContentUnloadCompleted s1 ")), Is.EqualTo(6));
 		Assert.Null(this.channels.LoadedARPPlayer);
@@ -111,8 +124,8 @@ public class ChannelSequenceTests
 	public IEnumerator TestPageDrivesTheSceneContents()
 	{
 		yield return this.Start();
-		this.channels.StartLoadingChannelRequest(this.channel);
-		this.channels.StartLoadingARPContentsRequest("s1");
+		yield return this.LoadChannel("c1");
+		ConsoleInput.Type("RequestLoadScene s1");
 		yield return this.Until("SceneReady s1");
 
 		ConsoleInput.Type("InteractionReqP1 \"\" Anim Play spin");
@@ -128,7 +141,7 @@ public class ChannelSequenceTests
 		Assert.That(this.Lines.Single(l => l.StartsWith("LoadSceneUI ui ")), Does.EndWith("/Scene/ui/index.html true"));
 		ConsoleInput.Type("OpenWebPage site");
 		yield return this.Until("ShowOverlay http://127.0.0.1/site");
-		this.channels.StartUnloadingChannelRequest();
+		ConsoleInput.Type("ShutdownChannel");
 		yield return this.Until("OnChannelUnloadCompleted c1");
 		Assert.That(this.Lines, Has.Member("HideOverlay").And.Member("UnloadSceneUI"));
 	}
