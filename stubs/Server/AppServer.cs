@@ -1,5 +1,6 @@
 // Stand-in for the AR player's app server: serves the files of a data folder over HTTP on 127.0.0.1
 // with Last-Modified, answers 304 to If-Modified-Since, and serves NAME.zip zipped from the folder NAME/.
+// It takes any host name (the analytics hosts come through the http_proxy setting), from local clients only.
 using System;
 using System.Globalization;
 using System.IO;
@@ -16,11 +17,12 @@ namespace Zenvoro.Server {
 		public AppServer(int port, string dataDir) {
 			this.Port = port;
 			this.DataDir = Path.GetFullPath(dataDir);
-			this.listener.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
+			this.listener.Prefixes.Add(string.Format("http://+:{0}/", port));
 		}
 
 		public int Port { get; }
 		public string DataDir { get; }
+		public string HitsFile { get; set; } = "analytics-hits.log";
 
 		public void Start() {
 			this.listener.Start();
@@ -43,6 +45,13 @@ namespace Zenvoro.Server {
 		void Answer(HttpListenerContext ctx) {
 			HttpListenerResponse resp = ctx.Response;
 			try {
+				if (!IPAddress.IsLoopback(ctx.Request.RemoteEndPoint.Address)) {
+					resp.Abort();
+					return;
+				}
+				if (AnalyticsHits.Answer(ctx, this.HitsFile)) {
+					return;
+				}
 				string path = Path.GetFullPath(Path.Combine(this.DataDir, Uri.UnescapeDataString(ctx.Request.Url.AbsolutePath).TrimStart('/')));
 				string folder = path.EndsWith(".zip", StringComparison.OrdinalIgnoreCase) ? path.Substring(0, path.Length - 4) : null;
 				DateTime modified;
