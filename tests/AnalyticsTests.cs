@@ -42,6 +42,7 @@ public class AnalyticsTests
 	private const string Google = "{\"Provider\":\"Google\",\"API_Key\":\"UA-1\",\"Server_Url\":\"http://ga\",\"Checklist\":\"All\"}";
 	private AppServer server;
 	private StringWriter page;
+	private RuntimePlatform platform = Engine.Platform;
 
 	private static ARPlatformAnalytics Platform { get { return ARPlatformAnalytics.SharedInstance; } }
 	private static string HitsFile { get { return Application.temporaryCachePath + "/hits.log"; } }
@@ -52,6 +53,8 @@ public class AnalyticsTests
 	{
 		Platform.InitLoggers(null, null);
 		ConsoleInput.Output = null;
+		Engine.Platform = this.platform;
+		Brilarex.Utils.NotificationUtilManager.DestroySharedInstance();
 		BelmevelResources.DestroySharedInstance();
 		if (this.server != null)
 		{
@@ -154,9 +157,12 @@ public class AnalyticsTests
 	}
 
 	[QnDTest]
-	public IEnumerator Page_LogsAndUserPropertiesReachMixpanel()
+	public IEnumerator Page_LogsUserPropertiesAndPushTokenReachMixpanel()
 	{
 		this.StartServer();
+		Engine.Platform = RuntimePlatform.Android;
+		new GameObject("Push", typeof(MixpanelPushBehaviour));
+		yield return null;
 		Platform.InitLoggers(Configs(Mixpanel), null);
 		Platform.StartSession();
 		yield return this.OpenPage();
@@ -169,6 +175,7 @@ public class AnalyticsTests
 			yield return null;
 		}
 		string[] hits = Hits.Split('\n');
+		StringAssert.Contains("\"$union\": {\"$android_devices\": [\"APA91b", Hits);
 		StringAssert.Contains("\"message\":\"mymsg\",\"a\":\"1\"", hits.First(h => h.StartsWith("mixpanel track {\"event\":\"myevent\"")));
 		StringAssert.Contains("\"message\":\"pagemsg\"", hits.First(h => h.Contains("\"event\":\"pageevent\"")));
 	}
