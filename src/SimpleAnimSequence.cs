@@ -1,4 +1,5 @@
 using UnityEngine;
+using Zenvoro.Content;
 
 namespace eldalio.Misc
 {
