@@ -45,6 +45,7 @@ namespace Zenvoro.Player {
 			prefab.AddComponent<Camera>();
 			Set(Add(prefab, "CoherentUIView"), "Page", ShellPage);
 			Engine.MakePrefab(prefab);
+			Activate(prefab);
 
 			GameObject setup = Inactive("Setup");
 			Component installer = Add(setup, "Zenvoro.Content.CoherentInstaller");

@@ -49,6 +49,12 @@ namespace Zenvoro.Server {
 				if (!path.StartsWith(this.DataDir + Path.DirectorySeparatorChar)) {
 					resp.StatusCode = 403;
 				}
+				else if (path == Path.Combine(this.DataDir, PageList.Path)) {
+					byte[] json = PageList.Json(this.DataDir, ctx.Request.Url.GetLeftPart(UriPartial.Authority));
+					resp.ContentType = "application/json";
+					resp.ContentLength64 = json.Length;
+					resp.OutputStream.Write(json, 0, json.Length);
+				}
 				else if (File.Exists(path)) {
 					modified = File.GetLastWriteTimeUtc(path);
 					this.Send(ctx, modified, () => File.ReadAllBytes(path));
@@ -83,7 +89,7 @@ namespace Zenvoro.Server {
 			ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
 		}
 
-		static byte[] Zip(string folder, string[] files) {
+		internal static byte[] Zip(string folder, string[] files) {
 			using (var ms = new MemoryStream()) {
 				using (var zip = new ZipArchive(ms, ZipArchiveMode.Create)) {
 					foreach (string f in files) zip.CreateEntryFromFile(f, Path.GetRelativePath(folder, f).Replace('\\', '/'));

@@ -2,9 +2,11 @@
 // Engine.Step hands one line per frame to the stand-ins that read the console (Engine.ConsoleReaders: the
 // Coherent UI page, Vuforia targets, ...); a line that none of them claims is reported. What the stand-ins
 // show (page events, dialogs) is printed through WriteLine. Two lines are the console's own: "wait SECONDS"
-// holds the lines after it for that long, "wait NAME [SECONDS]" until a printed line starts with NAME.
+// holds the lines after it for that long, "wait NAME [SECONDS]" until a line starting with NAME is printed (or
+// was, since the line before it was taken).
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Threading;
@@ -14,6 +16,7 @@ namespace UnityEngine {
 	public static class ConsoleInput {
 		static readonly ConcurrentQueue<string> pending = new ConcurrentQueue<string>();
 		static readonly object printLock = new object();
+		static readonly List<string> printedSinceLastLine = new List<string>();
 		static string waitFor;
 		static float waitUntil = -1f;
 
@@ -39,12 +42,14 @@ namespace UnityEngine {
 				TextWriter o = Output ?? Console.Out;
 				o.WriteLine(line);
 				o.Flush();
+				printedSinceLastLine.Add(line);
 				if (waitFor != null && (line == waitFor || line.StartsWith(waitFor + " ", StringComparison.Ordinal))) { waitFor = null; waitUntil = -1f; }
 			}
 		}
 
 		internal static void Clear() {
 			while (pending.TryDequeue(out string _)) { }
+			lock (printLock) printedSinceLastLine.Clear();
 			waitFor = null;
 			waitUntil = -1f;
 		}
@@ -60,11 +65,19 @@ namespace UnityEngine {
 			line = line.Trim();
 			if (line.Length == 0 || line.StartsWith("#")) return;
 			string[] words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			bool printed;
+			lock (printLock) {
+				printed = words.Length > 1 && printedSinceLastLine.Exists(l => l == words[1] || l.StartsWith(words[1] + " ", StringComparison.Ordinal));
+				printedSinceLastLine.Clear();
+			}
 			if (words[0] == "wait" && words.Length > 1) {
 				float seconds;
 				bool timed = float.TryParse(words[words.Length - 1], NumberStyles.Float, CultureInfo.InvariantCulture, out seconds);
-				if (!timed || words.Length > 2) waitFor = words[1];
-				waitUntil = Time.realtimeSinceStartup + (timed ? seconds : 60f);
+				if (timed && words.Length == 2) waitUntil = Time.realtimeSinceStartup + seconds;
+				else if (!printed) {
+					waitFor = words[1];
+					waitUntil = Time.realtimeSinceStartup + (timed ? seconds : 60f);
+				}
 				return;
 			}
 			foreach (Func<string, bool> reader in Engine.ConsoleReaders.ToArray()) {
