@@ -386,7 +386,7 @@ namespace Zenvoro.Content
 
 		#region Event Raising
 
-		protected void RaiseContentInteractionEvent(string category, string eventName, params object[] parameters)
+		private void RaiseContentInteractionEvent(string category, string eventName, params object[] parameters)
 		{
 			if (this.ContentInteractionEvent != null)
 			{

@@ -1,9 +1,11 @@
 namespace belmevel.Internal
 {
-	/// <summary>The dlStatus of a finished channel or scene download: whether a newer version was there and fetched.</summary>
+	/// <summary>
+	/// The dlStatus of the sync manager's download-completed events: Available when new files came down.
+	/// </summary>
 	public enum BelmevelDownloadStatus
 	{
-		Unavailable = 0,
+		UpToDate = 0,
 		Available = 1
 	}
 }
