@@ -174,12 +174,12 @@ namespace Coherent.UI.Mobile {
 			return url;
 		}
 
-		static readonly JsonSerializerOptions json = new JsonSerializerOptions { IncludeFields = true };
+		static readonly JsonSerializerOptions json = new JsonSerializerOptions { IncludeFields = true, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
 		internal static string Format(object a) {
 			switch (a) {
 				case null: return "null";
-				case string s: return s.Length == 0 || s.Any(c => char.IsWhiteSpace(c) || c == '"') ? JsonSerializer.Serialize(s) : s;
+				case string s: return s.Length == 0 || s.Any(c => char.IsWhiteSpace(c) || c == '"') ? JsonSerializer.Serialize(s, json) : s;
 				case bool b: return b ? "true" : "false";
 				case IFormattable f when a.GetType().IsPrimitive: return f.ToString(null, CultureInfo.InvariantCulture);
 				case Enum e: return Convert.ToInt32(e).ToString(CultureInfo.InvariantCulture);

@@ -255,6 +255,7 @@ namespace UnityEngine {
 	public class Camera : Behaviour {
 		static readonly List<Camera> cameras = new List<Camera>();
 		public Camera() { cameras.Add(this); }
+		internal override Component CloneComponent() { var c = (Camera)base.CloneComponent(); cameras.Add(c); return c; }
 
 		public static Camera main { get { return allCameras.FirstOrDefault(c => c.tag == "MainCamera") ?? allCameras.FirstOrDefault(); } }
 		public static Camera current { get { return main; } }

@@ -39,7 +39,7 @@ namespace UnityEngine {
 		}
 
 		/// <summary>Opening a URL is recorded on the console: there is no browser to open.</summary>
-		public static void OpenURL(string url) { Console.WriteLine("[OpenURL] " + url); }
+		public static void OpenURL(string url) { ConsoleInput.WriteLine("[OpenURL] " + url); }
 		public static void Quit() { Engine.QuitRequested = true; }
 
 		static string Dir(string path) { Directory.CreateDirectory(path); return path; }
