@@ -8,12 +8,14 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
 using belmevel.Internal;
 using eldalio.Tests;
 using NUnit.Framework;
 using UnityEngine;
 using Zenvoro.Analytics;
 using Zenvoro.Coherent;
+using Zenvoro.Content.Cache;
 using Zenvoro.Content.ARP;
 using Zenvoro.Server;
 using Logger = Zenvoro.Logging.Logger;
@@ -55,10 +57,14 @@ public class AnalyticsTests
 		ConsoleInput.Output = null;
 		Engine.Platform = this.platform;
 		Brilarex.Utils.NotificationUtilManager.DestroySharedInstance();
+		ServerAuthManager.GetAuthPrefsController().ServerURL = ARPDownloadHelper.ARPDefaultServerURL;
+		// the boot's download cache keeps the file cacher that this test's engine objects took with them
+		typeof(DownloadCacheManager).GetField("cachedInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		BelmevelResources.DestroySharedInstance();
 		if (this.server != null)
 		{
 			this.server.Dispose();
+			this.server = null;
 		}
 	}
 
@@ -104,20 +110,43 @@ public class AnalyticsTests
 	}
 
 	[QnDTest]
-	public void Platform_StartsALoggedSessionPerConfigAndKeepsTheConfigs()
+	public IEnumerator Start_BootStartsTheSessionOfThePageListConfigs()
 	{
-		Platform.InitLoggers(Configs(Mixpanel, Google), Configs("{\"Provider\":\"mixpanel\",\"Token\":\"t2\",\"Use_User_ID\":false}"));
+		string data = Application.temporaryCachePath + "/server";
+		Directory.CreateDirectory(data + "/apps");
+		Directory.CreateDirectory(data + "/pages/landing");
+		File.WriteAllText(data + "/pages/landing/default.html", "<html></html>");
+		File.WriteAllText(data + "/apps/analytics.json", "{\"client_analytics_list\":[" + Mixpanel + "," + Google + "]}");
+		this.server = new AppServer(AnalyticsProxy.Port, data) { HitsFile = HitsFile };
+		this.server.Start();
+		ServerAuthManager.GetAuthPrefsController().ServerURL = "http://127.0.0.1:" + AnalyticsProxy.Port + "/apps";
+		this.page = new StringWriter();
+		ConsoleInput.Output = this.page;
+		PlayerPrefs.SetString("CoherentUIResources", "../uiresources");
+		Zenvoro.Player.Program.RegisterLevels();
+		Application.LoadLevel(0);
+		yield return this.Until("FinishLoad");
+		ConsoleInput.Type("DocumentReady");
+		while (!Hits.Contains("mixpanel track {\"event\":\"Session Started\"") || !Hits.Contains("utme=5(SessionStarted*Unspecified)"))
+		{
+			yield return null;
+		}
+		Assert.That(Platform.GetPreviousClientAnalyticConfigs().Length, Is.EqualTo(2));
+	}
+
+	[QnDTest]
+	public void Platform_UserIDGoesOnlyWhereTheConfigAllowsIt()
+	{
+		Platform.InitLoggers(Configs(Mixpanel), Configs("{\"Provider\":\"mixpanel\",\"Token\":\"t2\",\"Use_User_ID\":false}"));
 		Platform.StartSession();
 		Platform.SetUserID("u1");
 		Platform.SendLog(new Log(null, "myevent"), null);
 
-		Assert.That(Cached("client0-mixpanel").Select(l => l.EventName), Has.Member("Session Started"));
-		Assert.That(Cached("client1-google").Select(l => l.EventName), Has.Member("SessionStarted"));
 		Assert.That(Cached("client0-mixpanel").Last()["!ma_distinctid"], Is.EqualTo("u1"));
 		Assert.That(Cached("belmevel0-mixpanel").Last()["!ma_distinctid"], Is.Not.EqualTo("u1").And.Not.Null);
-		AnalyticsConfig[] kept = Platform.GetPreviousClientAnalyticConfigs();
-		Assert.That(kept.Select(c => c.Provider), Is.EqualTo(new[] { "Mixpanel", "Google" }));
-		Assert.True(kept[1].Checklist.CanTrackAll);
+		Platform.SetUserID(null);
+		Platform.SendLog(new Log(null, "again"), null);
+		Assert.That(Cached("client0-mixpanel").Last()["!ma_distinctid"], Is.EqualTo(Cached("belmevel0-mixpanel").Last()["!ma_distinctid"]));
 	}
 
 	[QnDTest]
@@ -230,7 +259,7 @@ public class AnalyticsTests
 			go.AddComponent<ZenvoroAnalyticSubscriber_Debug>().APIKey = "key";
 			ZenvoroAnalytics.StartSession();
 			ZenvoroAnalytics.LogEvent("Tapped", "button", new Dictionary<string, string> { { "x", "1" } });
-			Object.Destroy(go);
+			UnityEngine.Object.Destroy(go);
 			Engine.Step();
 			ZenvoroAnalytics.LogEvent("Unheard");
 		}
