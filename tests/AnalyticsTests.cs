@@ -44,11 +44,17 @@ public class AnalyticsTests
 	private const string Google = "{\"Provider\":\"Google\",\"API_Key\":\"UA-1\",\"Server_Url\":\"http://ga\",\"Checklist\":\"All\"}";
 	private AppServer server;
 	private StringWriter page;
-	private RuntimePlatform platform = Engine.Platform;
+	private RuntimePlatform platform;
 
 	private static ARPlatformAnalytics Platform { get { return ARPlatformAnalytics.SharedInstance; } }
 	private static string HitsFile { get { return Application.temporaryCachePath + "/hits.log"; } }
 	private static string Hits { get { return File.Exists(HitsFile) ? File.ReadAllText(HitsFile) : string.Empty; } }
+
+	[QnDSetup]
+	public void Setup()
+	{
+		this.platform = Engine.Platform;
+	}
 
 	[QnDTearDown]
 	public void TearDown()
