@@ -1,5 +1,6 @@
 // Stand-in for the AR player's app server: serves the files of a data folder over HTTP on 127.0.0.1
-// with Last-Modified, answers 304 to If-Modified-Since, and serves NAME.zip zipped from the folder NAME/.
+// with Last-Modified, answers 304 to If-Modified-Since, and serves NAME.zip zipped from the folder NAME/;
+// the channel list (ChannelList.cs) is made per unlock code.
 using System;
 using System.Globalization;
 using System.IO;
@@ -48,6 +49,12 @@ namespace Zenvoro.Server {
 				DateTime modified;
 				if (!path.StartsWith(this.DataDir + Path.DirectorySeparatorChar)) {
 					resp.StatusCode = 403;
+				}
+				else if (path == Path.Combine(this.DataDir, ChannelList.Path)) {
+					byte[] json = ChannelList.Json(this.DataDir, ctx.Request.Url.GetLeftPart(UriPartial.Authority), ctx.Request.QueryString["unlock_code"]);
+					resp.ContentType = "application/json";
+					resp.ContentLength64 = json.Length;
+					resp.OutputStream.Write(json, 0, json.Length);
 				}
 				else if (File.Exists(path)) {
 					modified = File.GetLastWriteTimeUtc(path);
