@@ -119,7 +119,7 @@ namespace eldalio.Tests
 			string landing = new Uri(lines[at.Last()].Split(' ')[1]).LocalPath;
 			Assert.That(landing, Does.StartWith(cache + "/cache/"));
 			Assert.That(File.ReadAllText(landing), Is.EqualTo(File.ReadAllText(this.ServerLandingPage)));
-			Assert.That(lines, Has.Member("Unknown event: NoSuchEvent 1"));
+			Assert.That(lines, Has.Member("Unknown event: NoSuchEvent 1").And.Member("OnGameStateUpdated {\"Viewer_Bearing\":0}"));
 		}
 
 		[QnDTest]
