@@ -1,5 +1,6 @@
 // Stand-in for the AR player's app server: serves the files of a data folder over HTTP on 127.0.0.1
-// with Last-Modified, answers 304 to If-Modified-Since, and serves NAME.zip zipped from the folder NAME/.
+// with Last-Modified, answers 304 to If-Modified-Since, and serves NAME.zip zipped from the folder NAME/;
+// the page list (PageList.cs) and the channel list (ChannelList.cs) are made from the data folder.
 // It takes any host name (the analytics hosts come through the http_proxy setting), from local clients only.
 using System;
 using System.Globalization;
@@ -58,8 +59,9 @@ namespace Zenvoro.Server {
 				if (!path.StartsWith(this.DataDir + Path.DirectorySeparatorChar)) {
 					resp.StatusCode = 403;
 				}
-				else if (path == Path.Combine(this.DataDir, PageList.Path)) {
-					byte[] json = PageList.Json(this.DataDir, ctx.Request.Url.GetLeftPart(UriPartial.Authority));
+				else if (path == Path.Combine(this.DataDir, PageList.Path) || path == Path.Combine(this.DataDir, ChannelList.Path)) {
+					string server = ctx.Request.Url.GetLeftPart(UriPartial.Authority);
+					byte[] json = path == Path.Combine(this.DataDir, PageList.Path) ? PageList.Json(this.DataDir, server) : ChannelList.Json(this.DataDir, server, ctx.Request.QueryString["unlock_code"]);
 					resp.ContentType = "application/json";
 					resp.ContentLength64 = json.Length;
 					resp.OutputStream.Write(json, 0, json.Length);
