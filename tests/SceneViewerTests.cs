@@ -81,9 +81,13 @@ namespace eldalio.Tests
 		{
 			yield return OpenPage();
 			BelmevelResources.DestroySharedInstance();
-			ChannelSequenceBehaviour channels = new GameObject("Channels").AddComponent<ChannelSequenceBehaviour>();
-			channels.ViewerManager = manager;
-			manager.gameObject.AddComponent<ARPSceneViewerEventHandlerBehaviour>();
+			Object.Destroy(manager.gameObject);
+			Zenvoro.Player.Program.RegisterLevels();
+			Application.LoadLevelAdditive("Main");
+			yield return null;
+			ChannelSequenceBehaviour channels = Object.FindObjectOfType<ChannelSequenceBehaviour>();
+			manager = Object.FindObjectOfType<SceneViewerManager>();
+			manager.ViewerSwitchedEvent += (viewer) => switched = viewer;
 			ISyncUtil sync = BelmevelResources.SharedInstance.SyncUtil;
 			sync.ARPFileBridge.Save(new ARPFileDBEntry { ID = "f1", ItemType = ARPFileDBEntryType.Zip, Path = Application.dataPath + "/Tests/Zenvoro/Data/I/ARP/marker" });
 			sync.ManifestBridge.Save(new ManifestDBEntry { ID = "m1", IsOverride = true, FileIDs = new[] { "f1" } });

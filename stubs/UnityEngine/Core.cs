@@ -121,10 +121,7 @@ namespace UnityEngine {
 			foreach (Component c in this.components.ToArray()) {
 				var mb = c as MonoBehaviour;
 				if (!mb) continue;
-				if (nowActive) {
-					if (!mb.awoken) mb.DoAwake();
-					if (mb.enabled) mb.CallEnable();
-				}
+				if (nowActive) mb.Wake();
 				else if (mb.enabled && mb.awoken) mb.CallDisable();
 			}
 			foreach (Transform child in this.transform.children.ToArray()) {
@@ -144,10 +141,7 @@ namespace UnityEngine {
 			c.Attach(this);
 			this.components.Add(c);
 			var mb = c as MonoBehaviour;
-			if (mb != null && this.activeInHierarchy) {
-				mb.DoAwake();
-				if (mb.enabled && mb) mb.CallEnable();
-			}
+			if (mb != null && this.activeInHierarchy) mb.Wake();
 			return c;
 		}
 		public T AddComponent<T>() where T : Component { return (T)this.AddComponent(typeof(T)); }
@@ -455,6 +449,12 @@ namespace UnityEngine {
 			this.invocations = new List<Engine.Invocation>();
 		}
 
+		/// <summary>Awake and OnEnable; while a level is built they wait until all its objects are there, as in a scene load.</summary>
+		internal void Wake() {
+			if (Engine.wakeAfterLoad != null) { Engine.wakeAfterLoad.Add(this); return; }
+			if (!this.awoken) this.DoAwake();
+			if (this.enabled && this) this.CallEnable();
+		}
 		internal void DoAwake() { this.awoken = true; Engine.Call(this, "Awake"); }
 		internal void CallEnable() { Engine.Call(this, "OnEnable"); }
 		internal void CallDisable() {

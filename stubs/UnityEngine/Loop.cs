@@ -29,6 +29,7 @@ namespace UnityEngine {
 		internal static readonly Stopwatch clock = Stopwatch.StartNew();
 		internal static int frame;
 		internal static float frameTime, lastFrameTime;
+		internal static List<MonoBehaviour> wakeAfterLoad;
 		internal static int loadedLevel = -1;
 		internal static string loadedLevelName = "";
 
@@ -138,7 +139,13 @@ namespace UnityEngine {
 				}
 				loadedLevel = index;
 				loadedLevelName = levels[index].Key;
-				levels[index].Value();
+				wakeAfterLoad = new List<MonoBehaviour>();
+				try { levels[index].Value(); }
+				finally {
+					List<MonoBehaviour> woken = wakeAfterLoad;
+					wakeAfterLoad = null;
+					foreach (MonoBehaviour mb in woken) if (mb && !mb.awoken && mb.gameObject.activeInHierarchy) mb.Wake();
+				}
 			});
 		}
 
