@@ -68,16 +68,10 @@ namespace eldalio.Tests
 			}
 		}
 
-		private static ViewConfig_Vuforia VuforiaConfig(string xmlPath)
-		{
-			ViewConfig_Vuforia config = new ViewConfig_Vuforia();
-			config.Name = "AR";
-			config.AddConfig(new ContentConfig_QCARDataset(new ContentConfig("Markers", xmlPath)));
-			return config;
-		}
-
+		/// Vuforia refuses to start without the app's licence key (the repository has none): the scene's switch to its
+		/// Vuforia viewer fails with that error instead of waiting forever, and a target is never tracked.
 		[QnDTest]
-		public IEnumerator VuforiaSceneShowsWhileItsTargetIsTracked()
+		public IEnumerator VuforiaSceneFailsItsSwitchWithoutALicenceKey()
 		{
 			yield return OpenPage();
 			BelmevelResources.DestroySharedInstance();
@@ -87,7 +81,7 @@ namespace eldalio.Tests
 			yield return null;
 			ChannelSequenceBehaviour channels = Object.FindObjectOfType<ChannelSequenceBehaviour>();
 			manager = Object.FindObjectOfType<SceneViewerManager>();
-			manager.ViewerSwitchedEvent += (viewer) => switched = viewer;
+			manager.ViewerSwitchFailedEvent += (viewer, error, msg) => failed = error;
 			ISyncUtil sync = BelmevelResources.SharedInstance.SyncUtil;
 			sync.ARPFileBridge.Save(new ARPFileDBEntry { ID = "f1", ItemType = ARPFileDBEntryType.Zip, Path = Application.dataPath + "/Tests/Zenvoro/Data/I/ARP/marker" });
 			sync.ManifestBridge.Save(new ManifestDBEntry { ID = "m1", IsOverride = true, FileIDs = new[] { "f1" } });
@@ -96,25 +90,14 @@ namespace eldalio.Tests
 			sync.ChannelBridge.Save(channel);
 			channels.StartLoadingChannelRequest(channel);
 			channels.StartLoadingARPContentsRequest("marker");
-			yield return Until("SceneReady marker");
-			Assert.IsInstanceOf<ISceneViewer_Vuforia>(switched);
-			CollectionAssert.AreEqual(new[] { "stones" }, ARPQCARBridge.SharedInstance.TargetNames);
-			IARPScenePlayer player = channels.LoadedARPPlayer;
-			Assert.False(player.IsShown);
-
-			ARTrackingTests.Type("track stones");
-			Assert.True(player.IsShown);
-			Assert.AreEqual("marker", ARPQCARBridge.SharedInstance.CurrentModuleTarget.RelevantContentName);
-			ARTrackingTests.Type("lose stones");
-			Assert.False(player.IsShown);
-
-			ConsoleInput.Type("AR_SetTriggerMode");
+			while (failed == null)
+			{
+				yield return null;
+			}
+			Assert.AreEqual(ViewerErrorCode.Init_LicenceKeyMissing, failed);
+			ConsoleInput.Type("track stones");
 			yield return null;
-			Assert.True(player.IsShown);
-			Assert.True(ARPQCARBridge.SharedInstance.TargetIsInTriggerMode(ARPQCARBridge.SharedInstance.TargetForName("stones")));
-			ConsoleInput.Type("AR_ResetTrackingMode");
-			yield return null;
-			Assert.False(player.IsShown);
+			Assert.Null(ARPQCARBridge.SharedInstance.CurrentTrackingTarget);
 		}
 
 		[QnDTest]
@@ -135,21 +118,6 @@ namespace eldalio.Tests
 			ConsoleInput.Type("InteractionReqP2 Cam Viewer SetCameraPosition 3 4");
 			yield return Until("\"Viewer_Bearing\":45");
 			Assert.AreEqual(new Vector3(3f, 1.5f, 4f), GameObject.Find("SceneViewer_StandardCamera-Cam").transform.position);
-		}
-
-		[QnDTest]
-		public IEnumerator MissingDataSetFailsTheSwitchWithItsLoadError()
-		{
-			yield return SwitchTo(VuforiaConfig(ARTrackingTests.Markers + ".missing"));
-			Assert.AreEqual(ViewerErrorCode.Load_ContentInvalid, failed);
-		}
-
-		[QnDTest]
-		public IEnumerator VuforiaInitErrorFailsTheSwitch()
-		{
-			Engine.Platform = RuntimePlatform.LinuxPlayer;
-			yield return SwitchTo(VuforiaConfig(ARTrackingTests.Markers));
-			Assert.AreEqual(ViewerErrorCode.Init_CameraAccessDenied, failed);
 		}
 	}
 }

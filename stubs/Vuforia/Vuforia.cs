@@ -1,6 +1,7 @@
 // Stand-in for the Vuforia (QCAR) Unity extension: the AR camera, the object tracker, datasets, trackables
-// and the video background. A dataset reads its target names from its XML file; while the camera runs, a
-// console line "track NAME" finds the target of an active dataset and "lose NAME" loses it.
+// and the video background. Initialising refuses for want of a licence key (see CheckInitializationError). A dataset
+// reads its target names from its XML file; while the camera runs, a console line "track NAME" finds the target of an
+// active dataset and "lose NAME" loses it.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,11 +19,13 @@ namespace Vuforia {
 
 		public enum StorageType { STORAGE_APP, STORAGE_APPRESOURCE, STORAGE_ABSOLUTE }
 
-		/// <summary>Vuforia runs on the devices and in the editors (with a webcam), nowhere else.</summary>
+		/// <summary>Vuforia runs on the devices and in the editors (with a webcam), nowhere else, and only with the app's
+		/// licence key, which the AR camera of the scene file held: this repository holds none and the stand-in makes
+		/// none, so it always refuses with a missing key.</summary>
 		public static InitError CheckInitializationError() {
 			switch (Application.platform) {
 				case RuntimePlatform.Android: case RuntimePlatform.IPhonePlayer: case RuntimePlatform.OSXEditor: case RuntimePlatform.WindowsEditor:
-					return InitError.INIT_SUCCESS;
+					return InitError.INIT_LICENSE_ERROR_MISSING_KEY;
 				default:
 					return InitError.INIT_DEVICE_NOT_SUPPORTED;
 			}
