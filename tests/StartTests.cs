@@ -203,7 +203,7 @@ namespace eldalio.Tests
 		}
 
 		[QnDTest]
-		public IEnumerator ReturnToLandingPageUnloadsTheChannel()
+		public IEnumerator ReturnToLandingPageUnloadsTheChannelAndLetsTheDeviceSleep()
 		{
 			yield return this.Boot();
 			ISyncUtil sync = BelmevelResources.SharedInstance.SyncUtil;
@@ -214,10 +214,12 @@ namespace eldalio.Tests
 			PlayerPrefs.SetString("AppSequenceBehaviour.LastLoadedID", "c1");
 			ConsoleInput.Type("LoadLastLoadedChannel");
 			yield return this.Until("OnChannelLoadCompleted c1");
+			Assert.AreEqual(SleepTimeout.NeverSleep, Screen.sleepTimeout);
 
 			ConsoleInput.Type("ReturnToLandingPage");
 			yield return this.Until("OnChannelUnloadCompleted c1");
 			Assert.That(this.Lines, Has.Member("OnReturnToLandingPage"));
+			Assert.AreEqual(SleepTimeout.SystemSetting, Screen.sleepTimeout);
 		}
 	}
 }
