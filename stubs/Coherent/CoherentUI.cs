@@ -16,10 +16,7 @@ using Coherent.UI.Mobile;
 
 namespace Coherent.UI.Mobile {
 
-	public struct HTTPHeader {
-		public string Field;
-		public string Content;
-	}
+	public struct HTTPHeader { }
 
 	public class URLResponse {
 		internal bool Denied;

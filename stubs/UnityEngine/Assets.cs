@@ -9,8 +9,8 @@ using System.Linq;
 
 namespace UnityEngine {
 
-	public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14 }
-	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum TextureFormat { RGB24 = 3, ARGB32 = 5, RGB565 = 7 }
+	public enum FilterMode { Point, Bilinear }
 	public enum TextureWrapMode { Repeat, Clamp }
 
 	public class Texture : Object {
@@ -18,7 +18,6 @@ namespace UnityEngine {
 		public virtual int height { get; set; }
 		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
 		public TextureWrapMode wrapMode { get; set; }
-		public int anisoLevel { get; set; } = 1;
 		public int GetNativeTextureID() { return this.GetInstanceID(); }
 	}
 
@@ -41,11 +40,9 @@ namespace UnityEngine {
 			this.pixels = new Color32[width * height];
 			return true;
 		}
-		public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) { this.format = format; return this.Resize(width, height); }
 
 		public Color32[] GetPixels32() { return (Color32[])this.pixels.Clone(); }
 		public void SetPixels32(Color32[] colors) { Array.Copy(colors, this.pixels, Math.Min(colors.Length, this.pixels.Length)); }
-		public Color[] GetPixels() { return this.pixels.Select(p => (Color)p).ToArray(); }
 		public void SetPixels(Color[] colors) { for (int i = 0; i < Math.Min(colors.Length, this.pixels.Length); i++) this.pixels[i] = colors[i]; }
 		public Color GetPixel(int x, int y) {
 			x = Math.Max(0, Math.Min(this.width - 1, x));
@@ -56,13 +53,10 @@ namespace UnityEngine {
 			if (x >= 0 && y >= 0 && x < this.width && y < this.height) this.pixels[y * this.width + x] = color;
 		}
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 		/// <summary>Reads the screen, which shows nothing (rendering is plain): the area read turns opaque black.</summary>
 		public void ReadPixels(Rect source, int destX, int destY) {
 			for (int y = 0; y < (int)source.height; y++) for (int x = 0; x < (int)source.width; x++) this.SetPixel(destX + x, destY + y, Color.black);
 		}
-		public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps) { this.ReadPixels(source, destX, destY); }
 
 		/// <summary>Unity's rows run bottom to top; image files run top to bottom.</summary>
 		byte[] Rows() {
@@ -80,13 +74,6 @@ namespace UnityEngine {
 		public byte[] EncodeToPNG() {
 			using (var ms = new MemoryStream()) {
 				new StbImageWriteSharp.ImageWriter().WritePng(this.Rows(), this.width, this.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms);
-				return ms.ToArray();
-			}
-		}
-		public byte[] EncodeToJPG() { return this.EncodeToJPG(75); }
-		public byte[] EncodeToJPG(int quality) {
-			using (var ms = new MemoryStream()) {
-				new StbImageWriteSharp.ImageWriter().WriteJpg(this.Rows(), this.width, this.height, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms, quality);
 				return ms.ToArray();
 			}
 		}
@@ -109,24 +96,11 @@ namespace UnityEngine {
 			return true;
 		}
 
-		public static Texture2D whiteTexture { get { var t = new Texture2D(4, 4); t.SetPixels32(Enumerable.Repeat(new Color32(255, 255, 255, 255), 16).ToArray()); return t; } }
-		public static Texture2D blackTexture { get { var t = new Texture2D(4, 4); t.SetPixels32(Enumerable.Repeat(new Color32(0, 0, 0, 255), 16).ToArray()); return t; } }
 	}
 
-	public class RenderTexture : Texture {
-		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; this.depth = depth; }
-		public int depth { get; set; }
-		public static RenderTexture active { get; set; }
-		public bool Create() { return true; }
-		public void Release() { }
-	}
+	public class RenderTexture : Texture { }
 
 	public class Cubemap : Texture { }
-
-	public struct WebCamDevice {
-		public string name { get; set; }
-		public bool isFrontFacing { get; set; }
-	}
 
 	/// <summary>A camera that never delivers a frame: there is no device.</summary>
 	public class WebCamTexture : Texture {
@@ -135,13 +109,11 @@ namespace UnityEngine {
 		public WebCamTexture(string deviceName, int requestedWidth, int requestedHeight, int requestedFPS) : this(deviceName) {
 			this.requestedWidth = requestedWidth; this.requestedHeight = requestedHeight; this.requestedFPS = requestedFPS;
 		}
-		public static WebCamDevice[] devices { get { return new[] { new WebCamDevice { name = "Stand-in camera" } }; } }
 		public string deviceName { get; set; }
 		public float requestedFPS { get; set; }
 		public int requestedWidth { get; set; }
 		public int requestedHeight { get; set; }
 		public bool isPlaying { get; private set; }
-		public bool didUpdateThisFrame { get { return false; } }
 		public int videoRotationAngle { get { return 0; } }
 		public bool videoVerticallyMirrored { get { return false; } }
 		public void Play() { this.isPlaying = true; }
@@ -158,14 +130,9 @@ namespace UnityEngine {
 
 		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source) { this.shader = source.shader; foreach (var kv in source.props) this.props[kv.Key] = kv.Value; this.name = source.name; }
-		public Material(string contents) { this.shader = new Shader { name = contents }; }
 
 		public Shader shader { get; set; }
-		public int renderQueue { get; set; } = 2000;
-		public Color color { get { return this.GetColor("_Color"); } set { this.SetColor("_Color", value); } }
 		public Texture mainTexture { get { return this.GetTexture("_MainTex"); } set { this.SetTexture("_MainTex", value); } }
-		public Vector2 mainTextureScale { get { return this.GetTextureScale("_MainTex"); } set { this.SetTextureScale("_MainTex", value); } }
-		public Vector2 mainTextureOffset { get { return this.GetTextureOffset("_MainTex"); } set { this.SetTextureOffset("_MainTex", value); } }
 		public void SetTextureOffset(string propertyName, Vector2 offset) { this.props[propertyName + "/offset"] = offset; }
 		public Vector2 GetTextureOffset(string propertyName) { return this.props.TryGetValue(propertyName + "/offset", out object v) && v is Vector2 o ? o : Vector2.zero; }
 		public void SetTextureScale(string propertyName, Vector2 scale) { this.props[propertyName + "/scale"] = scale; }
@@ -178,9 +145,7 @@ namespace UnityEngine {
 		public void SetColor(string propertyName, Color color) { this.props[propertyName] = color; }
 		public Color GetColor(string propertyName) { return this.props.TryGetValue(propertyName, out object v) && v is Color c ? c : Color.white; }
 		public void SetFloat(string propertyName, float value) { this.props[propertyName] = value; }
-		public float GetFloat(string propertyName) { return this.props.TryGetValue(propertyName, out object v) && v is float f ? f : 0f; }
 		public void SetVector(string propertyName, Vector4 vector) { this.props[propertyName] = vector; }
-		public Vector4 GetVector(string propertyName) { return this.props.TryGetValue(propertyName, out object v) && v is Vector4 f ? f : Vector4.zero; }
 	}
 
 	public class Mesh : Object {
@@ -188,8 +153,6 @@ namespace UnityEngine {
 		public Vector3[] vertices { get; set; } = new Vector3[0];
 		public Vector3[] normals { get; set; } = new Vector3[0];
 		public Vector2[] uv { get; set; } = new Vector2[0];
-		public Color[] colors { get; set; } = new Color[0];
-		public Vector4[] tangents { get; set; } = new Vector4[0];
 		public Bounds bounds { get; set; }
 		public int[] triangles { get { return this.subMeshes.SelectMany(t => t).ToArray(); } set { this.subMeshes = new[] { value }; } }
 		public int subMeshCount {
@@ -197,8 +160,6 @@ namespace UnityEngine {
 			set { Array.Resize(ref this.subMeshes, value); for (int i = 0; i < value; i++) this.subMeshes[i] = this.subMeshes[i] ?? new int[0]; }
 		}
 		public void SetTriangles(int[] triangles, int submesh) { this.subMeshes[submesh] = triangles; }
-		public int[] GetTriangles(int submesh) { return this.subMeshes[submesh]; }
-		public void Clear() { this.vertices = new Vector3[0]; this.normals = new Vector3[0]; this.uv = new Vector2[0]; this.subMeshes = new[] { new int[0] }; }
 		public void RecalculateBounds() {
 			if (this.vertices.Length == 0) { this.bounds = new Bounds(Vector3.zero, Vector3.zero); return; }
 			Vector3 min = this.vertices[0], max = this.vertices[0];
@@ -214,43 +175,28 @@ namespace UnityEngine {
 			}
 			this.normals = n.Select(v => v.normalized).ToArray();
 		}
-		public void Optimize() { }
 	}
 
 	public class MeshFilter : Component {
 		public Mesh mesh { get; set; }
-		public Mesh sharedMesh { get { return this.mesh; } set { this.mesh = value; } }
 	}
 
 	public class Renderer : Component {
 		Material[] mats = { null };
-		public bool enabled { get; set; } = true;
 		public Material material { get { return this.mats[0]; } set { this.mats[0] = value; } }
-		public Material sharedMaterial { get { return this.material; } set { this.material = value; } }
 		public Material[] materials { get { return this.mats; } set { this.mats = value ?? new Material[0]; if (this.mats.Length == 0) this.mats = new Material[] { null }; } }
-		public Material[] sharedMaterials { get { return this.materials; } set { this.materials = value; } }
-		public bool isVisible { get { return this.enabled && this.gameObject.activeInHierarchy; } }
-		public bool castShadows { get; set; }
-		public bool receiveShadows { get; set; }
-		public Bounds bounds { get { MeshFilter f = this.GetComponent<MeshFilter>(); return f != null && f.mesh != null ? f.mesh.bounds : new Bounds(); } }
 	}
 	public class MeshRenderer : Renderer { }
-	public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh { get; set; } }
-
-	public class Collider : Component { public bool enabled { get; set; } = true; }
-	public class BoxCollider : Collider { public Vector3 size { get; set; } = Vector3.one; public Vector3 center { get; set; } }
-	public class MeshCollider : Collider { public Mesh sharedMesh { get; set; } }
 
 	public class GUITexture : Behaviour {
 		public Texture texture { get; set; }
-		public Rect pixelInset { get; set; }
 		public Color color { get; set; } = Color.grey;
 	}
 
 	public class GUILayer : Behaviour { }
 
-	public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
-	[Flags] public enum DepthTextureMode { None = 0, Depth = 1, DepthNormals = 2 }
+	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3 }
+	[Flags] public enum DepthTextureMode { None = 0 }
 
 	public class Camera : Behaviour {
 		static readonly List<Camera> cameras = new List<Camera>();
@@ -260,7 +206,6 @@ namespace UnityEngine {
 		public static Camera main { get { return allCameras.FirstOrDefault(c => c.tag == "MainCamera") ?? allCameras.FirstOrDefault(); } }
 		public static Camera current { get { return main; } }
 		public static Camera[] allCameras { get { cameras.RemoveAll(c => !c); return cameras.Where(c => c.enabled && c.gameObject.activeInHierarchy).OrderBy(c => c.depth).ToArray(); } }
-		public static int allCamerasCount { get { return allCameras.Length; } }
 
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;
@@ -275,11 +220,8 @@ namespace UnityEngine {
 		public float aspect { get { return (float)Screen.width / Screen.height; } set { } }
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 		public Rect pixelRect { get { return new Rect(this.rect.x * Screen.width, this.rect.y * Screen.height, this.rect.width * Screen.width, this.rect.height * Screen.height); } set { } }
-		public float pixelWidth { get { return this.pixelRect.width; } }
-		public float pixelHeight { get { return this.pixelRect.height; } }
 		public RenderTexture targetTexture { get; set; }
 		public DepthTextureMode depthTextureMode { get; set; }
-		public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
 
 		/// <summary>Perspective mapping from pixels (x, y) and distance z to world space.</summary>
 		public Vector3 ScreenToWorldPoint(Vector3 p) {
@@ -289,29 +231,13 @@ namespace UnityEngine {
 			var local = new Vector3(nx * halfH * this.aspect, ny * halfH, p.z);
 			return this.transform.TransformPoint(local);
 		}
-		public Vector3 WorldToScreenPoint(Vector3 p) {
-			Vector3 l = this.transform.InverseTransformPoint(p);
-			Rect r = this.pixelRect;
-			float halfH = this.orthographic ? this.orthographicSize : l.z * (float)Math.Tan(this.fieldOfView * 0.5 * Math.PI / 180.0);
-			if (halfH == 0f) return new Vector3(r.center.x, r.center.y, l.z);
-			return new Vector3((l.x / (halfH * this.aspect) + 1f) * 0.5f * r.width + r.x, (l.y / halfH + 1f) * 0.5f * r.height + r.y, l.z);
-		}
-		public void Render() { }
 	}
-
-	public class Light : Behaviour {
-		public Color color { get; set; } = Color.white;
-		public float intensity { get; set; } = 1f;
-	}
-
-	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
 
 	public class AudioClip : Object {
 		public float length { get; set; }
 		public int samples { get; set; }
 		public int frequency { get; set; } = 44100;
 		public int channels { get; set; } = 2;
-		public bool isReadyToPlay { get { return true; } }
 	}
 
 	/// <summary>An audio source plays as a clock over its clip's length: nothing is heard.</summary>
@@ -320,24 +246,10 @@ namespace UnityEngine {
 		public AudioClip clip { get; set; }
 		public bool loop { get; set; }
 		public bool playOnAwake { get; set; } = true;
-		public bool mute { get; set; }
 		public float volume { get; set; } = 1f;
-		public float pitch { get; set; } = 1f;
 		public float minDistance { get; set; } = 1f;
 		public float maxDistance { get; set; } = 500f;
-		public float panLevel { get; set; } = 1f;
-		public float spatialBlend { get; set; } = 1f;
-		public AudioRolloffMode rolloffMode { get; set; }
 
-		public float time {
-			get {
-				if (this.startedAt < 0f) return 0f;
-				float t = (this.pausedAt >= 0f ? this.pausedAt : Time.time) - this.startedAt;
-				float len = this.clip != null ? this.clip.length : 0f;
-				return this.loop && len > 0f ? t % len : Math.Min(t, len);
-			}
-			set { this.startedAt = (this.pausedAt >= 0f ? this.pausedAt : Time.time) - value; }
-		}
 		public bool isPlaying {
 			get {
 				if (this.startedAt < 0f || this.pausedAt >= 0f || this.clip == null) return false;
@@ -345,18 +257,14 @@ namespace UnityEngine {
 			}
 		}
 		public void Play() { this.startedAt = Time.time; this.pausedAt = -1f; }
-		public void Play(ulong delay) { this.Play(); }
-		public void PlayOneShot(AudioClip clip) { }
 		public void Pause() { if (this.isPlaying) this.pausedAt = Time.time; }
-		public void UnPause() { if (this.pausedAt >= 0f) { this.startedAt += Time.time - this.pausedAt; this.pausedAt = -1f; } }
 		public void Stop() { this.startedAt = -1f; this.pausedAt = -1f; }
 	}
-	public class AudioListener : Behaviour { public static float volume { get; set; } = 1f; }
+	public class AudioListener : Behaviour { }
 
-	public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
+	public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8 }
 	public enum QueueMode { CompleteOthers = 0, PlayNow = 5 }
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
-	public enum AnimationBlendMode { Blend, Additive }
 
 	public class AnimationEvent {
 		public string functionName { get; set; }
@@ -374,7 +282,6 @@ namespace UnityEngine {
 		public float length { get; set; } = 1f;
 		public float frameRate { get; set; } = 30f;
 		public WrapMode wrapMode { get; set; }
-		public AnimationEvent[] events { get { return this.clipEvents.ToArray(); } set { this.clipEvents.Clear(); this.clipEvents.AddRange(value); } }
 		public void AddEvent(AnimationEvent evt) { this.clipEvents.Add(evt); }
 	}
 
@@ -389,10 +296,8 @@ namespace UnityEngine {
 		public float time { get; set; }
 		public int layer { get; set; }
 		public WrapMode wrapMode { get; set; }
-		public AnimationBlendMode blendMode { get; set; }
 		public float length { get { return this.clip.length; } }
 		public float normalizedTime { get { return this.length > 0f ? this.time / this.length : 0f; } set { this.time = value * this.length; } }
-		public float normalizedSpeed { get { return this.length > 0f ? this.speed / this.length : 0f; } set { this.speed = value * this.length; } }
 	}
 
 	public class Animation : Behaviour, IEnumerable {
@@ -400,11 +305,9 @@ namespace UnityEngine {
 		readonly List<string> queue = new List<string>();
 
 		public AnimationClip clip { get; set; }
-		public bool playAutomatically { get; set; } = true;
 		public WrapMode wrapMode { get; set; }
 		public bool isPlaying { get { return this.states.Any(s => s.enabled); } }
 		public AnimationState this[string name] { get { return this.states.FirstOrDefault(s => s.name == name); } }
-		public int GetClipCount() { return this.states.Count; }
 		public IEnumerator GetEnumerator() { return this.states.ToList().GetEnumerator(); }
 		public bool IsPlaying(string name) { AnimationState s = this[name]; return s != null && s.enabled; }
 
@@ -422,10 +325,7 @@ namespace UnityEngine {
 			this.AddClip(part, newName);
 		}
 		public void RemoveClip(string clipName) { this.states.RemoveAll(s => s.name == clipName); }
-		public void RemoveClip(AnimationClip clip) { this.states.RemoveAll(s => s.clip == clip); }
 
-		public bool Play() { return this.clip != null && this.Play(this.clip.name); }
-		public bool Play(PlayMode mode) { return this.Play(); }
 		public bool Play(string animation) { return this.Play(animation, PlayMode.StopSameLayer); }
 		public bool Play(string animation, PlayMode mode) {
 			AnimationState s = this[animation];
@@ -437,20 +337,11 @@ namespace UnityEngine {
 			s.lastTime = -1f;
 			return true;
 		}
-		public void CrossFade(string animation) { this.Play(animation); }
-		public void CrossFade(string animation, float fadeLength) { this.Play(animation); }
-		public void CrossFade(string animation, float fadeLength, PlayMode mode) { this.Play(animation, mode); }
-		public AnimationState PlayQueued(string animation) { return this.PlayQueued(animation, QueueMode.CompleteOthers); }
-		public AnimationState PlayQueued(string animation, QueueMode queue) { return this.PlayQueued(animation, queue, PlayMode.StopSameLayer); }
 		public AnimationState PlayQueued(string animation, QueueMode queue, PlayMode mode) {
 			if (queue == QueueMode.PlayNow || !this.isPlaying) this.Play(animation, mode); else this.queue.Add(animation);
 			return this[animation];
 		}
-		public void Blend(string animation) { this.Play(animation); }
 		public void Stop() { foreach (AnimationState s in this.states) { s.enabled = false; s.time = 0f; } this.queue.Clear(); }
-		public void Stop(string name) { AnimationState s = this[name]; if (s != null) { s.enabled = false; s.time = 0f; } }
-		public void Rewind() { foreach (AnimationState s in this.states) s.time = 0f; }
-		public void Rewind(string name) { AnimationState s = this[name]; if (s != null) s.time = 0f; }
 		public void Sample() { }
 
 		internal void Advance() {
@@ -482,7 +373,6 @@ namespace UnityEngine {
 		public TextAsset() { }
 		public TextAsset(string text) { this.text = text; }
 		public string text { get; set; } = "";
-		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(this.text); } }
 	}
 
 	public class ScriptableObject : Object {
@@ -494,72 +384,36 @@ namespace UnityEngine {
 		internal readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
 		public Object mainAsset { get; internal set; }
 
-		public static AssetBundle CreateFromFile(string path) {
-			if (!File.Exists(path)) return null;
-			var b = new AssetBundle { name = Path.GetFileNameWithoutExtension(path) };
-			b.mainAsset = b.assets[b.name] = new TextAsset(File.ReadAllText(path)) { name = b.name };
-			return b;
-		}
 		public static AssetBundleCreateRequest CreateFromMemory(byte[] binary) {
 			var b = new AssetBundle();
 			b.mainAsset = b.assets[""] = new TextAsset(System.Text.Encoding.UTF8.GetString(binary));
 			return new AssetBundleCreateRequest { assetBundle = b };
 		}
-		public bool Contains(string name) { return this.assets.ContainsKey(name); }
 		public Object Load(string name) { return this.assets.TryGetValue(name, out Object o) ? o : null; }
 		public Object Load(string name, Type type) { Object o = this.Load(name); return o != null && type.IsInstanceOfType(o) ? o : null; }
 		public AssetBundleRequest LoadAsync(string name, Type type) { return new AssetBundleRequest { asset = this.Load(name, type) }; }
-		public Object[] LoadAll() { return this.assets.Values.ToArray(); }
 		public Object[] LoadAll(Type type) { return this.assets.Values.Where(type.IsInstanceOfType).ToArray(); }
 		public void Unload(bool unloadAllLoadedObjects) { this.assets.Clear(); this.mainAsset = null; }
 	}
 	public class AssetBundleRequest : AsyncOperation { public Object asset { get; internal set; } }
 	public class AssetBundleCreateRequest : AsyncOperation { public AssetBundle assetBundle { get; internal set; } }
 
-	public enum EventType { MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5, Repaint = 7, Layout = 8 }
-	public class Event {
-		public static Event current { get; set; } = new Event { type = EventType.Repaint };
-		public EventType type { get; set; }
-		public KeyCode keyCode { get; set; }
-		public Vector2 mousePosition { get; set; }
-		public void Use() { }
-	}
-
-	public class GUIStyle {
-		public GUIStyle() { }
-		public GUIStyle(GUIStyle other) { }
-		public int fontSize { get; set; }
-		public bool wordWrap { get; set; }
-	}
-	public class GUIContent {
-		public GUIContent(string text) { this.text = text; }
-		public string text { get; set; }
-	}
-
 	/// <summary>Immediate-mode GUI: nothing is drawn and no button is ever clicked.</summary>
 	public static class GUI {
 		public static int depth { get; set; }
-		public static Color color { get; set; } = Color.white;
 		public static void Label(Rect position, string text) { }
-		public static void Label(Rect position, string text, GUIStyle style) { }
 		public static void Box(Rect position, string text) { }
 		public static bool Button(Rect position, string text) { return false; }
-		public static void DrawTexture(Rect position, Texture image) { }
 	}
 
 	public static class Graphics {
-		public static void DrawTexture(Rect screenRect, Texture texture) { }
-		public static void DrawTexture(Rect screenRect, Texture texture, Material mat) { }
 		public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder, Material mat) { }
-		public static void Blit(Texture source, RenderTexture dest) { }
 	}
 
 	public static class GL {
 		public static void PushMatrix() { }
 		public static void PopMatrix() { }
-		public static void LoadPixelMatrix() { }
 		public static void LoadPixelMatrix(float left, float right, float bottom, float top) { }
 		public static void MultMatrix(Matrix4x4 mat) { }
-		public static void Clear(bool clearDepth, bool clearColor, Color backgroundColor) { }
 	}
 }

@@ -8,9 +8,6 @@ using System.Reflection;
 
 namespace UnityEngine {
 
-	[Flags]
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSave = 4, NotEditable = 8, HideAndDontSave = 13 }
-
 	public class Object {
 		static int nextID = 1;
 		readonly int instanceID = nextID++;
@@ -18,7 +15,6 @@ namespace UnityEngine {
 		internal bool destroyed;
 
 		public string name { get { return this.objName; } set { this.objName = value ?? ""; } }
-		public HideFlags hideFlags { get; set; }
 		public int GetInstanceID() { return this.instanceID; }
 		public override string ToString() { return string.Format("{0} ({1})", this.name, this.GetType().FullName); }
 		public override int GetHashCode() { return this.instanceID; }
@@ -48,13 +44,6 @@ namespace UnityEngine {
 		}
 
 		public static T Instantiate<T>(T original) where T : Object { return (T)Instantiate((Object)original); }
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) {
-			Object o = Instantiate(original);
-			Transform t = o is GameObject ? ((GameObject)o).transform : ((Component)o).transform;
-			t.position = position;
-			t.rotation = rotation;
-			return o;
-		}
 		public static Object Instantiate(Object original) {
 			if (original is GameObject go) return go.Clone(null);
 			if (original is Component c) {
@@ -96,10 +85,8 @@ namespace UnityEngine {
 		}
 
 		public Transform transform { get { return (Transform)this.components[0]; } }
-		public GameObject gameObject { get { return this; } }
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
-		public bool CompareTag(string tag) { return this.tag == tag; }
 		public bool activeSelf { get { return this.selfActive; } }
 		public bool activeInHierarchy {
 			get {
@@ -108,7 +95,6 @@ namespace UnityEngine {
 				return p == null || p.gameObject.activeInHierarchy;
 			}
 		}
-		public bool active { get { return this.activeInHierarchy; } set { this.SetActive(value); } }
 
 		public void SetActive(bool value) {
 			if (value == this.selfActive) return;
@@ -145,25 +131,15 @@ namespace UnityEngine {
 			return c;
 		}
 		public T AddComponent<T>() where T : Component { return (T)this.AddComponent(typeof(T)); }
-		public Component AddComponent(string className) {
-			Type t = Engine.FindType(className);
-			return t == null ? null : this.AddComponent(t);
-		}
 
 		public Component GetComponent(Type type) { return this.components.FirstOrDefault(c => c && type.IsInstanceOfType(c)); }
 		public T GetComponent<T>() { return (T)(object)this.GetComponent(typeof(T)); }
-		public Component GetComponent(string type) { return this.components.FirstOrDefault(c => c && c.GetType().Name == type); }
 		public Component[] GetComponents(Type type) { return this.components.Where(c => c && type.IsInstanceOfType(c)).ToArray(); }
 		public T[] GetComponents<T>() { return this.components.Where(c => c && c is T).Cast<T>().ToArray(); }
-		public Component GetComponentInChildren(Type type) { return this.transform.GetComponentInChildren(type); }
 		public T GetComponentInChildren<T>() { return this.transform.GetComponentInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>() { return this.transform.GetComponentsInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>(bool includeInactive) { return this.transform.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return this.transform.GetComponentInParent<T>(); }
 
-		public void SendMessage(string methodName) { this.SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
 		public void SendMessage(string methodName, object value) { this.SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { this.SendMessage(methodName, null, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) {
 			bool received = false;
 			foreach (Component c in this.components.ToArray()) {
@@ -177,10 +153,6 @@ namespace UnityEngine {
 			if (!received && options == SendMessageOptions.RequireReceiver) {
 				Debug.LogError(string.Format("SendMessage {0} has no receiver!", methodName));
 			}
-		}
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) {
-			this.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
-			foreach (Transform child in this.transform.children.ToArray()) child.gameObject.BroadcastMessage(methodName, value, SendMessageOptions.DontRequireReceiver);
 		}
 
 		public static GameObject Find(string name) {
@@ -273,22 +245,12 @@ namespace UnityEngine {
 		public Transform transform { get { return this.owner.transform; } }
 		public new string name { get { return this.owner.name; } set { this.owner.name = value; } }
 		public string tag { get { return this.owner.tag; } set { this.owner.tag = value; } }
-		public bool CompareTag(string tag) { return this.owner.tag == tag; }
 
 		public Component GetComponent(Type type) { return this.owner.GetComponent(type); }
 		public T GetComponent<T>() { return this.owner.GetComponent<T>(); }
-		public Component GetComponent(string type) { return this.owner.GetComponent(type); }
 		public Component[] GetComponents(Type type) { return this.owner.GetComponents(type); }
-		public T[] GetComponents<T>() { return this.owner.GetComponents<T>(); }
-		public Component GetComponentInChildren(Type type) { return this.transform.GetComponentInChildren(type); }
-		public T GetComponentInChildren<T>() { return this.transform.GetComponentInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>() { return this.transform.GetComponentsInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return this.transform.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return this.transform.GetComponentInParent<T>(); }
-		public void SendMessage(string methodName) { this.owner.SendMessage(methodName); }
 		public void SendMessage(string methodName, object value) { this.owner.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { this.owner.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { this.owner.BroadcastMessage(methodName, value, options); }
 
 		internal override void DestroyNow() {
 			if (this.destroyed) return;
@@ -302,15 +264,8 @@ namespace UnityEngine {
 		}
 
 		// legacy shortcuts
-		public Camera camera { get { return this.GetComponent<Camera>(); } }
-		public Renderer renderer { get { return this.GetComponent<Renderer>(); } }
-		public Animation animation { get { return this.GetComponent<Animation>(); } }
 		public AudioSource audio { get { return this.GetComponent<AudioSource>(); } }
-		public Collider collider { get { return this.GetComponent<Collider>(); } }
-		public GUITexture guiTexture { get { return this.GetComponent<GUITexture>(); } }
 	}
-
-	public enum Space { World, Self }
 
 	public class Transform : Component, IEnumerable {
 		internal readonly List<Transform> children = new List<Transform>();
@@ -321,7 +276,6 @@ namespace UnityEngine {
 		internal void CopyFrom(Transform t) { this.localPos = t.localPos; this.localRot = t.localRot; this.localScl = t.localScl; }
 
 		public Transform parent { get { return this.parentT; } set { this.SetParent(value, true); } }
-		public void SetParent(Transform p) { this.SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays) {
 			Vector3 pos = this.position;
 			Quaternion rot = this.rotation;
@@ -336,8 +290,6 @@ namespace UnityEngine {
 		public int childCount { get { return this.children.Count; } }
 		public Transform GetChild(int index) { return this.children[index]; }
 		public IEnumerator GetEnumerator() { return this.children.ToList().GetEnumerator(); }
-		public void DetachChildren() { foreach (Transform c in this.children.ToArray()) c.parent = null; }
-		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
 		public Transform Find(string path) {
 			Transform t = this;
 			foreach (string part in path.Split('/')) {
@@ -351,7 +303,6 @@ namespace UnityEngine {
 		public Vector3 localPosition { get { return this.localPos; } set { this.localPos = value; } }
 		public Quaternion localRotation { get { return this.localRot; } set { this.localRot = value; } }
 		public Vector3 localScale { get { return this.localScl; } set { this.localScl = value; } }
-		public Vector3 localEulerAngles { get { return this.localRot.eulerAngles; } set { this.localRot = Quaternion.Euler(value); } }
 		public Vector3 lossyScale { get { return this.parentT == null ? this.localScl : Vector3.Scale(this.parentT.lossyScale, this.localScl); } }
 
 		public Vector3 position {
@@ -362,36 +313,14 @@ namespace UnityEngine {
 			get { return this.parentT == null ? this.localRot : this.parentT.rotation * this.localRot; }
 			set { this.localRot = this.parentT == null ? value : Quaternion.Inverse(this.parentT.rotation) * value; }
 		}
-		public Vector3 eulerAngles { get { return this.rotation.eulerAngles; } set { this.rotation = Quaternion.Euler(value); } }
 		public Vector3 forward { get { return this.rotation * Vector3.forward; } set { this.rotation = Quaternion.LookRotation(value); } }
 		public Vector3 up { get { return this.rotation * Vector3.up; } }
-		public Vector3 right { get { return this.rotation * Vector3.right; } }
 
 		public Vector3 TransformPoint(Vector3 p) { return this.position + this.rotation * Vector3.Scale(this.lossyScale, p); }
 		public Vector3 InverseTransformPoint(Vector3 p) {
 			Vector3 s = this.lossyScale;
 			Vector3 v = Quaternion.Inverse(this.rotation) * (p - this.position);
 			return new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
-		}
-		public Vector3 TransformDirection(Vector3 d) { return this.rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(this.rotation) * d; }
-
-		public void Translate(Vector3 v) { this.Translate(v, Space.Self); }
-		public void Translate(Vector3 v, Space space) { this.position += space == Space.Self ? this.rotation * v : v; }
-		public void Translate(float x, float y, float z) { this.Translate(new Vector3(x, y, z)); }
-		public void Rotate(Vector3 euler) { this.Rotate(euler, Space.Self); }
-		public void Rotate(Vector3 euler, Space space) {
-			Quaternion q = Quaternion.Euler(euler);
-			if (space == Space.Self) this.localRotation = this.localRot * q;
-			else this.rotation = q * this.rotation;
-		}
-		public void Rotate(float x, float y, float z) { this.Rotate(new Vector3(x, y, z)); }
-		public void Rotate(Vector3 axis, float angle) { this.localRotation = this.localRot * Quaternion.AngleAxis(angle, axis); }
-		public void LookAt(Transform target) { this.LookAt(target.position, Vector3.up); }
-		public void LookAt(Vector3 worldPosition) { this.LookAt(worldPosition, Vector3.up); }
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp) {
-			Vector3 d = worldPosition - this.position;
-			if (d.sqrMagnitude > 0f) this.rotation = Quaternion.LookRotation(d, worldUp);
 		}
 
 		public new Component GetComponentInChildren(Type type) {
@@ -402,16 +331,8 @@ namespace UnityEngine {
 			return null;
 		}
 		public new T GetComponentInChildren<T>() { return (T)(object)this.GetComponentInChildren(typeof(T)); }
-		public new T[] GetComponentsInChildren<T>() { return this.GetComponentsInChildren<T>(false); }
 		public new T[] GetComponentsInChildren<T>(bool includeInactive) {
 			return this.Walk(includeInactive).SelectMany(t => t.gameObject.GetComponents<T>()).ToArray();
-		}
-		public new T GetComponentInParent<T>() {
-			for (Transform t = this; t != null; t = t.parentT) {
-				T c = t.gameObject.GetComponent<T>();
-				if (c != null && (object)c is Object o && o) return c;
-			}
-			return default(T);
 		}
 		IEnumerable<Transform> Walk(bool includeInactive) {
 			if (!includeInactive && !this.gameObject.activeInHierarchy) yield break;
@@ -439,8 +360,6 @@ namespace UnityEngine {
 		internal bool awoken, started;
 		internal List<Coroutine> coroutines = new List<Coroutine>();
 		internal List<Engine.Invocation> invocations = new List<Engine.Invocation>();
-
-		public bool useGUILayout { get; set; } = true;
 
 		internal void ResetRuntimeState() {
 			this.awoken = false;
@@ -474,27 +393,7 @@ namespace UnityEngine {
 			co.Step();
 			return co;
 		}
-		public Coroutine StartCoroutine(string methodName) { return this.StartCoroutine(methodName, null); }
-		public Coroutine StartCoroutine(string methodName, object value) {
-			MethodInfo m = Engine.FindMethod(this.GetType(), methodName);
-			var routine = (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
-			Coroutine co = this.StartCoroutine(routine);
-			co.methodName = methodName;
-			return co;
-		}
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return this.StartCoroutine(routine); }
-		public void StopCoroutine(IEnumerator routine) { foreach (Coroutine c in this.coroutines.Where(c => c.Routine == routine).ToArray()) c.Stop(); }
 		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
-		public void StopCoroutine(string methodName) { foreach (Coroutine c in this.coroutines.Where(c => c.methodName == methodName).ToArray()) c.Stop(); }
-		public void StopAllCoroutines() { foreach (Coroutine c in this.coroutines.ToArray()) c.Stop(); }
 
-		public void Invoke(string methodName, float time) { this.invocations.Add(new Engine.Invocation(methodName, Time.time + time, -1f)); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { this.invocations.Add(new Engine.Invocation(methodName, Time.time + time, repeatRate)); }
-		public void CancelInvoke() { this.invocations.Clear(); }
-		public void CancelInvoke(string methodName) { this.invocations.RemoveAll(i => i.Method == methodName); }
-		public bool IsInvoking(string methodName) { return this.invocations.Any(i => i.Method == methodName); }
-		public bool IsInvoking() { return this.invocations.Count > 0; }
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 }

@@ -10,7 +10,6 @@ using System.Linq;
 namespace UnityEngine {
 
 	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer, WP8Player }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
 	public static class Application {
 		public static string dataPath { get { return Engine.DataPath; } }
@@ -19,28 +18,15 @@ namespace UnityEngine {
 		public static string streamingAssetsPath { get { return Engine.StreamingAssetsPath ?? dataPath + "/StreamingAssets"; } }
 		public static RuntimePlatform platform { get { return Engine.Platform; } }
 		public static bool isEditor { get { return Engine.Platform == RuntimePlatform.OSXEditor || Engine.Platform == RuntimePlatform.WindowsEditor; } }
-		public static bool isPlaying { get { return true; } }
-		public static bool isMobilePlatform { get { return Engine.Platform == RuntimePlatform.Android || Engine.Platform == RuntimePlatform.IPhonePlayer; } }
 		public static string unityVersion { get { return "4.6.9f1"; } }
 		public static int loadedLevel { get { return Engine.loadedLevel; } }
-		public static string loadedLevelName { get { return Engine.loadedLevelName; } }
-		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
-		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 
 		public static void LoadLevel(int index) { Engine.LoadLevel(index, false); }
-		public static void LoadLevel(string name) { Engine.LoadLevel(name, false); }
 		public static void LoadLevelAdditive(int index) { Engine.LoadLevel(index, true); }
 		public static void LoadLevelAdditive(string name) { Engine.LoadLevel(name, true); }
-		public static AsyncOperation LoadLevelAdditiveAsync(string name) {
-			int f = Engine.frame;
-			Engine.LoadLevel(name, true);
-			return new AsyncOperation { done = () => Engine.frame > f };
-		}
 
 		/// <summary>Opening a URL is recorded on the console: there is no browser to open.</summary>
 		public static void OpenURL(string url) { ConsoleInput.WriteLine("[OpenURL] " + url); }
-		public static void Quit() { Engine.QuitRequested = true; }
 
 		static string Dir(string path) { Directory.CreateDirectory(path); return path; }
 	}
@@ -48,7 +34,6 @@ namespace UnityEngine {
 	public enum LogType { Error, Assert, Warning, Log, Exception }
 
 	public static class Debug {
-		public static bool isDebugBuild { get { return true; } }
 		/// <summary>Where log lines go: standard error by default, so that standard output holds only the page events.</summary>
 		public static TextWriter Output = Console.Error;
 		public static void Log(object message) { Write(LogType.Log, message); }
@@ -59,9 +44,6 @@ namespace UnityEngine {
 		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
 		public static void LogException(Exception e) { Write(LogType.Exception, e); }
 		public static void LogException(Exception e, Object context) { Write(LogType.Exception, e); }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
-		public static void Break() { }
 
 		static void Write(LogType type, object message) {
 			string line = type == LogType.Log ? Convert.ToString(message) : type + ": " + message;
@@ -95,16 +77,9 @@ namespace UnityEngine {
 
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
 		public static void DeleteKey(string key) { Values.Remove(key); }
-		public static void DeleteAll() { Values.Clear(); }
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string defaultValue) { return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue; }
-		public static int GetInt(string key) { return GetInt(key, 0); }
-		public static int GetInt(string key, int defaultValue) { return Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue; }
-		public static float GetFloat(string key) { return GetFloat(key, 0f); }
-		public static float GetFloat(string key, float defaultValue) { return Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue; }
 		public static void SetString(string key, string value) { Values[key] = value ?? ""; }
-		public static void SetInt(string key, int value) { Values[key] = value; }
-		public static void SetFloat(string key, float value) { Values[key] = value; }
 
 		public static void Save() {
 			var lines = Values.Select(kv => string.Join("\t", Uri.EscapeDataString(kv.Key), kv.Value is int ? "i" : kv.Value is float ? "f" : "s",
@@ -113,7 +88,7 @@ namespace UnityEngine {
 		}
 	}
 
-	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = LandscapeLeft }
+	public enum ScreenOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight }
 
 	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
@@ -124,24 +99,15 @@ namespace UnityEngine {
 		public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
-		public static bool fullScreen { get; set; }
-		public static bool autorotateToPortrait { get; set; } = true;
-		public static bool autorotateToPortraitUpsideDown { get; set; } = true;
-		public static bool autorotateToLandscapeLeft { get; set; } = true;
-		public static bool autorotateToLandscapeRight { get; set; } = true;
 	}
 
-	public enum KeyCode { None = 0, Escape = 27, Space = 32, A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, RightShift = 303, LeftShift = 304 }
+	public enum KeyCode { A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, RightShift = 303, LeftShift = 304 }
 
 	public class Gyroscope {
 		bool on;
 		public bool enabled { get { return this.on; } set { this.on = value; if (value) Input.ReadSensorLines(); } }
 		public Quaternion attitude { get; set; } = Quaternion.identity;
-		public Vector3 rotationRate { get; set; }
-		public Vector3 rotationRateUnbiased { get; set; }
 		public Vector3 gravity { get; set; } = new Vector3(0f, -1f, 0f);
-		public Vector3 userAcceleration { get; set; }
-		public float updateInterval { get; set; } = 0.1f;
 	}
 
 	public class Compass {
@@ -149,20 +115,13 @@ namespace UnityEngine {
 		public bool enabled { get { return this.on; } set { this.on = value; if (value) Input.ReadSensorLines(); } }
 		public float magneticHeading { get; set; }
 		public float trueHeading { get; set; }
-		public float headingAccuracy { get; set; }
 		public Vector3 rawVector { get; set; }
 		public double timestamp { get; set; }
 	}
 
-	public enum LocationServiceStatus { Stopped, Initializing, Running, Failed }
-	public struct LocationInfo { public float latitude, longitude, altitude, horizontalAccuracy, verticalAccuracy; public double timestamp; }
+	public enum LocationServiceStatus { Stopped, Initializing, Running }
 	public class LocationService {
-		public bool isEnabledByUser { get; set; }
 		public LocationServiceStatus status { get; set; }
-		public LocationInfo lastData { get; set; }
-		public void Start() { this.status = this.isEnabledByUser ? LocationServiceStatus.Running : LocationServiceStatus.Failed; }
-		public void Start(float desiredAccuracyInMeters, float updateDistanceInMeters) { this.Start(); }
-		public void Stop() { this.status = LocationServiceStatus.Stopped; }
 	}
 
 	/// <summary>Input: keys pressed for one frame by a console line (Engine.PressKey), sensors holding values.</summary>
@@ -172,16 +131,10 @@ namespace UnityEngine {
 		public static readonly Compass compass = new Compass();
 		public static readonly LocationService location = new LocationService();
 		public static Vector3 mousePosition { get; set; }
-		public static Vector3 acceleration { get; set; }
-		public static DeviceOrientation deviceOrientation { get; set; }
-		public static int touchCount { get { return 0; } }
 
-		public static void PressKey(KeyCode key) { pressed[key] = Engine.frame + 1; }
 		public static bool GetKeyDown(KeyCode key) { return pressed.TryGetValue(key, out int f) && f == Engine.frame; }
 		public static bool GetKey(KeyCode key) { return GetKeyDown(key); }
-		public static bool GetKeyUp(KeyCode key) { return false; }
 		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
 
 		/// <summary>While a sensor is on, console lines set it: "gyro X Y Z" (attitude, Euler degrees), "compass DEGREES [TRUE_DEGREES]".</summary>
 		internal static void ReadSensorLines() {
@@ -205,12 +158,9 @@ namespace UnityEngine {
 		}
 	}
 
-	public enum DeviceOrientation { Unknown, Portrait, PortraitUpsideDown, LandscapeLeft, LandscapeRight, FaceUp, FaceDown }
-
 	public static class SystemInfo {
 		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
 		public static string deviceModel { get { return "Stand-in device"; } }
-		public static string deviceName { get { return Environment.MachineName; } }
 		public static string deviceUniqueIdentifier { get { return "standin-" + Environment.MachineName.GetHashCode().ToString("x8"); } }
 		public static int systemMemorySize { get { return 2048; } }
 		public static bool supportsShadows { get { return false; } }
@@ -229,14 +179,8 @@ namespace UnityEngine {
 		public static readonly Dictionary<string, Object> Registered = new Dictionary<string, Object>();
 		public static Object Load(string path) { return Registered.TryGetValue(path, out Object o) ? o : null; }
 		public static T Load<T>(string path) where T : Object { return Load(path) as T; }
-		public static Object Load(string path, Type type) { Object o = Load(path); return o != null && type.IsInstanceOfType(o) ? o : null; }
-		public static ResourceRequest LoadAsync(string path) { return new ResourceRequest { asset = Load(path) }; }
-		public static ResourceRequest LoadAsync(string path, Type type) { return new ResourceRequest { asset = Load(path, type) }; }
 		public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
-		public static void UnloadAsset(Object asset) { }
 	}
-
-	public class ResourceRequest : AsyncOperation { public Object asset { get; internal set; } }
 
 	public static class Handheld {
 		public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode) {
@@ -245,23 +189,13 @@ namespace UnityEngine {
 		}
 		public static bool PlayFullScreenMovie(string path, Color bgColor, FullScreenMovieControlMode controlMode, FullScreenMovieScalingMode scalingMode) { return PlayFullScreenMovie(path, bgColor, controlMode); }
 	}
-	public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
-	public enum FullScreenMovieScalingMode { None, AspectFit, AspectFill, Fill }
+	public enum FullScreenMovieControlMode { }
+	public enum FullScreenMovieScalingMode { None, AspectFit }
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute {
 		public Type m_Type0, m_Type1, m_Type2;
 		public RequireComponent(Type requiredComponent) { this.m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) { this.m_Type0 = requiredComponent; this.m_Type1 = requiredComponent2; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { this.m_Type0 = requiredComponent; this.m_Type1 = requiredComponent2; this.m_Type2 = requiredComponent3; }
 	}
 	[AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
-	[AttributeUsage(AttributeTargets.Class)] public sealed class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
-	[AttributeUsage(AttributeTargets.Method)] public sealed class ContextMenu : Attribute { public ContextMenu(string name) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
-	[AttributeUsage(AttributeTargets.Field)] public sealed class MultilineAttribute : Attribute { }
 }

@@ -38,8 +38,6 @@ namespace UnityEngine {
 			return string.IsNullOrEmpty(v) ? fallback : v;
 		}
 
-		public static int FrameCount { get { return frame; } }
-
 		public static void RegisterLevel(string name, Action build) { levels.Add(new KeyValuePair<string, Action>(name, build)); }
 
 		/// <summary>Destroys every object and forgets the frames: a fresh player.</summary>
@@ -149,14 +147,6 @@ namespace UnityEngine {
 			});
 		}
 
-		internal static Type FindType(string name) {
-			foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies()) {
-				Type t = a.GetType(name, false) ?? a.GetTypes().FirstOrDefault(x => x.Name == name);
-				if (t != null) return t;
-			}
-			return null;
-		}
-
 		internal static MethodInfo FindMethod(Type type, string name) {
 			lock (methods) {
 				if (!methods.TryGetValue(type, out Dictionary<string, MethodInfo> byName)) methods[type] = byName = new Dictionary<string, MethodInfo>();
@@ -185,13 +175,11 @@ namespace UnityEngine {
 			public readonly string Method;
 			public float Due;
 			public readonly float Repeat;
-			public Invocation(string method, float due, float repeat) { this.Method = method; this.Due = due; this.Repeat = repeat; }
 		}
 	}
 
 	public class YieldInstruction { }
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
 	public sealed class WaitForSeconds : YieldInstruction {
 		internal readonly float seconds;
 		public WaitForSeconds(float seconds) { this.seconds = seconds; }
@@ -200,15 +188,11 @@ namespace UnityEngine {
 	public class AsyncOperation : YieldInstruction {
 		internal Func<bool> done = () => true;
 		public bool isDone { get { return this.done(); } }
-		public float progress { get { return this.isDone ? 1f : 0f; } }
-		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
 	}
 
 	public sealed class Coroutine : YieldInstruction {
 		readonly MonoBehaviour owner;
 		readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
-		internal string methodName;
 		object waitingOn;
 		float resumeAt;
 		int steppedFrame = -1;
@@ -261,12 +245,7 @@ namespace UnityEngine {
 	public static class Time {
 		public static float time { get { return Engine.frameTime; } }
 		public static float deltaTime { get { return Engine.frame <= 1 ? 0.02f : Math.Max(Engine.frameTime - Engine.lastFrameTime, 0.0001f); } }
-		public static float smoothDeltaTime { get { return deltaTime; } }
-		public static float unscaledDeltaTime { get { return deltaTime; } }
 		public static float realtimeSinceStartup { get { return (float)Engine.clock.Elapsed.TotalSeconds; } }
-		public static float timeSinceLevelLoad { get { return time; } }
 		public static int frameCount { get { return Engine.frame; } }
-		public static float timeScale { get; set; } = 1f;
-		public static float fixedDeltaTime { get; set; } = 0.02f;
 	}
 }

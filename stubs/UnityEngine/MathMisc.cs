@@ -15,7 +15,6 @@ namespace UnityEngine {
 		public static float Sin(float f) { return (float)Math.Sin(f); }
 		public static float Cos(float f) { return (float)Math.Cos(f); }
 		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
-		public static float Min(float a, float b) { return a < b ? a : b; }
 		public static int Min(int a, int b) { return a < b ? a : b; }
 		public static float Max(float a, float b) { return a > b ? a : b; }
 		public static int Max(int a, int b) { return a > b ? a : b; }
@@ -33,8 +32,6 @@ namespace UnityEngine {
 
 		public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
 
-		public float xMin { get { return this.x; } }
-		public float yMin { get { return this.y; } }
 		public float xMax { get { return this.x + this.width; } }
 		public float yMax { get { return this.y + this.height; } }
 		public Vector2 center {
@@ -46,11 +43,6 @@ namespace UnityEngine {
 			set { this.width = value.x; this.height = value.y; }
 		}
 
-		public bool Contains(Vector2 point) { return point.x >= this.xMin && point.x < this.xMax && point.y >= this.yMin && point.y < this.yMax; }
-
-		public static bool operator ==(Rect l, Rect r) { return l.x == r.x && l.y == r.y && l.width == r.width && l.height == r.height; }
-		public static bool operator !=(Rect l, Rect r) { return !(l == r); }
-
 		public override bool Equals(object other) { return other is Rect r && this.x.Equals(r.x) && this.y.Equals(r.y) && this.width.Equals(r.width) && this.height.Equals(r.height); }
 		public override int GetHashCode() { return this.x.GetHashCode() ^ (this.width.GetHashCode() << 2) ^ (this.y.GetHashCode() >> 2) ^ (this.height.GetHashCode() >> 1); }
 		public override string ToString() { return string.Format(CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", this.x, this.y, this.width, this.height); }
@@ -59,7 +51,6 @@ namespace UnityEngine {
 	public class RectOffset {
 		public int left, right, top, bottom;
 
-		public RectOffset() { }
 		public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
 
 		public override string ToString() { return string.Format("RectOffset (l:{0} r:{1} t:{2} b:{3})", this.left, this.right, this.top, this.bottom); }
@@ -70,44 +61,7 @@ namespace UnityEngine {
 
 		public Bounds(Vector3 center, Vector3 size) { this.center = center; this.extents = size * 0.5f; }
 
-		public Vector3 size { get { return this.extents * 2f; } set { this.extents = value * 0.5f; } }
-		public Vector3 min { get { return this.center - this.extents; } }
-		public Vector3 max { get { return this.center + this.extents; } }
-
 		public override string ToString() { return string.Format("Center: {0}, Extents: {1}", this.center, this.extents); }
-	}
-
-	public struct Ray {
-		Vector3 dir;
-		public Vector3 origin;
-
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.dir = direction.normalized; }
-
-		public Vector3 direction { get { return this.dir; } set { this.dir = value.normalized; } }
-		public Vector3 GetPoint(float distance) { return this.origin + this.dir * distance; }
-
-		public override string ToString() { return string.Format("Origin: {0}, Dir: {1}", this.origin, this.dir); }
-	}
-
-	public struct Plane {
-		public Vector3 normal;
-		public float distance;
-
-		public Plane(Vector3 inNormal, Vector3 inPoint) { this.normal = inNormal.normalized; this.distance = -Vector3.Dot(this.normal, inPoint); }
-		public Plane(Vector3 inNormal, float d) { this.normal = inNormal.normalized; this.distance = d; }
-
-		public bool Raycast(Ray ray, out float enter) {
-			float a = Vector3.Dot(ray.direction, this.normal);
-			float num = -Vector3.Dot(ray.origin, this.normal) - this.distance;
-			if (Math.Abs(a) < 1E-05f) { enter = 0f; return false; }
-			enter = num / a;
-			return enter > 0f;
-		}
-	}
-
-	public struct RaycastHit {
-		public Vector3 point, normal;
-		public float distance;
 	}
 
 	public struct Resolution {
@@ -117,12 +71,6 @@ namespace UnityEngine {
 	}
 
 	public struct LayerMask {
-		int mask;
-
-		public int value { get { return this.mask; } set { this.mask = value; } }
-
-		public static implicit operator int(LayerMask m) { return m.mask; }
-		public static implicit operator LayerMask(int i) { LayerMask m; m.mask = i; return m; }
 
 		// Unity's built-in layers; a project layer the code asks for takes the next free user layer (8..31),
 		// as the project's own layer settings gave it one.
@@ -145,15 +93,10 @@ namespace UnityEngine {
 
 	public static class Random {
 		static System.Random rng = new System.Random();
-		static int seedValue;
-
-		public static int seed { get { return seedValue; } set { seedValue = value; rng = new System.Random(value); } }
-		public static float value { get { return (float)rng.NextDouble(); } }
 
 		public static int Range(int min, int max) {
 			if (min == max) return min;
 			return min < max ? rng.Next(min, max) : rng.Next(max + 1, min + 1);
 		}
-		public static float Range(float min, float max) { return min + (float)rng.NextDouble() * (max - min); }
 	}
 }

@@ -6,7 +6,7 @@ using UnityEngine;
 
 public class VideoPlayerHelper {
 	public enum MediaState { REACHED_END, PAUSED, STOPPED, PLAYING, READY, NOT_READY, ERROR, PLAYING_FULLSCREEN }
-	public enum MediaType { ON_TEXTURE, FULLSCREEN }
+	public enum MediaType { ON_TEXTURE }
 
 	string filename;
 	bool inited;
