@@ -9,7 +9,6 @@ namespace Zenvoro.Content.Cache
 		string GetValue(string forKey);
 		string GetValue(string forKey, string defaultVal);
 		bool RemoveKey(string key);
-		void DeleteAllKeys();
 		void SetValue(string forKey, string val);
 		void Save();
 		void Rollback();

@@ -6,6 +6,5 @@ namespace Zenvoro.Content.ARP
 		IARPManifestInfo VersionInfo { get; }
 
 		void SetBaseDirectory( string toDir );
-		void SetContentName( string contentName );
 	}
 }

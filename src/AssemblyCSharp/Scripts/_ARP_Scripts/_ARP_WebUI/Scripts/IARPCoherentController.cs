@@ -54,13 +54,10 @@ namespace Zenvoro.Content.ARP
 		event HideInitialSplashDelegate HideInitialSplashEvent;
 		event PreloadPageLockRequestDelegate PreloadPageLockRequestEvent;
 		event PreloadPageUnlockRequestDelegate PreloadPageUnlockRequestEvent;
-		event PageDataDownloadCancelRequestDelegate PageDataDownloadCancelRequestEvent;
 		event LandingPageLoadedDelegate LandingPageLoadedEvent;
 		event ReturnToLandingPageRequestDelegate ReturnToLandingPageRequestEvent;
 		event UnlockCodeUpdateRequestDelegate UnlockCodeUpdateRequestEvent;
-		event ActivateChannelDelegate ActivateChannelRequestEvent;
 		event ChannelListRequestDelegate ChannelListRequestedEvent;
-		event ChannelListSkipDelegate ChannelListSkipEvent;
 		event ChannelStartDLRequestDelegate ChannelStartDLRequestEvent;
 		event ChannelCancelDLRequestDelegate ChannelCancelDLRequestEvent;
 		event LoadLastLoadedChannelRequestDelegate LoadLastLoadedChannelRequestEvent;
@@ -68,7 +65,6 @@ namespace Zenvoro.Content.ARP
 		event ChannelUnloadRequestDelegate UnloadChannelRequestEvent;
 		event SceneLoadRequestDelegate LoadSceneRequestEvent;
 		event SceneUnloadRequestDelegate UnloadSceneRequestEvent;
-		event SceneUILoadedDelegate SceneUILoadedEvent;
 		event DiagnosticsReportRequestDelegate DiagnosticsReportRequestEvent;
 		event CaptureScreenShotRequestDelegate CaptureScreenShotRequestEvent;
 		event SaveScreenShotToCameraRollRequestDelegate SaveScreenShotToCameraRollRequestEvent;
@@ -91,9 +87,7 @@ namespace Zenvoro.Content.ARP
 
 		bool PrimaryViewVisible { get; set; }
 		IARPCoherentBridge WebBridge { get; }
-		string LastRequestedPage { get; }
 		bool IsLoading { get; }
-		bool HasLoadedPage { get; }
 		bool DocumentReady { get; }
 
 		#endregion
@@ -102,12 +96,10 @@ namespace Zenvoro.Content.ARP
 
 		void SetCoherentBridge(ICoherentBridge toBridge);
 		void LoadPage(string url);
-		void UnloadPage();
 		void LoadARPUI(string url, string name, bool exclusive);
 		void UnloadARPUI();
 		void LoadChannelUI(string url);
 		void UnloadChannelUI();
-		bool IsLoadingPage(string url);
 		void SetPreloaderPageURL(string url);
 		void SetLandingPageURL(string url);
 		void RequestReturnToLandingPage();
@@ -142,12 +134,10 @@ namespace Zenvoro.Content.ARP
 		void NotifyChannelUnloadStarted(string channelID);
 		void NotifyChannelUnloadProgress(string channelID, float percentage);
 		void NotifyChannelUnloadCompleted(string channelID);
-		void NotifyChannelUnloadFailed(string channelID, string error);
 		void NotifyLastLoadedChannelID(string channelID);
 		void NotifyARPLoadStarted(string ID);
 		void NotifyARPLoadProgress(string ID, float percentage);
 		void NotifyARPLoadCompleted(string ID);
-		void NotifyARPLoadCancelled(string ID);
 		void NotifyARPLoadFailed(string ID, string error);
 		void NotifyARPUnloadStarted(string ID);
 		void NotifyARPUnloadProgress(string ID, float percentage);
