@@ -48,7 +48,7 @@ namespace Zenvoro.Content.ARP
 			}
 			var standard = new Dictionary<string, string>
 			{
-				{ "at", ((long)(DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds).ToString() },
+				{ "at", Zenvoro.Analytics.MixpanelAnalytics.SecondsSinceEpochTime(DateTime.UtcNow).ToString() },
 				{ "d", SystemInfo.deviceUniqueIdentifier },
 				{ "platform", ZenvoroVersion.GetCurrentPlatformName() },
 				{ "sd", SystemInfo.deviceModel },
