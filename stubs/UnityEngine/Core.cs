@@ -359,13 +359,11 @@ namespace UnityEngine {
 	public class MonoBehaviour : Behaviour {
 		internal bool awoken, started;
 		internal List<Coroutine> coroutines = new List<Coroutine>();
-		internal List<Engine.Invocation> invocations = new List<Engine.Invocation>();
 
 		internal void ResetRuntimeState() {
 			this.awoken = false;
 			this.started = false;
 			this.coroutines = new List<Coroutine>();
-			this.invocations = new List<Engine.Invocation>();
 		}
 
 		/// <summary>Awake and OnEnable; while a level is built they wait until all its objects are there, as in a scene load.</summary>
@@ -382,7 +380,6 @@ namespace UnityEngine {
 		}
 		internal void CallDestroy() {
 			this.coroutines.Clear();
-			this.invocations.Clear();
 			Engine.Call(this, "OnDestroy");
 		}
 

@@ -68,13 +68,6 @@ namespace UnityEngine {
 				if (!go.activeInHierarchy) continue;
 				foreach (Animation anim in go.components.OfType<Animation>().ToArray()) if (anim && anim.enabled) anim.Advance();
 			}
-			foreach (MonoBehaviour mb in Behaviours()) {
-				foreach (Invocation inv in mb.invocations.ToArray()) {
-					if (inv.Due > Time.time || !mb) continue;
-					if (inv.Repeat < 0f) mb.invocations.Remove(inv); else inv.Due += Math.Max(inv.Repeat, 0.0001f);
-					Call(mb, inv.Method);
-				}
-			}
 			StepCoroutines(false);
 			foreach (MonoBehaviour mb in Behaviours()) Call(mb, "LateUpdate");
 			foreach (MonoBehaviour mb in Behaviours()) Call(mb, "OnGUI");
@@ -169,12 +162,6 @@ namespace UnityEngine {
 				if (r is IEnumerator routine && mb) mb.StartCoroutine(routine);
 			}
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
-		}
-
-		internal class Invocation {
-			public readonly string Method;
-			public float Due;
-			public readonly float Repeat;
 		}
 	}
 

@@ -56,7 +56,6 @@ namespace Zenvoro.AR
 		/// A <see cref="System.Boolean"/>
 		/// </value>
 		public bool ModuleShouldDeactivateOnTrackingLost = true;
-		public bool ModuleShouldActivateOnTrackingFound = true;
 			
 		
 		/// <summary>
@@ -147,7 +146,7 @@ namespace Zenvoro.AR
 		/// <seealso cref="ModuleShouldDeactivateOnTrackingLost"/>
 		protected override bool ShouldActivateOnTrackingFound
 		{
-			get{ return ModuleShouldActivateOnTrackingFound; }
+			get{ return true; }
 		}
 		
 		/// <summary>
