@@ -1,9 +1,9 @@
 // Stand-in for the device's screen and touch input: the player's console. One thread reads standard input;
 // Engine.Step hands one line per frame to the stand-ins that read the console (Engine.ConsoleReaders: the
 // Coherent UI page, Vuforia targets, ...); a line that none of them claims is reported. What the stand-ins
-// show (page events, dialogs) is printed through WriteLine. Two lines are the console's own: "wait SECONDS"
+// show (page events, dialogs) is printed through WriteLine. Three lines are the console's own: "wait SECONDS"
 // holds the lines after it for that long, "wait NAME [SECONDS]" until a line starting with NAME is printed (or
-// was, since the line before it was taken).
+// was, since the line before it was taken), and "key NAME" presses a key (KeyCode NAME) for that frame.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -78,6 +78,10 @@ namespace UnityEngine {
 					waitFor = words[1];
 					waitUntil = Time.realtimeSinceStartup + (timed ? seconds : 60f);
 				}
+				return;
+			}
+			if (words[0] == "key" && words.Length == 2 && Enum.TryParse(words[1], true, out KeyCode key)) {
+				Input.Press(key);
 				return;
 			}
 			foreach (Func<string, bool> reader in Engine.ConsoleReaders.ToArray()) {

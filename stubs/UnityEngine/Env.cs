@@ -124,7 +124,7 @@ namespace UnityEngine {
 		public LocationServiceStatus status { get; set; }
 	}
 
-	/// <summary>Input: keys pressed for one frame by a console line (Engine.PressKey), sensors holding values.</summary>
+	/// <summary>Input: keys pressed for one frame by a console line ("key NAME"), sensors holding values.</summary>
 	public static class Input {
 		static readonly Dictionary<KeyCode, int> pressed = new Dictionary<KeyCode, int>();
 		public static readonly Gyroscope gyro = new Gyroscope();
@@ -132,6 +132,7 @@ namespace UnityEngine {
 		public static readonly LocationService location = new LocationService();
 		public static Vector3 mousePosition { get; set; }
 
+		internal static void Press(KeyCode key) { pressed[key] = Engine.frame; }
 		public static bool GetKeyDown(KeyCode key) { return pressed.TryGetValue(key, out int f) && f == Engine.frame; }
 		public static bool GetKey(KeyCode key) { return GetKeyDown(key); }
 		public static bool GetMouseButton(int button) { return false; }
