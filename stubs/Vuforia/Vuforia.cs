@@ -1,5 +1,6 @@
 // Stand-in for the Vuforia (QCAR) Unity extension: the AR camera, the object tracker, datasets, trackables
-// and the video background. Initialising refuses for want of a licence key (see CheckInitializationError). A dataset
+// and the video background. Initialising refuses for want of a licence key (see CheckInitializationError); only a test's
+// own call can set KeyHeldForTests (internal, visible to the test assembly alone), and the player never does. A dataset
 // reads its target names from its XML file; while the camera runs, a console line "track NAME" finds the target of an
 // active dataset and "lose NAME" loses it.
 using System;
@@ -19,13 +20,16 @@ namespace Vuforia {
 
 		public enum StorageType { STORAGE_APP, STORAGE_APPRESOURCE, STORAGE_ABSOLUTE }
 
+		/// <summary>Set by a test's own call only (the test assembly alone sees it): the tests begin behind the licence check.</summary>
+		internal static bool KeyHeldForTests;
+
 		/// <summary>Vuforia runs on the devices and in the editors (with a webcam), nowhere else, and only with the app's
 		/// licence key, which the AR camera of the scene file held: this repository holds none and the stand-in makes
-		/// none, so it always refuses with a missing key.</summary>
+		/// none, so it refuses with a missing key; a test that sets KeyHeldForTests is answered as a device holding the key.</summary>
 		public static InitError CheckInitializationError() {
 			switch (Application.platform) {
 				case RuntimePlatform.Android: case RuntimePlatform.IPhonePlayer: case RuntimePlatform.OSXEditor: case RuntimePlatform.WindowsEditor:
-					return InitError.INIT_LICENSE_ERROR_MISSING_KEY;
+					return KeyHeldForTests ? InitError.INIT_SUCCESS : InitError.INIT_LICENSE_ERROR_MISSING_KEY;
 				default:
 					return InitError.INIT_DEVICE_NOT_SUPPORTED;
 			}
