@@ -81,6 +81,9 @@ namespace Zenvoro.Player {
 			GameObject screenShot = Inactive("ScreenShot");
 			screenShot.AddComponent<ScreenShotBridge>().ScreenShotCaptureBhvr = screenShot.AddComponent<ScreenShotBehaviour>();
 
+			// the model that a scene's asset bundle names (see the engine stand-in's AssetBundle)
+			Engine.MakePrefab(new GameObject("crate"));
+
 			foreach (GameObject go in new[] { viewers, channels, app, screenShot }) go.SetActive(true);
 		}
 

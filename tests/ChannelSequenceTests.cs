@@ -145,4 +145,31 @@ public class ChannelSequenceTests
 		yield return this.Until("OnChannelUnloadCompleted c1");
 		Assert.That(this.Lines, Has.Member("HideOverlay").And.Member("UnloadSceneUI"));
 	}
+
+	/// Issue 14: an asset bundle naming the Main level's prefab "crate" is placed and plays its anim manifest; an empty one fails.
+	[QnDTest]
+	public IEnumerator TestAssetBundleContentPlaysItsAnimsAndAnEmptyOneFails()
+	{
+		yield return this.Start();
+		Engine.MakePrefab(new GameObject("crate"));
+		ISyncUtil sync = BelmevelResources.SharedInstance.SyncUtil;
+		sync.ARPFileBridge.Save(new ARPFileDBEntry { ID = "f3", ItemType = ARPFileDBEntryType.Zip, Path = Application.dataPath + "/Tests/ARP/Data/I/Bundle" });
+		sync.ManifestBridge.Save(new ManifestDBEntry { ID = "m3", IsOverride = true, FileIDs = new[] { "f3" } });
+		sync.SceneBridge.Save(new SceneDBEntry { ID = "s3", Name = "Bundles", ManifestID = "m3" });
+		sync.ChannelBridge.Save(new ChannelDBEntry { ID = "c3", Name = "Bundles", SceneIDs = new[] { "s3" } });
+		yield return this.LoadChannel("c3");
+		ConsoleInput.Type("RequestLoadScene s3");
+		yield return this.Until("SceneReady s3");
+		Assert.That(this.Lines.Count(l => l.StartsWith("OnSceneContentLoadCompleted s3 crate ")), Is.EqualTo(1));
+		Assert.That(this.Lines.Single(l => l.StartsWith("OnSceneContentLoadFailed s3 empty")), Does.Contain("/Bundle/empty.bundle' holds no game object as its main asset"));
+		Assert.True(GameObject.Find("crate").activeInHierarchy);
+
+		ConsoleInput.Type("InteractionReqP1 \"\" Anim Play lift");
+		yield return this.Until("OnAnimComplete lift");
+		Assert.That(this.Lines, Has.Member("OnAnimStart lift"));
+		ConsoleInput.Type("ShutdownScene");
+		yield return this.Until("OnSceneUnloadCompleted s3");
+		Assert.That(this.Lines.Count(l => l.StartsWith("OnSceneContentUnloadCompleted s3 crate ")), Is.EqualTo(1));
+		Assert.Null(GameObject.Find("crate"));
+	}
 }

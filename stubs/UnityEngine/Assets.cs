@@ -1,6 +1,8 @@
 // Stand-in for the Unity engine: textures, materials, meshes, renderers, cameras, audio, animation,
 // text assets, asset bundles and the immediate-mode GUI. Nothing is drawn or heard: these hold values.
 // Texture2D keeps real pixels and encodes/decodes PNG and JPEG.
+// An asset bundle file (Unity's format is not rebuilt) is text, one asset a line: each line names a game object that
+// the start program made a prefab (Engine.MakePrefab); the first line is the main asset.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -379,14 +381,20 @@ namespace UnityEngine {
 		public static T CreateInstance<T>() where T : ScriptableObject, new() { return new T(); }
 	}
 
-	/// <summary>An asset bundle file here is a folder or a zip of assets by name: text, images, and prefabs the start program registered.</summary>
+	/// <summary>An asset bundle file here is text, one asset a line: the name of a game object made a prefab
+	/// (Engine.MakePrefab) by the start program. The first line names the main asset; a name no prefab has is left out.</summary>
 	public class AssetBundle : Object {
 		internal readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
 		public Object mainAsset { get; internal set; }
 
 		public static AssetBundleCreateRequest CreateFromMemory(byte[] binary) {
 			var b = new AssetBundle();
-			b.mainAsset = b.assets[""] = new TextAsset(System.Text.Encoding.UTF8.GetString(binary));
+			string[] names = System.Text.Encoding.UTF8.GetString(binary).Split('\n').Select(l => l.Trim()).Where(l => l.Length > 0).ToArray();
+			foreach (string name in names) {
+				GameObject prefab = Engine.Prefab(name);
+				if (prefab != null) b.assets[name] = prefab;
+			}
+			b.mainAsset = names.Length > 0 ? b.Load(names[0]) : null;
 			return new AssetBundleCreateRequest { assetBundle = b };
 		}
 		public Object Load(string name) { return this.assets.TryGetValue(name, out Object o) ? o : null; }

@@ -120,6 +120,7 @@ namespace UnityEngine {
 			foreach (Component c in go.components) if (c is MonoBehaviour mb) mb.awoken = false;
 			return go;
 		}
+		internal static GameObject Prefab(string name) { return scene.FirstOrDefault(g => g && g.isPrefab && g.name == name); }
 
 		internal static void LoadLevel(object level, bool additive) {
 			int index = level is int i ? i : levels.FindIndex(l => l.Key == (string)level);
