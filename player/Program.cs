@@ -7,6 +7,8 @@ using System.Threading;
 using Brilarex.Utils;
 using UnityEngine;
 using belmevel.Internal;
+using Zenvoro.AR;
+using Zenvoro.AR.QCAR;
 using Zenvoro.Coherent;
 using Zenvoro.Content;
 using Zenvoro.Content.ARP;
@@ -81,10 +83,13 @@ namespace Zenvoro.Player {
 			GameObject screenShot = Inactive("ScreenShot");
 			screenShot.AddComponent<ScreenShotBridge>().ScreenShotCaptureBhvr = screenShot.AddComponent<ScreenShotBehaviour>();
 
+			GameObject modules = Inactive("ARModuleManager");
+			modules.AddComponent<QCARModuleManagerBridge>().ModuleManager = modules.AddComponent<ARModuleManager>();
+
 			// the model that a scene's asset bundle names (see the engine stand-in's AssetBundle)
 			Engine.MakePrefab(new GameObject("crate"));
 
-			foreach (GameObject go in new[] { viewers, channels, app, screenShot }) go.SetActive(true);
+			foreach (GameObject go in new[] { viewers, channels, app, screenShot, modules }) go.SetActive(true);
 		}
 
 		// Scene objects are built inactive and woken once their fields are set, as a loaded scene is

@@ -40,7 +40,7 @@ public class AnalyticsProxy
 [QnDTestFixture]
 public class AnalyticsTests
 {
-	private const string Mixpanel = "{\"Provider\":\"Mixpanel\",\"Token\":\"t1\",\"Use_User_ID\":true,\"Checklist\":\"All\"}";
+	internal const string Mixpanel = "{\"Provider\":\"Mixpanel\",\"Token\":\"t1\",\"Use_User_ID\":true,\"Checklist\":\"All\"}";
 	private const string Google = "{\"Provider\":\"Google\",\"API_Key\":\"UA-1\",\"Server_Url\":\"http://ga\",\"Checklist\":\"All\"}";
 	private AppServer server;
 	private StringWriter page;
@@ -74,12 +74,12 @@ public class AnalyticsTests
 		}
 	}
 
-	private static AnalyticsConfig[] Configs(params string[] json)
+	internal static AnalyticsConfig[] Configs(params string[] json)
 	{
 		return json.Select(j => AnalyticsConfig.FromJson(new JSONObject(j))).ToArray();
 	}
 
-	private static Log[] Cached(string bridge)
+	internal static Log[] Cached(string bridge)
 	{
 		string dir = Application.temporaryCachePath + "/a/" + bridge;
 		return !Directory.Exists(dir) ? new Log[0] : Directory.GetFiles(dir, "log*.log").SelectMany(f => new Logger(f).UncommentedLogs).Select(Log.CreateFromCacheString).ToArray();

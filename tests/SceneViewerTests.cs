@@ -41,6 +41,7 @@ namespace eldalio.Tests
 		{
 			ConsoleInput.Output = null;
 			QCARUnity.KeyHeldForTests = false;
+			ARPlatformAnalytics.SharedInstance.InitLoggers(null, null);
 			Engine.Platform = platform;
 			manager.ResetViewers();
 			Engine.StepUntil(() => !manager.IsSwitchingViewer, 5f);
@@ -126,12 +127,17 @@ namespace eldalio.Tests
 		}
 
 		/// Behind the licence check (the test holds the key): the dataset of the scene's Vuforia viewer is loaded and
-		/// active with its marker's target; tracking the marker shows the scene, the page's modes set when losing it hides it.
+		/// active with its marker's target; tracking the marker shows the scene and logs its display name to analytics,
+		/// the page's modes set when losing it hides it.
 		[QnDTest]
 		public IEnumerator VuforiaSceneShowsWhileItsMarkerIsTracked()
 		{
 			QCARUnity.KeyHeldForTests = true;
+			ARPlatformAnalytics.SharedInstance.InitLoggers(AnalyticsTests.Configs(AnalyticsTests.Mixpanel), null);
+			ARPlatformAnalytics.SharedInstance.StartSession();
+			new GameObject("SceneEventBroadcaster", typeof(SceneEventBroadcaster));
 			yield return LoadMarkerScene(Marker);
+			Object.FindObjectOfType<SceneEventBroadcaster>().RefreshListeners();
 			yield return Until("OnSceneLoadCompleted marker");
 			Assert.IsInstanceOf<ISceneViewer_Vuforia>(switched);
 			Assert.AreEqual(Marker + "/targets/Markers.xml", DataSetHelper.SharedInstance.GetActiveDataSets().Single().Path);
@@ -144,6 +150,7 @@ namespace eldalio.Tests
 			Assert.AreEqual(shown + 1, Regex.Matches(page.ToString(), "OnSceneShown marker").Count);
 			Assert.AreSame(stones, ARPQCARBridge.SharedInstance.CurrentTrackingTarget);
 			Assert.True(GameObject.Find("model").activeInHierarchy);
+			Assert.AreEqual("Stones", AnalyticsTests.Cached("client0-mixpanel").Single(l => l.EventName == "Trigger Recognised")["Trigger Name"]);
 			yield return Type("lose stones");
 			Assert.False(channels.LoadedARPPlayer.IsShown);
 			// trigger mode keeps the found scene shown once its marker is lost, tracking mode (the marker's default) not
