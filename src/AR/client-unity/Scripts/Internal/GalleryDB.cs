@@ -149,7 +149,7 @@ public class GalleryDB : IGalleryDB
             
             string dstPath;
 
-            if (existingGalleryItem == null)
+            if (existingGalleryItem == null || String.IsNullOrEmpty(existingGalleryItem.Path))
             {
                 // Create a path for this item
                 // This is a timestamp so it should be reasonably unique
@@ -180,7 +180,7 @@ public class GalleryDB : IGalleryDB
                     }
                     File.Copy(item.Path, dstPath);
                 }
-                else
+                else if (!String.Equals(Path.GetFullPath(item.Path), Path.GetFullPath(dstPath)))
                 {
                     // Backup the file (in case the copy fails)
                     string backupTmpPath = GenerateUniqueFilePath(Path.GetDirectoryName(dstPath), "tmp_" + Path.GetFileNameWithoutExtension(dstPath), Path.GetExtension(dstPath));
