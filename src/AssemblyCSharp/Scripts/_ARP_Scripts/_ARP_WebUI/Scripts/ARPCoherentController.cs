@@ -185,7 +185,6 @@ namespace Zenvoro.Content.ARP
 				lastRequestedPage = url;
 				loadStatus = 1;
 				this.TriggerEvent("LoadPage", url);
-				loadStatus = 2;
 			}
 		}
 		
