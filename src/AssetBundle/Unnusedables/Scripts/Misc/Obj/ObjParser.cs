@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -114,6 +115,10 @@ namespace eldalio.Misc.Obj
                 //This function removes \t characters and double spaces from a string. 
                 //It still may not take out ' ' characters at the end of a string! just.. be concious of this...
                 line = RemoveExcessWhiteSpace( line );
+                if ( line.Length < 2 )
+                {
+                    continue; //Nothing left after collapsing white space...
+                }
 
                 string tmpSubString = line.Substring( 0, 2 ); //We need the first two or so chars to determine what arguement we're parsing
                 if ( tmpSubString == "g " || tmpSubString == "o " )
@@ -465,7 +470,8 @@ namespace eldalio.Misc.Obj
                 string line = sr.ReadLine();
 
                 if ( line.Length < 2 ) continue;
-                line = RemoveExcessWhiteSpace( line );
+                line = RemoveExcessWhiteSpace( line ).TrimStart();
+                if ( line.Length < 2 ) continue;
 
 
                 string tmpSubString = line.Substring( 0, 2 ); //We need the first two or so chars to determine what arguement we're parsing
@@ -799,7 +805,7 @@ namespace eldalio.Misc.Obj
             for ( int i = 0; i < nums.Length; i++ )
             {
                 float tmpVal;
-                if ( float.TryParse( toParse[i], out tmpVal ) )
+                if ( float.TryParse( toParse[i], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tmpVal ) )
                 {
                     nums[i] = tmpVal;
                 }
