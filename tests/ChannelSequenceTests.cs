@@ -111,11 +111,11 @@ public class ChannelSequenceTests
 		Assert.That(this.Lines.Count(l => l.StartsWith("OnSceneContentLoadCompleted s1 ")), Is.EqualTo(5));
 		Assert.True(this.channels.LoadedARPPlayer.IsShown);
 
+		// the scene shuts down while its pano still loads: the pano is unloaded with the rest
 		ConsoleInput.Type("InteractionReqP1 s1 SceneController LoadContent pano");
-		yield return this.Until("OnSceneContentLoadCompleted s1 pano");
-
 		ConsoleInput.Type("ShutdownScene");
 		yield return this.Until("OnSceneUnloadCompleted s1");
+		Assert.That(this.Lines.Count(l => l.StartsWith("OnSceneContentLoadCompleted s1 pano")), Is.EqualTo(1));
 		Assert.That(this.Lines.Count(l => l.StartsWith("OnSceneContentUnloadCompleted s1 ")), Is.EqualTo(6));
 		Assert.Null(this.channels.LoadedARPPlayer);
 	}

@@ -251,7 +251,7 @@ namespace Zenvoro.Content.ARP
 
 		public bool AddContent (ISceneContent content, bool? forcedActiveState)
 		{
-			if (content != null && !sceneContents.Contains(content) && isUnloading == null)
+			if (content != null && !sceneContents.Contains(content) && isUnloading != false)
 			{
 				content.ContentInteractionEvent += OnContent_InteractionEvent;
 				content.ContentInteractionRequest += OnContent_InteractionRequest;
@@ -994,6 +994,11 @@ namespace Zenvoro.Content.ARP
 						if (unloadArgs != null)
 						{
 							unloadArgs.SetError(exStr);
+						}
+
+						if (isUnloading != null)
+						{
+							RemoveContent(map.Content);
 						}
 					}
 					else //Successfully Unloaded
