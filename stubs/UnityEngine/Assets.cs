@@ -187,6 +187,7 @@ namespace UnityEngine {
 		Material[] mats = { null };
 		public Material material { get { return this.mats[0]; } set { this.mats[0] = value; } }
 		public Material[] materials { get { return this.mats; } set { this.mats = value ?? new Material[0]; if (this.mats.Length == 0) this.mats = new Material[] { null }; } }
+		public Material[] sharedMaterials { get { return this.mats; } }
 	}
 	public class MeshRenderer : Renderer { }
 

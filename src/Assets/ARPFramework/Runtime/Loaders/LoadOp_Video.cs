@@ -74,7 +74,7 @@ namespace Zenvoro.Content.ARP
 			if (this.parent != null && this.parent.GameObject != null)
 			{
 				mats = this.parent.GameObject.GetComponentsInChildren<Renderer>(true)
-					.SelectMany(r => r.materials)
+					.SelectMany(r => r.sharedMaterials)
 					.Where(m => m != null && names.Contains(m.name))
 					.Distinct()
 					.ToArray();
