@@ -280,12 +280,21 @@ namespace UnityEngine {
 		public AnimationState animationState { get; internal set; }
 	}
 
+	/// <summary>A curve keeps only where it ends; nothing is sampled.</summary>
+	public class AnimationCurve {
+		internal float endTime;
+		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) { return new AnimationCurve { endTime = Math.Max(timeStart, timeEnd) }; }
+	}
+
 	public class AnimationClip : Object {
 		internal readonly List<AnimationEvent> clipEvents = new List<AnimationEvent>();
-		public float length { get; set; } = 1f;
+		public float length { get; internal set; }
+		public bool legacy { get; set; }
 		public float frameRate { get; set; } = 30f;
 		public WrapMode wrapMode { get; set; }
 		public void AddEvent(AnimationEvent evt) { this.clipEvents.Add(evt); }
+		/// <summary>The clip lasts as long as its longest curve.</summary>
+		public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) { this.length = Math.Max(this.length, curve.endTime); }
 	}
 
 	/// <summary>An animation state advances its time with the frames; nothing moves.</summary>

@@ -66,7 +66,9 @@ namespace Zenvoro.Content.ARP
 			{
 				source = new AnimationClip();
 				source.name = model.name;
-				source.length = infos.Max(i => i.EndKeyFrame) / source.frameRate;
+				source.legacy = true;
+				// A curve on a path the model does not have gives the still clip its length and moves nothing.
+				source.SetCurve("__still", typeof(Transform), "localPosition.x", AnimationCurve.Linear(0f, 0f, infos.Max(i => i.EndKeyFrame) / source.frameRate, 0f));
 				anim.clip = source;
 			}
 			foreach (IAnimInfo info in infos)
