@@ -123,7 +123,7 @@ namespace belmevel.Internal
 			ARPFileDBEntry entry = new ARPFileDBEntry();
 			entry.ID = FileID;
 			entry.Path = atFilepath;
-			entry.ItemType = ARPFileDBEntryType.Zip;
+			entry.ItemType = CacheInfo.ItemType;
 			if(CacheInfo.LastModifiedTime != null) { entry.LastModified = CacheInfo.LastModifiedTime; }
 			else if(forEntry.CacheTime != null) { entry.LastModified = forEntry.CacheTime.Value; }
 			else { entry.LastModified = null; }
