@@ -163,7 +163,7 @@ public class ChannelTests
 	}
 
 	[QnDTest]
-	public IEnumerator TestChannelWithoutUrlIsAParseFailure()
+	public IEnumerator TestChannelWithoutUrlIsSkipped()
 	{
 		using (StartServer(Application.dataPath + "/Tests/Zenvoro/Data/I/Server"))
 		{
@@ -173,7 +173,7 @@ public class ChannelTests
 			{
 				yield return null;
 			}
-			Assert.That(op.ErrorCode, Is.EqualTo(ChannelListRequestErrorType.ParseFail));
+			Assert.That(op.ErrorCode, Is.EqualTo(ChannelListRequestErrorType.NoData));
 			Assert.NotNull(op.Error);
 		}
 	}

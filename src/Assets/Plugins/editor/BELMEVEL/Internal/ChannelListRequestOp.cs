@@ -129,7 +129,8 @@ namespace belmevel.Internal
 					ARPFileCacheInfo file = new ARPFileCacheInfo();
 					file.ID = manifest.ID;
 					file.ItemType = ARPFileDBEntryType.Zip;
-					file.Url = json.GetField("url").str;
+					if((field = json.GetField("url")) == null) { return null; }
+					file.Url = field.str;
 					file.LastModifiedTime = value.LastModifiedTime;
 					manifest.Files = new IARPFileCacheInfo[]{ file };
 					value.Manifest = manifest;
@@ -177,7 +178,8 @@ namespace belmevel.Internal
 					ARPFileCacheInfo file = new ARPFileCacheInfo();
 					file.ID = manifest.ID;
 					file.ItemType = ARPFileDBEntryType.Zip;
-					file.Url = json.GetField("url").str;
+					if((field = json.GetField("url")) == null) { return null; }
+					file.Url = field.str;
 					file.LastModifiedTime = value.LastModifiedTime;
 					manifest.Files = new IARPFileCacheInfo[]{ file };
 					value.Manifest = manifest;
