@@ -22,6 +22,7 @@ namespace Zenvoro.Coherent
 				foreach(CoherentBridge toRemove in obsoletetBridges)
 				{
 					cachedBridges.Remove(toRemove);
+					FireBridgeRemovedEvent(toRemove);
 				}
 				return cachedBridges;
 			}
@@ -32,7 +33,7 @@ namespace Zenvoro.Coherent
 		{
 			get
 			{
-				if(cachedPrimaryInstance == null)
+				if(cachedPrimaryInstance == null || !Bridges.Contains(cachedPrimaryInstance as CoherentBridge))
 				{
 					CoherentUIView primaryBridgeView = FindPrimaryViewInScene();
 					
@@ -75,6 +76,7 @@ namespace Zenvoro.Coherent
 				CoherentBridge newBridge = new CoherentBridge(view);
 				Bridges.Add(newBridge);
 				bridge = newBridge;
+				FireBridgeCreatedEvent(bridge);
 			}
 			return bridge;
 		}
