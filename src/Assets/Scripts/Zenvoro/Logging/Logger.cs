@@ -444,7 +444,7 @@ namespace Zenvoro.Logging
                                 writeIndexByteOffset += reader.CurrentEncoding.GetPreamble().Length;
                             }
 
-                            int byteLength = encoding.GetByteCount(s + "\n");
+                            int byteLength = encoding.GetByteCount(s + Environment.NewLine);
                             if (s.Length > 0 && writeIndex >= fromIndex)
                             {
                                 var commentSymbol = s[0];
