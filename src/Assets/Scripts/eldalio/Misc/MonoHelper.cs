@@ -51,8 +51,10 @@ namespace eldalio.Misc
     where T : UnityEngine.Component
    	{
    		if (obj == null) return default(T);
-   		if (!(obj is UnityEngine.Component)) return default(T);
-   		UnityEngine.Component comp = ((UnityEngine.Component)obj).GetComponent(typeof(T));
+   		UnityEngine.Component comp = null;
+   		if (obj is UnityEngine.GameObject) comp = ((UnityEngine.GameObject)obj).GetComponent(typeof(T));
+   		else if (obj is UnityEngine.Component) comp = ((UnityEngine.Component)obj).GetComponent(typeof(T));
+   		else return default(T);
    		if (comp == null) return default(T);
    		return (T)comp;
    	}
