@@ -153,7 +153,7 @@ namespace Zenvoro.Content
                             if (!string.IsNullOrEmpty(floatParam_str))
                             {
                                 float floatParam;
-                                if (float.TryParse(floatParam_str, out floatParam))
+                                if (float.TryParse(floatParam_str, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out floatParam))
                                     tmp_data.SetFloatParam(floatParam);
                             }
                             if (!string.IsNullOrEmpty(stringParam_str))
