@@ -86,7 +86,7 @@ namespace Zenvoro.Content
                     for (int curDir = 0; curDir < tmpDirectorySplit.Length; curDir++)
                     {
                         curDirectory += tmpDirectorySplit[curDir];
-                        if (!tmpDirectory.StartsWith(curDirectory) || !commonDirectory.StartsWith(curDirectory))
+                        if (!IsDirPrefix(tmpDirectory, curDirectory) || !IsDirPrefix(commonDirectory, curDirectory))
                             break;
                         lastDirectory = curDirectory;
                         curDirectory += Path.DirectorySeparatorChar;
@@ -97,6 +97,11 @@ namespace Zenvoro.Content
                 return commonDirectory;
             }
             else return string.Empty;
+        }
+
+        private static bool IsDirPrefix(string path, string dir)
+        {
+            return path == dir || path.StartsWith(dir + Path.DirectorySeparatorChar);
         }
 
         private IEnumerator ZipEnumerator(string[] filepathsToZip, string destFilepath, int compressionLevel = 0)
@@ -117,7 +122,7 @@ namespace Zenvoro.Content
             // create zip file
             try
             {
-                outStream = File.OpenWrite(destFilepath);
+                outStream = File.Create(destFilepath);
                 zStream = new ZipOutputStream(outStream);
                 zStream.SetLevel(compressionLevel);
             }
@@ -187,15 +192,15 @@ namespace Zenvoro.Content
                     inStream.Close();
                     inStream = null;
                 }
-                if (outStream != null)
-                { 
-                    outStream.Close();
-                    outStream = null;
-                }
                 if (zStream != null)
                 {
                     zStream.Close();
                     zStream = null;
+                }
+                if (outStream != null)
+                { 
+                    outStream.Close();
+                    outStream = null;
                 }
                 curOp = null;
             }
