@@ -34,6 +34,7 @@ namespace Zenvoro.Content.ARP {
 			if (ViewerManager != null) {
 				ViewerManager.ViewerSwitchedEvent -= OnViewerSwitchedEvent;
 			}
+			SetCurrentViewer(null);
 			if (ChannelManager != null) {
 				ChannelManager.ARPLoadedEvent -= OnARPLoadedEvent;
 			}
