@@ -176,7 +176,15 @@ namespace Zenvoro.Reflection
 				
 				foreach (Assembly assembly in inAssemblies)
 				{
-					Type[] types = assembly.GetTypes(); // returns classes and structs
+					Type[] types;
+					try
+					{
+						types = assembly.GetTypes(); // returns classes and structs
+					}
+					catch // Assembly errors
+					{
+						continue;
+					}
 					foreach (Type type in types)
 					{
 						MethodInfo[] methods =GetMethodsWithAttribute<T>(type, wBindingFlags, inherit);
