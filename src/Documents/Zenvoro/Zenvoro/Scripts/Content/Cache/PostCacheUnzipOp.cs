@@ -76,7 +76,7 @@ namespace Zenvoro.Content.Cache
 				unpackDir = GenerateUniqueDir (UnityEngine.Application.temporaryCachePath + "/unpack").FullName;
 			}
 
-			this.tmpUnpackDirectory = GenerateUniqueDir (unpackDir + "tmp");
+			this.tmpUnpackDirectory = GenerateUniqueDir (unpackDir.TrimEnd (Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar) + "tmp");
 			this.tmpUnpackDirectory.Create ();
 			ZipUnpackOp unpacker = new ZipUnpackOp (dlARPFilepath,
 				                      this.tmpUnpackDirectory.FullName);
