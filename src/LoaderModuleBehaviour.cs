@@ -307,9 +307,11 @@ namespace eldalio.Modules
             {
                 // Starts off initialisation/uninitialisation.
                 if (toState) {
+                    uninitOp = null;
                     initOp = InitEnumerator();
                     initOp.MoveNext();
                 } else {
+                    initOp = null;
                     uninitOp = UninitEnumerator();
                     uninitOp.MoveNext();
                 }
