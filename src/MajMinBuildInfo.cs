@@ -235,7 +235,10 @@ namespace Zenvoro.Content
 
 		public override int GetHashCode()
 		{
-			return base.GetHashCode();
+			unchecked
+			{
+				return (MajorNumber * 397) ^ MinorNumber.GetHashCode();
+			}
 		} // End of MajMinBuildInfo.GetHashCode
 
 		public override string ToString()
