@@ -719,7 +719,7 @@ namespace Zenvoro.Content.Video
                 return;
             }
 
-            Vector2 scaleFactor = new Vector2(this.TextureFlipX ? -1 : 1, this.TextureFlipY ? -1 : 1);
+            Vector2 scaleFactor = applyVideoScaling ? new Vector2(this.TextureFlipX ? -1 : 1, this.TextureFlipY ? -1 : 1) : Vector2.one;
 
             for (int i = 0; i < materialMaps.Count; i++)
             {
