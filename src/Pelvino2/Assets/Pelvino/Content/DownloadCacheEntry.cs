@@ -386,7 +386,7 @@ namespace Zenvoro.Content.Cache
 			if ( TryGetValue( headers, out lastModifiedDate, "Last-Modified", "LAST-MODIFIED", "last-modified" ) )
 			{
 				DateTime convertedTime;
-				if ( DateTime.TryParse( lastModifiedDate, null, System.Globalization.DateTimeStyles.AssumeUniversal, out convertedTime ) )
+				if ( DateTime.TryParse( lastModifiedDate, null, System.Globalization.DateTimeStyles.AssumeUniversal | System.Globalization.DateTimeStyles.AdjustToUniversal, out convertedTime ) )
 				{
 					cacheTime = convertedTime;
 				}
