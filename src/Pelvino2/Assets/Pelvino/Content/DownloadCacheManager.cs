@@ -25,6 +25,7 @@ namespace Zenvoro.Content.Cache
 				if ( behaviourInstance == null )
 				{
 					behaviourInstance = new GameObject( "DownloadCacheManager" ).AddComponent<DownloadCacheManager>();
+					DontDestroyOnLoad( behaviourInstance.gameObject );
 				}
 				
 				return cachedInstance;
