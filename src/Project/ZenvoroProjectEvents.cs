@@ -40,8 +40,8 @@ namespace Zenvoro
 				if (x.priority.HasValue && y.priority.HasValue) {
 					// We don't invert the sort here,as we want high-priority items first (as will be the case if priority is null)
 				} else {
-					// If this was a null priority, we DO want to invert, as the entry WITH the priority should be second in our list
-					result = -result;
+					// If this was a null priority, the entry WITH the priority should be second in our list
+					result = x.priority.HasValue ? 1 : -1;
 				}
 				return result;
 			} else {
