@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 using Brilarex.Data;
 
@@ -124,7 +125,7 @@ namespace belmevel.Internal
             }
             if ((o = jsonObj.GetField("zip_last_modified")) != null
                 && o.IsString
-                && DateTime.TryParse(o.str, out odt))
+                && DateTime.TryParse(o.str, CultureInfo.CurrentCulture, DateTimeStyles.AdjustToUniversal, out odt))
             {
                 zipLastModified = odt;
             }
