@@ -46,7 +46,7 @@ namespace Zenvoro.Motion
 			// Calculate an offset to nullify current rotation
 			if(this.CalculateOffsetAtStart && this.TransformToAffect != null && this.gyro != null)
 			{
-				this.RotationOffset = Quaternion.LookRotation(this.transform.forward, this.transform.up);
+				this.RotationOffset = Quaternion.LookRotation(this.TransformToAffect.forward, this.TransformToAffect.up);
 			}
 		}
 
