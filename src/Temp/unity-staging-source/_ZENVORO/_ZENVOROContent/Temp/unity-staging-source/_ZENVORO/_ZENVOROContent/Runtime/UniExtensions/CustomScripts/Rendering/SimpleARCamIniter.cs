@@ -94,7 +94,9 @@ namespace Zenvoro.Content
                 planeTex.wrapMode = TextureWrapMode.Clamp;
             }
 		
-            prevTex = FindCurrentVideoBackgroundTexture();
+            Texture2D currentTex = FindCurrentVideoBackgroundTexture();
+            if (currentTex != planeTex)
+                prevTex = currentTex;
             if (!QCARRenderer.Instance.SetVideoBackgroundTexture(planeTex, GetNativeTextureID(planeTex)))
                 return false;
 
