@@ -269,7 +269,9 @@ namespace Brilarex.Data
 		{
 			bool success;
 			if (filePaths != null && filePaths.Length > 0) {
-				this.CreateTmpDirectoryForHashedID(hashedId, canInsert);
+				if (! this.CreateTmpDirectoryForHashedID(hashedId, canInsert)) {
+					return false;
+				}
 
 				string tmpDir = 
 					this.GetTmpDataStorageDirectoryForHashedID(hashedId);
@@ -283,7 +285,7 @@ namespace Brilarex.Data
 					if (intoRelDir[0] == '/') {
 						intoRelDir = intoRelDir.Substring(1);
 					}
-					if (intoRelDir[intoRelDir.Length - 1] == '/') {
+					if (intoRelDir.Length > 0 && intoRelDir[intoRelDir.Length - 1] == '/') {
 						intoRelDir = intoRelDir.Substring(0, 
 					    	intoRelDir.Length -1);
 					}
@@ -782,7 +784,8 @@ namespace Brilarex.Data
 					string activeStorageDir = 
 						this.GetDataStorageDirectoryForHashedID(forHashedID);
 					
-					if (! FileUtils.MoveFiles(new string[]{activeStorageDir}, 
+					if (Directory.Exists(activeStorageDir)
+					    && ! FileUtils.MoveFiles(new string[]{activeStorageDir}, 
 					                          tmpStorageDir, 
 					                          copy: true)) {
 						throw new Exception("Failed to copy files");
