@@ -156,7 +156,7 @@ namespace Brilarex.Utils
 				for (int z = 0; z < allDirs.Count; z++) {
 					allPaths.AddRange(
 						GetPathsOutOfDirectory(
-							allDirs[z], recursive, includeFiles, includeDirs));
+							allDirs[z], recursive, includeFiles, includeDirs, excludedAttrs));
 				}
 			} 
 			
@@ -206,7 +206,8 @@ namespace Brilarex.Utils
 						// If we haven't gone past shared directory or gone beyond
 						// the file's path, we've found a new shared directory.
 						if (tmpPath.StartsWith(builtPath) 
-							&& shared.StartsWith(builtPath)) 
+							&& (shared == builtPath
+							    || shared.StartsWith(builtPath + Path.DirectorySeparatorChar))) 
 						{
 							lastMatchingPath = builtPath;
 						} else {
@@ -377,7 +378,7 @@ namespace Brilarex.Utils
 				foreach (string subDirectory in fileNames ) {
 					string subDirInOutputDir = 
 						intoDir + "/" + subDirectory.Substring(dir.Length);
-					FileUtils.PerformMoveDirectory(
+					FileUtils.PerformMoveDirectoryUnsafe(
 						subDirectory, subDirInOutputDir, copy);
 				}
 			}
