@@ -422,7 +422,7 @@ namespace Zenvoro.Misc
         public static float ImportFloat(string str)
         {
             if (str == null) { throw new ArgumentException("Provided string was null."); }
-            return float.Parse(str);
+            return float.Parse(str, EnglishCultureInfo);
         }
 		public static Color ImportColor(string str)
         {
