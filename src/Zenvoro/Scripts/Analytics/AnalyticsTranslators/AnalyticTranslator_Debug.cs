@@ -59,6 +59,7 @@ namespace Zenvoro.Analytics
 			// Handle assigning a 'message' parameter if it was passed in.
 			if (parameters != null)
 			{
+				parameters = new Dictionary<string, string>(parameters);
 				if (parameters.ContainsKey("m"))
 				{
 					log.Message = parameters["m"];
