@@ -1,6 +1,7 @@
 // Issue 9: analytics sessions, app and page events, the upload cache and the older hub. The analytics hosts are
 // reached through the test run's proxy (AnalyticsProxy): a test that wants them answered starts the server
 // stand-in on that port, which records each hit.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -9,6 +10,8 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Globalization;
+using System.Text.Json;
 using belmevel.Internal;
 using eldalio.Tests;
 using NUnit.Framework;
@@ -213,6 +216,25 @@ public class AnalyticsTests
 		StringAssert.Contains("\"$union\": {\"$android_devices\": [\"APA91b", Hits);
 		StringAssert.Contains("\"message\":\"mymsg\",\"a\":\"1\"", hits.First(h => h.StartsWith("mixpanel track {\"event\":\"myevent\"")));
 		StringAssert.Contains("\"message\":\"pagemsg\"", hits.First(h => h.Contains("\"event\":\"pageevent\"")));
+	}
+
+	[QnDTest]
+	public void Mixpanel_NumbersStayJsonOnACommaDecimalDevice()
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			MixpanelAnalytics mixpanel = new MixpanelAnalytics();
+			mixpanel.Init("key", "t1");
+			string json = mixpanel.GenAnalyticDataJSON(Log.Create(EventName: "timed", Duration: TimeSpan.FromSeconds(1.5)));
+			Assert.That(JsonDocument.Parse(json).RootElement.GetProperty("properties").GetProperty("$duration").GetDouble(), Is.EqualTo(1.5));
+			Assert.That(mixpanel.ConvertObjectToJSONVal(0.5f), Is.EqualTo("0.5"));
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[QnDTest]

@@ -224,7 +224,7 @@ namespace Zenvoro.Analytics
 			string baseAbsoluteURL;
 			if (isOldLog)
 			{
-				baseAbsoluteURL = "http://api.mixpanel.com/import/?";
+				baseAbsoluteURL = "https://api.mixpanel.com/import/?";
 			}
 			else
 			{
@@ -314,12 +314,12 @@ namespace Zenvoro.Analytics
 
 			if (forLog.Value != null)
 			{
-				jsonSecondSectionStr += string.Format(jsonObjTemplateSecondPart, "value", forLog.Value.Value);
+				jsonSecondSectionStr += string.Format(CultureInfo.InvariantCulture, jsonObjTemplateSecondPart, "value", forLog.Value.Value);
 			}
 
 			if (forLog.Duration != null)
 			{
-				jsonSecondSectionStr += string.Format(jsonObjTemplateSecondPart, "$duration", forLog.Duration.Value.TotalSeconds);
+				jsonSecondSectionStr += string.Format(CultureInfo.InvariantCulture, jsonObjTemplateSecondPart, "$duration", forLog.Duration.Value.TotalSeconds);
 			}
 
 			// Walk through to see if there are extra parameters
@@ -644,7 +644,7 @@ namespace Zenvoro.Analytics
 			}
 			else if (safeObj is float)
 			{
-				valStr = safeObj.ToString();
+				valStr = ((float)safeObj).ToString(CultureInfo.InvariantCulture);
 			}
 			else if (safeObj is string)
 			{
