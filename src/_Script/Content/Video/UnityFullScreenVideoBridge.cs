@@ -140,6 +140,8 @@ namespace Zenvoro.Content.Video
 
             videoStarted = false; 
             videoFinished = false; 
+
+            RaiseVideoReadyEvent();
         }
 
         void IVideoController.UpdateInternalState()
