@@ -1,4 +1,4 @@
-// Issue 9: analytics sessions, app and page events, the upload cache and the older hub. The analytics hosts are
+// Analytics sessions, app and page events, the upload cache and the older hub. The analytics hosts are
 // reached through the test run's proxy (AnalyticsProxy): a test that wants them answered starts the server
 // stand-in on that port, which records each hit.
 using System;

@@ -1,4 +1,4 @@
-// Issue 7: a downloaded channel and its scene loaded through ChannelSequenceBehaviour into a scene player, and the
+// A downloaded channel and its scene loaded through ChannelSequenceBehaviour into a scene player, and the
 // scene's contents driven from the page (the Coherent UI stand-in plays the page on the console).
 using System.Collections;
 using System.IO;
@@ -146,7 +146,7 @@ public class ChannelSequenceTests
 		Assert.That(this.Lines, Has.Member("HideOverlay").And.Member("UnloadSceneUI"));
 	}
 
-	/// Issue 14: an asset bundle naming the Main level's prefab "crate" is placed and plays its anim manifest; an empty one fails.
+	/// An asset bundle naming the Main level's prefab "crate" is placed and plays its anim manifest; an empty one fails.
 	[QnDTest]
 	public IEnumerator TestAssetBundleContentPlaysItsAnimsAndAnEmptyOneFails()
 	{

@@ -1,4 +1,4 @@
-// Issue 6: the channel list for an unlock code, the channel download into the local databases and the cache state,
+// The channel list for an unlock code, the channel download into the local databases and the cache state,
 // from the page (the Coherent UI stand-in plays it on the console) through the Main level's app sequence and sync
 // message handler to the server stand-in serving its data folder (stubs/Server/data).
 using System.Collections;

@@ -1,4 +1,4 @@
-// Issue 3: a zip from the server stand-in through UniWebBridge into the download cache, unzipped by
+// A zip from the server stand-in through UniWebBridge into the download cache, unzipped by
 // PostCacheUnzipOp, then a 304 that keeps the cached file; ZipPackOp and ZipUnpackOp round trip.
 using System.Collections;
 using System.IO;

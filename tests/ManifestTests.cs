@@ -5,7 +5,7 @@ using UnityEngine;
 using Zenvoro.Content;
 using Zenvoro.Content.ARP;
 
-// Issue 4: a scene's manifest.xml read through ARPUnpackOp into the configs the player and viewers load.
+// A scene's manifest.xml read through ARPUnpackOp into the configs the player and viewers load.
 [QnDTestFixture]
 public class ManifestTests
 {

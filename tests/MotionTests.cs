@@ -1,4 +1,4 @@
-// Issue 8: the camera rig of the standard camera viewer: gyro, compass and their drift correction, webcam.
+// The camera rig of the standard camera viewer: gyro, compass and their drift correction, webcam.
 using System.Collections;
 using NUnit.Framework;
 using UnityEngine;

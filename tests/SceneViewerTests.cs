@@ -1,4 +1,4 @@
-// Issues 8 and 13: the viewer a scene asks for, switched by SceneViewerManager; Vuforia targets tracked from console
+// The viewer a scene asks for, switched by SceneViewerManager; Vuforia targets tracked from console
 // lines, behind the licence check (a test's own call holds the key).
 using System.Collections;
 using System.IO;

@@ -1,4 +1,4 @@
-// Issue 5: the start of the app as a user does it. The start program's Setup level runs to the landing page with the
+// The start of the app as a user does it. The start program's Setup level runs to the landing page with the
 // app server stand-in serving the page list and the landing page zip; then the page's requests are answered. The
 // Coherent UI stand-in plays the page on the console: each test types page events and reads the events sent back.
 using System;

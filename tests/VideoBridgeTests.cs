@@ -1,4 +1,4 @@
-// Issue 8: video bridges picked by name through [VideoFactory].
+// Video bridges picked by name through [VideoFactory].
 using System.Collections;
 using NUnit.Framework;
 using UnityEngine;
