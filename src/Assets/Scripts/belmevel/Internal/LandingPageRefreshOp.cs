@@ -63,12 +63,12 @@ namespace belmevel.Internal
 			}
 			PageJSONRequestSucceeded = true;
 			// attempt to pull out analytic config
-			AnalyticsConfig[] newCfgs;
-			AnalyticsConfig[] newCfgs2;
-			if (ParseOutAnalyticsInfosFromJson(textOp.ResponseText, out newCfgs, out newCfgs2))
+			AnalyticsConfig[] belmevelCfgs;
+			AnalyticsConfig[] clientCfgs;
+			if (ParseOutAnalyticsInfosFromJson(textOp.ResponseText, out belmevelCfgs, out clientCfgs))
 			{
-				BelmevelAnalyticConfigs = newCfgs;
-				ClientAnalyticConfigs = newCfgs2;
+				BelmevelAnalyticConfigs = belmevelCfgs;
+				ClientAnalyticConfigs = clientCfgs;
 			}
 			
 			// attempt to pull out page info
