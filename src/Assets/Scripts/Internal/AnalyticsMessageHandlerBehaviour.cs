@@ -51,8 +51,8 @@ namespace belmevel.Internal
 							cl.TimeStamp = System.DateTime.UtcNow;
 							if( parameters.Length > 2 && parameters[2] != null )
 							{
-								string stuff = parameters[2].ToString();
-								foreach( string param in stuff.Split(',') )
+								string paramStr = parameters[2].ToString();
+								foreach( string param in paramStr.Split(',') )
 								{
 									// "key1:value1"
 									if( string.IsNullOrEmpty(param) )
