@@ -479,7 +479,7 @@ namespace Zenvoro.Logging
 
                                     writer.Seek((int)writeIndexByteOffset, SeekOrigin.Begin);
                                     writer.Write(commentBytes);
-                                    writer.Seek((int)(byteLength - commentBytes.Length), SeekOrigin.Current);
+                                    writer.Seek(byteLength - commentBytes.Length, SeekOrigin.Current);
 
                                     // discard the reader's stale buffer
                                     reader.DiscardBufferedData();

@@ -29,7 +29,7 @@ namespace eldalio.Misc
    			return false;
    		}
    		UnityEngine.Object unityObj = obj as UnityEngine.Object;
-       if (unityObj == (UnityEngine.Object)null)
+       if (unityObj == null)
        {
          return true;
        }
@@ -348,7 +348,7 @@ namespace eldalio.Misc
           return (I)(object) component;
         }
         
-        return (I)(object) onGO.AddComponent<T>();
+        return onGO.AddComponent<T>();
       }
       return default(I);
     }
