@@ -93,8 +93,7 @@ namespace Zenvoro.Content.Cache
 			if(string.IsNullOrEmpty(toFilePath))
 				throw new System.Exception("No filepath provided.");
 
-			string tmpDir = Path.GetDirectoryName(toFilePath);
-			Directory.CreateDirectory(tmpDir);
+			Directory.CreateDirectory(Path.GetDirectoryName(toFilePath));
 
 			if(bufferSize <= 0)
 				throw new System.Exception("Incorrect buffer size provided: " + bufferSize);

@@ -19,8 +19,7 @@ namespace Zenvoro.Content.Cache {
 
 		private string DataFileDirectory {
 			get {
-				string dir = string.Format("{0}/{1}", Application.dataPath, "Tests/Zenvoro/Data/I/FC");
-				return dir;
+				return string.Format("{0}/{1}", Application.dataPath, "Tests/Zenvoro/Data/I/FC");
 			}
 		}
 		

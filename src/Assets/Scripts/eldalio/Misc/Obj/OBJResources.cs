@@ -60,8 +60,7 @@ namespace eldalio.Misc.Obj
 			if (string.IsNullOrEmpty(shaderName)) return null;
 
 			string path = string.Format("{0}Shaders/{1}", ResourcesPathBase, shaderName);
-			Shader shader = Resources.Load<Shader>(path);
-			return shader;
+			return Resources.Load<Shader>(path);
 		}
 
 		#endregion
