@@ -77,10 +77,10 @@ namespace Zenvoro.AR.QCAR {
 		}
 		
 		public bool DestroyAllInactiveDataSets(bool destroyTrackables) {
-			var activeDataSets = GetInactiveDataSets();
+			var inactiveDataSets = GetInactiveDataSets();
 			
 			bool allOk = true;
-			foreach (var dataSet in activeDataSets) {
+			foreach (var dataSet in inactiveDataSets) {
 				if (DestroyDataSet(dataSet, destroyTrackables) == false) allOk = false;
 			}
 			
