@@ -100,9 +100,9 @@ namespace Zenvoro.Content {
 
 		public void SetController<TController>(TController controller) where TController : class, ICameraController {
 			if (camControllers != null) {
-				int count;
-				while ((count = camControllers.FindIndex(c => { return c is TController; })) != -1) {
-					camControllers.RemoveAt(count);
+				int index;
+				while ((index = camControllers.FindIndex(c => { return c is TController; })) != -1) {
+					camControllers.RemoveAt(index);
 				}
 			}
 
