@@ -46,7 +46,7 @@ namespace belmevel.Internal
 					IARPFileCacheInfo curFile = fileInfos[i];
 					if(curFile == null) { throw new Exception("Cannot download null file at index " + i + "."); }
 
-					Func<string, IDownloadCacheEntry, bool> dlValidityCB = (manInfo.IsOverride != null && manInfo.IsOverride.Value) ? (_ignore1, _ignore2) => (File.Exists(_ignore1 + "/manifest.xml")) : GetDefaultValidityCBForFileInfo(curFile);
+					Func<string, IDownloadCacheEntry, bool> dlValidityCB = (manInfo.IsOverride != null && manInfo.IsOverride.Value) ? (path, _ignore2) => (File.Exists(path + "/manifest.xml")) : GetDefaultValidityCBForFileInfo(curFile);
 
 					ARPFileDLOp dlOp = new ARPFileDLOp(curFile.ID, curFile, fDB, dlValidityCB);
 					while(dlOp.MoveNext()) { curProgress = startProgress + (progStep * dlOp.Progress); yield return false; }
