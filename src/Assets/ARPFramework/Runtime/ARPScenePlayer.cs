@@ -624,9 +624,9 @@ namespace Zenvoro.Content.ARP
 			{
 				if (parameters != null && parameters.Length > 0)
 				{
-					string str1 = parameters[0] == null ? (string)null : parameters[0].ToString();
-					string str2 = parameters.Length > 1 && parameters[1] != null ? parameters[1].ToString() : (string)null;
-					PerformStartUnloading(str1, str2);
+					string contentName = parameters[0] == null ? (string)null : parameters[0].ToString();
+					string instanceID = parameters.Length > 1 && parameters[1] != null ? parameters[1].ToString() : (string)null;
+					PerformStartUnloading(contentName, instanceID);
 				}
 			}
 		}
