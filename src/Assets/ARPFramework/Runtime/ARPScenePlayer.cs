@@ -617,15 +617,15 @@ namespace Zenvoro.Content.ARP
 			{
 				if (parameters != null && parameters.Length > 0)
 				{
-					PerformStartLoading(parameters[0] == null ? (string)null : parameters[0].ToString());
+					PerformStartLoading(parameters[0] == null ? null : parameters[0].ToString());
 				}
 			}
 			else if (methodName == "UnloadContent")
 			{
 				if (parameters != null && parameters.Length > 0)
 				{
-					string contentName = parameters[0] == null ? (string)null : parameters[0].ToString();
-					string instanceID = parameters.Length > 1 && parameters[1] != null ? parameters[1].ToString() : (string)null;
+					string contentName = parameters[0] == null ? null : parameters[0].ToString();
+					string instanceID = parameters.Length > 1 && parameters[1] != null ? parameters[1].ToString() : null;
 					PerformStartUnloading(contentName, instanceID);
 				}
 			}
