@@ -773,7 +773,7 @@ namespace Zenvoro.Content.ARP
 			// Raise event
 			if (SceneLoadProgressEvent != null) 
 			{
-				SceneLoadProgressEvent(id, (float)progress);
+				SceneLoadProgressEvent(id, progress);
 			}
 		}
 
