@@ -76,7 +76,7 @@ namespace Zenvoro.Analytics {
         /// <param name="eventName"></param>
         /// <param name="withParams"></param>
         public static void LogEvent(  string eventName, Dictionary<String,String> withParams ) {
-            LogEvent( eventName, (string)null, withParams );
+            LogEvent( eventName, null, withParams );
 		}
         
         /// <summary>
@@ -468,7 +468,7 @@ namespace Zenvoro.Analytics {
 				for ( int i = url.Length-1; i >= 0; --i)
 				{
 					int gChar = url[i];
-					g = ( g << 6 & 268435455) + (int)gChar + (gChar << 14);
+					g = ( g << 6 & 268435455) + gChar + (gChar << 14);
 					nonNativeHashResult = g & 0xFE00000; // 266338304
 					shiftedG = nonNativeHashResult >> 21;
 					g = nonNativeHashResult != 0 ? g ^ shiftedG : g;
