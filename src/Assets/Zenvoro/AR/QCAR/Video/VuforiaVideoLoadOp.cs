@@ -13,7 +13,7 @@ namespace Zenvoro.AR.QCAR.Video
 		public Texture VideoTex { get { return videoTex; } }
 		public string VideoPath { get { return videoPath; } }
 
-		public VuforiaVideoLoadOp(string atPath) : this(atPath, (Texture)null) {}
+		public VuforiaVideoLoadOp(string atPath) : this(atPath, null) {}
 		public VuforiaVideoLoadOp(string atPath, Texture videoTex) {
 			this.videoTex = videoTex;
 			this.curOp = PrepareVideoLogic(atPath);
