@@ -118,7 +118,7 @@ public class SceneContentLoadableTests
     public void TestLoadAndUnload()
     {
         IContentLoadOp op =
-            SceneContentLoadable<ExampleSceneContent>.LoadOp( (IContentConfig)null );
+            SceneContentLoadable<ExampleSceneContent>.LoadOp( null );
 
         Assert.That(op, Is.Not.Null,
                     "Expected a load operation was returned");
