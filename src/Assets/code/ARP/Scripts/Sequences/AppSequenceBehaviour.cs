@@ -21,7 +21,7 @@ namespace Zenvoro.Content.ARP
 		{
 			get
 			{
-				return ContentController as IChannelSequenceStatus;				
+				return ContentController;				
 			}
 		}
 		
@@ -57,7 +57,7 @@ namespace Zenvoro.Content.ARP
 					this.cachedChannelDownloadMgr = this.GetComponent(typeof(IChannelDownloadManager)) as IChannelDownloadManager;	
 					if (this.cachedChannelDownloadMgr == null)
 					{
-						this.cachedChannelDownloadMgr = this.gameObject.AddComponent<ChannelDownloadManager>() as IChannelDownloadManager;
+						this.cachedChannelDownloadMgr = this.gameObject.AddComponent<ChannelDownloadManager>();
 					}
 				}
 				
