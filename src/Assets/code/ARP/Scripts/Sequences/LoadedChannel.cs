@@ -51,7 +51,7 @@ namespace Zenvoro.Content.ARP
 		{
 			ISyncUtil syncUtil = BelmevelResources.SharedInstance.SyncUtil;
 			IManifestDBEntry entry = string.IsNullOrEmpty(manifestID) ? null : syncUtil.ManifestBridge.FindEntry(manifestID);
-			return entry == null ? null : ARPAppHelper.GenerateManifest(entry, syncUtil.ARPFileBridge) as IContentManifest;
+			return entry == null ? null : ARPAppHelper.GenerateManifest(entry, syncUtil.ARPFileBridge);
 		}
 	}
 }
