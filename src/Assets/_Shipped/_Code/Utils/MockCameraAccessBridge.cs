@@ -46,7 +46,7 @@ namespace Brilarex.Utils {
 		}
 
 		public void SetMsgReceiver<T>(T receiver) where T : MonoBehaviour, ICameraAccessBridgeMessageReceiver {
-			this.cached_MsgReceiver = receiver as MonoBehaviour;
+			this.cached_MsgReceiver = receiver;
 		}
 
 		public void Dispose(){

@@ -31,7 +31,7 @@ namespace Brilarex.Utils{
 		}
 
 		public void SetMsgReceiver<T>(T receiver) where T : MonoBehaviour, ISystemDialogMessageReceiver {
-			cached_MsgReceiver = receiver as MonoBehaviour;
+			cached_MsgReceiver = receiver;
 		}
 
 		#endregion ISystemDialogBridge
