@@ -857,8 +857,7 @@ namespace Zenvoro.Content.ARP
 
 					if (error != null) //Failed
 					{
-						string exStr = error;
-						RaiseSceneContentLoadFailedEvent(this, GenerateLoadEventArgs(map, null, exStr));
+						RaiseSceneContentLoadFailedEvent(this, GenerateLoadEventArgs(map, null, error));
 					}
 					else //Successfully Loaded
 					{
@@ -988,12 +987,11 @@ namespace Zenvoro.Content.ARP
 					
 					if (error != null) //Failed
 					{
-						string exStr = error;
-						RaiseSceneContentUnloadFailedEvent(this, GenerateUnloadEventArgs(map, exStr));
+						RaiseSceneContentUnloadFailedEvent(this, GenerateUnloadEventArgs(map, error));
 
 						if (unloadArgs != null)
 						{
-							unloadArgs.SetError(exStr);
+							unloadArgs.SetError(error);
 						}
 
 						if (isUnloading != null)
@@ -1003,8 +1001,7 @@ namespace Zenvoro.Content.ARP
 					}
 					else //Successfully Unloaded
 					{
-						ISceneContent contentUnloaded = map.Content;
-						RemoveContent(contentUnloaded);
+						RemoveContent(map.Content);
 
 						RaiseSceneContentUnloadFinishedEvent(this, GenerateUnloadEventArgs(map));
 					}
