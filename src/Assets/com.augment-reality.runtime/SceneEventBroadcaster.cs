@@ -935,9 +935,7 @@ namespace Zenvoro.Content.ARP
 						
 						if(this.contentEvents.IsTracking(id))
 						{
-							TimeSpan ts = this.contentEvents.GetTimeSpan(id);
-							
-							secs = (float)ts.TotalSeconds;
+							secs = (float)this.contentEvents.GetTimeSpan(id).TotalSeconds;
 							
 							this.contentEvents.StopTracking(id);
 						}
