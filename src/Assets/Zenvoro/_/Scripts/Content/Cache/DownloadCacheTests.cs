@@ -497,7 +497,7 @@ namespace Zenvoro.Content.Cache
             {
                 yield return false;
             }
-            Assert.That(MockWWWBridge.CalculateStatusCode(), Is.EqualTo(304), string.Format("{0}: {1}", testMessage, "MockWWWBridge have expected status code"));
+            Assert.That(MockWWWBridge.CalculateStatusCode(), Is.EqualTo(k_304Status_NotModified), string.Format("{0}: {1}", testMessage, "MockWWWBridge have expected status code"));
             Assert.True(string.IsNullOrEmpty(dlEntry.Error), string.Format("{0}: {1}", testMessage, "should have an error"));
             Assert.False(string.IsNullOrEmpty(dlEntry.FullFilePath), string.Format("{0}: {1}", testMessage, "should not have FullFilePath"));
             Assert.True(File.Exists(dlEntry.FullFilePath), string.Format("{0}: {1}", testMessage, "file should exist"));
@@ -522,7 +522,7 @@ namespace Zenvoro.Content.Cache
             {
                 yield return false;
             }
-            Assert.That(MockWWWBridge.CalculateStatusCode(), Is.EqualTo(304), string.Format("{0}: {1}", testMessage, "MockWWWBridge have expected status code"));
+            Assert.That(MockWWWBridge.CalculateStatusCode(), Is.EqualTo(k_304Status_NotModified), string.Format("{0}: {1}", testMessage, "MockWWWBridge have expected status code"));
             Assert.False(string.IsNullOrEmpty(dlEntry.Error), string.Format("{0}: {1}", testMessage, "should have an error"));
             Assert.True(string.IsNullOrEmpty(dlEntry.FullFilePath), string.Format("{0}: {1}", testMessage, "should not have FullFilePath"));
             Assert.Null(dlEntry.CacheTime, string.Format("{0}: {1}", testMessage, "should have CacheTime"));
@@ -543,7 +543,7 @@ namespace Zenvoro.Content.Cache
             {
                 yield return false;
             }
-            Assert.That(MockWWWBridge.CalculateStatusCode(), Is.EqualTo(200), string.Format("{0}: {1}", testMessage, "MockWWWBridge have expected status code initially"));
+            Assert.That(MockWWWBridge.CalculateStatusCode(), Is.EqualTo(k_200Status_OK), string.Format("{0}: {1}", testMessage, "MockWWWBridge have expected status code initially"));
             Assert.True(string.IsNullOrEmpty(dlEntry.Error), string.Format("{0}: {1}", testMessage, "should have an error initially"));
             Assert.False(string.IsNullOrEmpty(dlEntry.FullFilePath), string.Format("{0}: {1}", testMessage, "should not have FullFilePath initially"));
             Assert.That(dlEntry.FullFilePath, Is.Not.EqualTo("VirtualEntryPath"), string.Format("{0}: {1}", testMessage, "FullFilePath should match virtual entry's initially"));
@@ -563,7 +563,7 @@ namespace Zenvoro.Content.Cache
                 yield return false;
             }
 
-            Assert.That(MockWWWBridge.CalculateStatusCode(), Is.EqualTo(304), string.Format("{0}: {1}", testMessage, "MockWWWBridge have expected status code"));
+            Assert.That(MockWWWBridge.CalculateStatusCode(), Is.EqualTo(k_304Status_NotModified), string.Format("{0}: {1}", testMessage, "MockWWWBridge have expected status code"));
             Assert.True(string.IsNullOrEmpty(dlEntry.Error), string.Format("{0}: {1}", testMessage, "should have an error"));
             Assert.False(string.IsNullOrEmpty(dlEntry.FullFilePath), string.Format("{0}: {1}", testMessage, "should not have FullFilePath"));
             Assert.That(dlEntry.FullFilePath, Is.EqualTo("VirtualEntryPath"), string.Format("{0}: {1}", testMessage, "FullFilePath should match virtual entry's"));
@@ -641,7 +641,7 @@ namespace Zenvoro.Content.Cache
 
                     // Status codes are expected in this format: HTTP/1.1 StatusCode Reason
                     var wwwStatusCode = ((IDownloadCacheWebBridge)this).StatusCode;
-                    if(wwwStatusCode == 304)
+                    if(wwwStatusCode == k_304Status_NotModified)
                     {
                         headers.Add("STATUS", string.Format("{0} {1} {2}", k_ResponseHeaderProtocol, wwwStatusCode.ToString(), k_304Reason));
                     }
