@@ -773,7 +773,7 @@ namespace Zenvoro.Content.ARP
 			// Raise event
 			if (SceneLoadProgressEvent != null) 
 			{
-				SceneLoadProgressEvent(id, (float)progress);
+				SceneLoadProgressEvent(id, progress);
 			}
 		}
 
@@ -935,9 +935,7 @@ namespace Zenvoro.Content.ARP
 						
 						if(this.contentEvents.IsTracking(id))
 						{
-							TimeSpan ts = this.contentEvents.GetTimeSpan(id);
-							
-							secs = (float)ts.TotalSeconds;
+							secs = (float)this.contentEvents.GetTimeSpan(id).TotalSeconds;
 							
 							this.contentEvents.StopTracking(id);
 						}

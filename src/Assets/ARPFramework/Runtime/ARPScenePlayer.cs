@@ -617,16 +617,16 @@ namespace Zenvoro.Content.ARP
 			{
 				if (parameters != null && parameters.Length > 0)
 				{
-					PerformStartLoading(parameters[0] == null ? (string)null : parameters[0].ToString());
+					PerformStartLoading(parameters[0] == null ? null : parameters[0].ToString());
 				}
 			}
 			else if (methodName == "UnloadContent")
 			{
 				if (parameters != null && parameters.Length > 0)
 				{
-					string str1 = parameters[0] == null ? (string)null : parameters[0].ToString();
-					string str2 = parameters.Length > 1 && parameters[1] != null ? parameters[1].ToString() : (string)null;
-					PerformStartUnloading(str1, str2);
+					string contentName = parameters[0] == null ? null : parameters[0].ToString();
+					string instanceID = parameters.Length > 1 && parameters[1] != null ? parameters[1].ToString() : null;
+					PerformStartUnloading(contentName, instanceID);
 				}
 			}
 		}
@@ -857,8 +857,7 @@ namespace Zenvoro.Content.ARP
 
 					if (error != null) //Failed
 					{
-						string exStr = error;
-						RaiseSceneContentLoadFailedEvent(this, GenerateLoadEventArgs(map, null, exStr));
+						RaiseSceneContentLoadFailedEvent(this, GenerateLoadEventArgs(map, null, error));
 					}
 					else //Successfully Loaded
 					{
@@ -988,12 +987,11 @@ namespace Zenvoro.Content.ARP
 					
 					if (error != null) //Failed
 					{
-						string exStr = error;
-						RaiseSceneContentUnloadFailedEvent(this, GenerateUnloadEventArgs(map, exStr));
+						RaiseSceneContentUnloadFailedEvent(this, GenerateUnloadEventArgs(map, error));
 
 						if (unloadArgs != null)
 						{
-							unloadArgs.SetError(exStr);
+							unloadArgs.SetError(error);
 						}
 
 						if (isUnloading != null)
@@ -1003,8 +1001,7 @@ namespace Zenvoro.Content.ARP
 					}
 					else //Successfully Unloaded
 					{
-						ISceneContent contentUnloaded = map.Content;
-						RemoveContent(contentUnloaded);
+						RemoveContent(map.Content);
 
 						RaiseSceneContentUnloadFinishedEvent(this, GenerateUnloadEventArgs(map));
 					}
