@@ -36,8 +36,7 @@ namespace Zenvoro.Motion
         {
             get
             {
-                bool? nullable = this.cachedSupportedVal;
-                if (!nullable.HasValue)
+                if (!this.cachedSupportedVal.HasValue)
                 {
                     this.cachedSupportedVal = new bool?(SystemInfo.supportsGyroscope);
                 }
@@ -118,10 +117,7 @@ namespace Zenvoro.Motion
                 Quaternion quaternion = this.CalculateUnityRotation();
                 if (this.Running && !this.brngOffset.HasValue)
                 {
-                    Quaternion? nullable = new Quaternion?(quaternion);
-                    GyroBridge gyroBridge = this;
-                    Vector3 vector3 = nullable.Value.eulerAngles;
-                    gyroBridge.brngOffset = new Quaternion?(Quaternion.Euler(0f, -vector3.y, 0f));
+                    this.brngOffset = new Quaternion?(Quaternion.Euler(0f, -quaternion.eulerAngles.y, 0f));
                 }
                 if (this.brngOffset.HasValue)
                 {
