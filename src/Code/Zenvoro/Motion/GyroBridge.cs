@@ -89,8 +89,8 @@ namespace Zenvoro.Motion
                 {
                     return false;
                 }
-                Quaternion quaternion = this.Attitude;
-                if (quaternion.x == 0f && quaternion.y == 0f && quaternion.z == 0f && quaternion.w == 0f)
+                Quaternion attitude = this.Attitude;
+                if (attitude.x == 0f && attitude.y == 0f && attitude.z == 0f && attitude.w == 0f)
                 {
                     return false;
                 }
@@ -114,17 +114,17 @@ namespace Zenvoro.Motion
         {
             get
             {
-                Quaternion quaternion = this.CalculateUnityRotation();
+                Quaternion rotation = this.CalculateUnityRotation();
                 if (this.Running && !this.brngOffset.HasValue)
                 {
-                    this.brngOffset = new Quaternion?(Quaternion.Euler(0f, -quaternion.eulerAngles.y, 0f));
+                    this.brngOffset = new Quaternion?(Quaternion.Euler(0f, -rotation.eulerAngles.y, 0f));
                 }
                 if (this.brngOffset.HasValue)
                 {
-                    quaternion = this.brngOffset.Value * quaternion;
+                    rotation = this.brngOffset.Value * rotation;
                 }
-                quaternion = this.quatRotOffset * quaternion;
-                return quaternion;
+                rotation = this.quatRotOffset * rotation;
+                return rotation;
             }
         }
 

@@ -65,10 +65,10 @@ namespace Zenvoro.Motion
 
         private void Update()
         {
-            Vector2 vector2;
+            Vector2 mousePosition;
             float x;
             float y;
-            Vector3 vector3;
+            Vector3 forwardDir;
 
             if (Application.isEditor)
             {
@@ -94,20 +94,20 @@ namespace Zenvoro.Motion
                         }
                         else if (Input.GetMouseButton(0))
                         {
-                            vector2 = Input.mousePosition;
+                            mousePosition = Input.mousePosition;
                             if (!this.initialMP.HasValue)
                             {
-                                this.initialMP = new Vector2?(vector2);
+                                this.initialMP = new Vector2?(mousePosition);
                                 this.initialFwd = sharedStatus.Rotation * Vector3.forward;
                             }
-                            Vector2 value = vector2 - this.initialMP.Value;
-                            x = value.x * (!this.FlipX ? this.GyroRotRateX : -this.GyroRotRateX);
-                            y = value.y * (!this.FlipY ? this.GyroRotRateY : -this.GyroRotRateY);
-                            vector3 = this.initialFwd;
-                            vector3.y = 0f;
-                            vector3 = Quaternion.Euler(0f, x, 0f) * vector3;
-                            vector3.y = this.initialFwd.y + y;
-                            this.SetRotationOffsetToForwardDir(vector3);
+                            Vector2 mouseOffset = mousePosition - this.initialMP.Value;
+                            x = mouseOffset.x * (!this.FlipX ? this.GyroRotRateX : -this.GyroRotRateX);
+                            y = mouseOffset.y * (!this.FlipY ? this.GyroRotRateY : -this.GyroRotRateY);
+                            forwardDir = this.initialFwd;
+                            forwardDir.y = 0f;
+                            forwardDir = Quaternion.Euler(0f, x, 0f) * forwardDir;
+                            forwardDir.y = this.initialFwd.y + y;
+                            this.SetRotationOffsetToForwardDir(forwardDir);
                         }
                         else
                         {
