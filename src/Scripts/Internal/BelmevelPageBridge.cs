@@ -100,8 +100,8 @@ namespace belmevel.Internal
             {
                 return false;
             }
-            string hasDefaultHtml = string.Format(@"{0}/{1}", pdir, "default.html");
-            if (!System.IO.File.Exists(hasDefaultHtml))
+            string defaultHtmlPath = string.Format(@"{0}/{1}", pdir, "default.html");
+            if (!System.IO.File.Exists(defaultHtmlPath))
             {
                 return false;
             }
