@@ -314,9 +314,9 @@ namespace belmevel.Internal
 			float device_aspect = rectToReturn.width / rectToReturn.height;
 			float texture_aspect = (float)texToUse.width / (float)texToUse.height;
  			
-			bool in_aspectFit 				= !AspectFit;
+			bool in_aspectFill 				= !AspectFit;
 			bool in_aspectScale 			= Mathf.Abs(texture_aspect) > Mathf.Abs(device_aspect);
-			bool aspectMatchesBestFit 		= (in_aspectFit) ? !in_aspectScale : in_aspectScale;
+			bool aspectMatchesBestFit 		= (in_aspectFill) ? !in_aspectScale : in_aspectScale;
 				
 			
 			Vector2 drawSize;
