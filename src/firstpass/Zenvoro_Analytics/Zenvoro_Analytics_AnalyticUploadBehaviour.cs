@@ -351,16 +351,16 @@ namespace Zenvoro.Analytics {
 			}
 
 			//ensure we stick to directory pattern
-			var bothered = new List<string>();
+			var logFilePaths = new List<string>();
 			for(int i = 0; i < fileNames.Length; i++) {
 				string curFile = fileNames[i];
 				if(!curFile.EndsWith(".log")) {
 					continue;
 				}
-				bothered.Add(curFile);
+				logFilePaths.Add(curFile);
 			}
 
-			return bothered.ToArray();
+			return logFilePaths.ToArray();
 		}
 		#endregion
 
