@@ -868,8 +868,7 @@ namespace Zenvoro.Content.ARP
         
         public void  CustomLog(string eventName, string message)
         {
-            string evName = eventName;
-            DoLog(CreateLog(null, evName, message));
+            DoLog(CreateLog(null, eventName, message));
         }
         
         public void  CustomLog(ILog log)

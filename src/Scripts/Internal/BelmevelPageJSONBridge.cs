@@ -26,14 +26,12 @@ namespace belmevel.Internal
 
         public static BelmevelPageCacheInfo[] JSONToCacheInfos(string jsonStr)
         {
-            var retVal = PerformJSONToCacheInfos(string.IsNullOrEmpty(jsonStr) ? null : new JSONObject(jsonStr));
-            return retVal;
+            return PerformJSONToCacheInfos(string.IsNullOrEmpty(jsonStr) ? null : new JSONObject(jsonStr));
         }
 
         public static BelmevelPageCacheInfo JSONToCacheInfo(string jsonStr)
         {
-            var retVal = (string.IsNullOrEmpty(jsonStr) ? null : new JSONObject(jsonStr));
-            return PerformJSONToCacheInfo(retVal);
+            return PerformJSONToCacheInfo(string.IsNullOrEmpty(jsonStr) ? null : new JSONObject(jsonStr));
         }
 
         private static BelmevelPageCacheInfo[] PerformJSONToCacheInfos(JSONObject jsonObj)

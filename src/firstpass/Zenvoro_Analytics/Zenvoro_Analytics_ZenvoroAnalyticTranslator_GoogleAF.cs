@@ -16,8 +16,7 @@ namespace Zenvoro.Analytics {
 
 		public ZenvoroAnalyticTranslator_Google(string bridgeKey) {
 			BridgeKey = bridgeKey;
-			var googleAnalytics = new GoogleAnalytics();
-			this.analytics = googleAnalytics;
+			this.analytics = new GoogleAnalytics();
 		}
 
 		#region IZenvoroAnalyticTranslator Properties

@@ -16,8 +16,7 @@ namespace Zenvoro.Analytics {
 
 		public ZenvoroAnalyticTranslator_Mixpanel(string bridgeKey) {
 			BridgeKey = bridgeKey;
-			var mixAnalytic = new MixpanelAnalytics();
-			this.analytics = mixAnalytic;
+			this.analytics = new MixpanelAnalytics();
 			defaultSuperProperties = new Dictionary<string, object>();
 		}
 
