@@ -348,7 +348,7 @@ namespace belmevel.Internal
 				return;
 			}
 			
-			toCam.cullingMask = (int)0x0;
+			toCam.cullingMask = 0x0;
 			toCam.depthTextureMode = DepthTextureMode.None;
 			toCam.nearClipPlane = 1f;
 			toCam.farClipPlane = 1.05f;
