@@ -47,7 +47,7 @@ namespace Zenvoro.Content
 			if (string.IsNullOrEmpty(str)) throw new ArgumentNullException("str");
 
 			var dotIndex = str.IndexOf('.');
-			NumberStyles numStyle = 0;
+			NumberStyles numStyle = NumberStyles.None;
 
 			if (dotIndex != -1)
 			{
