@@ -36,8 +36,7 @@ namespace Zenvoro.Motion
         {
             get
             {
-                bool? nullable = this.cachedSupportedVal;
-                if (!nullable.HasValue)
+                if (!this.cachedSupportedVal.HasValue)
                 {
                     this.cachedSupportedVal = new bool?(SystemInfo.supportsGyroscope);
                 }
@@ -90,8 +89,8 @@ namespace Zenvoro.Motion
                 {
                     return false;
                 }
-                Quaternion quaternion = this.Attitude;
-                if (quaternion.x == 0f && quaternion.y == 0f && quaternion.z == 0f && quaternion.w == 0f)
+                Quaternion attitude = this.Attitude;
+                if (attitude.x == 0f && attitude.y == 0f && attitude.z == 0f && attitude.w == 0f)
                 {
                     return false;
                 }
@@ -115,20 +114,17 @@ namespace Zenvoro.Motion
         {
             get
             {
-                Quaternion quaternion = this.CalculateUnityRotation();
+                Quaternion rotation = this.CalculateUnityRotation();
                 if (this.Running && !this.brngOffset.HasValue)
                 {
-                    Quaternion? nullable = new Quaternion?(quaternion);
-                    GyroBridge gyroBridge = this;
-                    Vector3 vector3 = nullable.Value.eulerAngles;
-                    gyroBridge.brngOffset = new Quaternion?(Quaternion.Euler(0f, -vector3.y, 0f));
+                    this.brngOffset = new Quaternion?(Quaternion.Euler(0f, -rotation.eulerAngles.y, 0f));
                 }
                 if (this.brngOffset.HasValue)
                 {
-                    quaternion = this.brngOffset.Value * quaternion;
+                    rotation = this.brngOffset.Value * rotation;
                 }
-                quaternion = this.quatRotOffset * quaternion;
-                return quaternion;
+                rotation = this.quatRotOffset * rotation;
+                return rotation;
             }
         }
 
