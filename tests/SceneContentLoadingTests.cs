@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using eldalio.Misc.Obj;
 using eldalio.Tests;
 using NUnit.Framework;
 using UnityEngine;
@@ -45,6 +47,7 @@ public class SceneContentLoadingTests
 		SceneContent_GameObject model = (SceneContent_GameObject)this.Load(new ContentConfig_Obj(Config("model", "model.obj")));
 		Assert.That(model.GameObject.name, Is.EqualTo("model"));
 		Assert.That(model.GameObject.GetComponentInChildren<MeshRenderer>().material.name, Is.EqualTo("screen"));
+		Assert.That(ObjParser.ParseMtl("newmtl glass\nTr 0.25\n").Single().Dissolve, Is.EqualTo(0.75f));
 
 		Request(model, "Anim", "Play", "spin");
 		Assert.True(Engine.StepUntil(() => this.events.Contains("Anim Finished spin"), 5f));

@@ -543,7 +543,7 @@ namespace eldalio.Misc.Obj
                     float[] tmpVals = ParseStringForFloats( line.Substring( tmpValIndex ), new char[] { ' ' } );
                     if ( tmpVals.Length > 0 )
                     {
-                        curData.d = tmpVals[0];
+                        curData.d = ( tmpSubString[0] == 'T' ) ? 1f - tmpVals[0] : tmpVals[0];      //"Tr" is the transparency, one minus the dissolve.
                     }
                 }
                 else if ( tmpSubString == "il" ) //Should alwyas be "illum", but we Check just a tiny bit more to make sure, at least 7 chars

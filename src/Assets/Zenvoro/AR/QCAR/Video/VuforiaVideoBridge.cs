@@ -19,6 +19,7 @@ namespace Zenvoro.AR.QCAR.Video
 		public VuforiaVideoBridge() {}
 		
 		~VuforiaVideoBridge() {
+			vuforiaPlayer = null; // the native player is stopped only on the main thread: its owner unloads it at destroy
 			UnloadVideo();
 		}
 		
